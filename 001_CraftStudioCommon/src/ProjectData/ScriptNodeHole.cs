@@ -1,0 +1,147 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Globalization;
+
+namespace CraftStudioCommon.ProjectData
+{
+    public class ScriptNodeHolePluggable
+    {
+        /// <summary>
+        /// uint.MaxValue means "no node plugged in"; any other value must be a key in
+        /// Script.NodesById, or SerializeToLua throws on lookup.
+        /// </summary>
+        public uint NodeId = uint.MaxValue; // sort of ScriptNodeId
+        public ScriptNodeHolePluggable()
+        {}
+        public virtual string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            // Plugged holes emit the connected node's Lua instead of a literal, so a subclass's
+            // RawValue is ignored whenever NodeId is set.
+            return _script.NodesById[NodeId].SerializeToLua(_script, 0, _uiScriptAPIVersion);
+        }
+        /// <summary>
+        /// The writer is bound at run time: it needs a Write overload for each value type written,
+        /// or a RuntimeBinderException is thrown. NodeId always goes first so a reader can tell
+        /// plugged from literal.
+        /// </summary>
+        public virtual void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+        }
+        /// <summary>
+        /// Copies only the literal value; the copy starts unplugged with NodeId left at
+        /// uint.MaxValue, whatever this slot points at.
+        /// </summary>
+        public virtual ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            return new ScriptNodeHolePluggable();
+        }
+    }
+    public class ScriptNodeHoleString : ScriptNodeHolePluggable
+    {
+        public string RawValue = "";
+        public ScriptNodeHoleString()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return RawValue.ToLuaString();
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleString();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    public class ScriptNodeHoleNumber : ScriptNodeHolePluggable
+    {
+        public double RawValue;
+        public ScriptNodeHoleNumber()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                // Invariant culture keeps the decimal point a dot, e.g. 1.5 stays "1.5" rather
+                // than "1,5", which Lua would not parse as one number.
+                return RawValue.ToString(CultureInfo.InvariantCulture);
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleNumber();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    public class ScriptNodeHoleBoolean : ScriptNodeHolePluggable
+    {
+        public bool RawValue;
+        public ScriptNodeHoleBoolean()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return (RawValue ? "true" : "false");
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write( (byte)(RawValue ? 1 : 0) );
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleBoolean();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    public class ScriptNodeHoleVector3 : ScriptNodeHolePluggable
+    {
+        public Vector3 RawValue;
+        public ScriptNodeHoleVector3()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                // Builds e.g. "Vector3:New( 1, 2.5, 0 )"; components use invariant culture for the
+                // same reason as numbers.
+                return "Vector3:New( "+
+                    RawValue.X.ToString(CultureInfo.InvariantCulture)+", "+
+                    RawValue.Y.ToString(CultureInfo.InvariantCulture)+", "+
+                    RawValue.Z.ToString(CultureInfo.InvariantCulture)+" )";
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue.X);
+            ((dynamic)_writer).Write(RawValue.Y);
+            ((dynamic)_writer).Write(RawValue.Z);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleVector3();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+}
