@@ -11,19 +11,19 @@ namespace CraftStudioMasterCommon
 		/// </summary>
 		public void Serialize(dynamic _writer)
 		{
-			_writer.WriteValue(Id);
-			_writer.WriteValue((byte)EntryType);
-			_writer.WriteValue(Name);
-			_writer.WriteValue((byte)Status);
+			_writer.Write(Id);
+			_writer.Write((byte)EntryType);
+			_writer.Write(Name);
+			_writer.Write((byte)Status);
 		}
 
 		public static RosterEntry Deserialize(dynamic _reader)
 		{
-			dynamic val1 = _reader.ReadValue();
+			dynamic val1 = _reader.ReadInt64();
 			// The enum arrives as the byte written by Serialize and is cast back to its enum here.
-			RosterEntryType val2 = (RosterEntryType)_reader.ReadValue();
-			dynamic val3 = _reader.ReadValue();
-			RosterEntryStatus val4 = (RosterEntryStatus)_reader.ReadValue();
+			RosterEntryType val2 = (RosterEntryType)_reader.ReadByte();
+			dynamic val3 = _reader.ReadString();
+			RosterEntryStatus val4 = (RosterEntryStatus)_reader.ReadByte();
 
 			RosterEntry entry = new RosterEntry();
 			entry.Id = val1;

@@ -6,8 +6,6 @@ namespace CraftStudioMasterCommon
 	using System.Linq;
 	using System.Net;
 
-	using CraftStudioCommon;
-
 	public class UserAccount
 	{
 		public UserAccount(long iUserId, string _strUsername, UserAccountType _accountType)

@@ -22,9 +22,9 @@ namespace CraftStudio
             }
 
             string assemblyPath = Assembly.GetEntryAssembly().Location;
-            // Only the file name is passed, so the game executable with the launcher's own name is
-            // found in the Game folder set as the working directory.
-            ProcessStartInfo info = new ProcessStartInfo(Path.GetFileName(assemblyPath));
+            // The game executable with the launcher's own name is started from the Game folder beside
+            // it, by its full path: Mono does not look a bare name up in WorkingDirectory.
+            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(assemblyPath), "Game", Path.GetFileName(assemblyPath)));
             info.WorkingDirectory = Path.Combine(Path.GetDirectoryName(assemblyPath), "Game");
 
             Process.Start(info);
