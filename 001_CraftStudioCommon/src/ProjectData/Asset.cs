@@ -125,9 +125,10 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public static Asset Deserialize(ushort _uiId, ProjectEntryType _entryType, BinaryReader _reader, bool _bKeepTransientState = true)
         {   
-            // Sprite has a folder and extension but no case here, so deserializing one throws
-            // NotSupportedException.
             switch (_entryType) {
+                case ProjectEntryType.Sprite:
+                    return Sprite.Deserialize(_uiId, _reader);
+
                 case ProjectEntryType.Model:
                     return Model.Deserialize(_uiId, _reader);
 

@@ -10,6 +10,10 @@ namespace CraftStudioCommon.ProjectData
 		/// Alias of North, so both names give byte 0 and compare equal.
 		/// </summary>
 		Default = North,
+		/// <summary>
+		/// No rotation: also North.
+		/// </summary>
+		None = North,
 		East = 1,
 		South = 2,
 		West = 3,

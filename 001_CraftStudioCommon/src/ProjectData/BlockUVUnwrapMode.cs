@@ -7,6 +7,10 @@ namespace CraftStudioCommon.ProjectData
 	{
 		Collapsed = 0,
 		Full = 1,
-		Custom = 2
+		Custom = 2,
+		/// <summary>
+		/// Alias of Full, the cross layout that older model files stored only the origin of.
+		/// </summary>
+		Cross = Full
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using CraftStudioCommon.Serialization;
 using Microsoft.Xna.Framework;
 
 namespace CraftStudioCommon.ProjectData

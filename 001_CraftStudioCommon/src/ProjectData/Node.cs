@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CraftStudioCommon.FileManagement;
 
 namespace CraftStudioCommon.ProjectData
 {

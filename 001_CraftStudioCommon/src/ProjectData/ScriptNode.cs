@@ -1653,7 +1653,7 @@ namespace CraftStudioCommon.ProjectData
                         ScriptNodeHoleNumber l_holeFriction = (ScriptNodeHoleNumber)Data.HoleValues[1];
 
                         l_sSerializedNode += l_plugGameObject.SerializeToLua( _script, _uiScriptAPIVersion );
-                        l_sSerializedNode += ":PhysicsSetFriction( " + l_holeFriction.SerializeToLua( _script, _uiScriptAPIVersion ) + " )";
+                        l_sSerializedNode += ":SetFriction( " + l_holeFriction.SerializeToLua( _script, _uiScriptAPIVersion ) + " )";
                     }
                     break;
                 case ScriptNodeType.PhysicsGetAnisotropicFriction:

@@ -13,6 +13,11 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public static Dictionary<ScriptNodeType, ScriptNodeTypeInfo> sNodeTypeInfos = new Dictionary<ScriptNodeType, ScriptNodeTypeInfo>
         {
+            { ScriptNodeType.Undefined, new ScriptNodeTypeInfo(false, false,
+                new List<ScriptNodeHoleType>
+                {
+                })
+            },
             { ScriptNodeType.Event, new ScriptNodeTypeInfo(false, false,
                 new List<ScriptNodeHoleType>
                 {
@@ -57,10 +62,10 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.BooleanValue,
                     ScriptNodeHoleType.StringValue,
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.CallFunction, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.Comment, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
@@ -84,49 +89,49 @@ namespace CraftStudioCommon.ProjectData
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.SetVariable, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.DefineLocalVariable, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.SetGlobalVariable, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.SetValue, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.GetVariable, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.GetValue, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
                 })
             },
-            { ScriptNodeType.NumberConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.NumberValue, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.NumberValue,
                 })
             },
-            { ScriptNodeType.StringConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.StringValue, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
                 })
             },
-            { ScriptNodeType.BooleanConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.BooleanValue, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.Nil, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.NilValue, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                 })
@@ -135,31 +140,31 @@ namespace CraftStudioCommon.ProjectData
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
+                    ScriptNodeHoleType.Expression,
                 })
             },
             { ScriptNodeType.Concatenate, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Any,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.Negate, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.Vector3NewSingle, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.MathFunction, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathDegreesRadians, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.Random, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathMinMax, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.BooleanValue,
@@ -167,7 +172,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.ComposeVector3, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.Vector3New, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
@@ -175,42 +180,42 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.Power, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathRandomFloat, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.Modulo, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathRandomInt, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.RoundNumber, new ScriptNodeTypeInfo(false, true,
-                new List<ScriptNodeHoleType>
-                {
-                    ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Number,
-                })
-            },
-            { ScriptNodeType.ArcTangent2, new ScriptNodeTypeInfo(false, true,
-                new List<ScriptNodeHoleType>
-                {
-                    ScriptNodeHoleType.Number,
-                    ScriptNodeHoleType.Number,
-                })
-            },
-            { ScriptNodeType.Trigonometry, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathRoundFloorCeil, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.Clamp, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathAtan2, new ScriptNodeTypeInfo(false, true,
+                new List<ScriptNodeHoleType>
+                {
+                    ScriptNodeHoleType.Number,
+                    ScriptNodeHoleType.Number,
+                })
+            },
+            { ScriptNodeType.MathCosSinTan, new ScriptNodeTypeInfo(false, true,
+                new List<ScriptNodeHoleType>
+                {
+                    ScriptNodeHoleType.StringValue,
+                    ScriptNodeHoleType.Number,
+                })
+            },
+            { ScriptNodeType.MathClamp, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
@@ -218,7 +223,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.AbsoluteValue, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MathAbs, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
@@ -231,7 +236,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.SetGravity, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.Vector3Normalize, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
@@ -250,7 +255,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.Vector3Interpolate, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.Vector3Interpolation, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
@@ -280,37 +285,37 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.Vector3Rotate, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.Vector3Transform, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
                     ScriptNodeHoleType.Quaternion,
                 })
             },
-            { ScriptNodeType.Vector3Project, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.RayNew, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.GetTableValue, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.RayIntersects, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Table,
+                    ScriptNodeHoleType.Ray,
                     ScriptNodeHoleType.BooleanValue,
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.Vector3Scale, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.PlaneNew, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.Vector3ClampLength, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.QuaternionFromAxisAngle, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
@@ -325,7 +330,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.StringFind, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.FindAsset, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.String,
@@ -345,7 +350,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.GameObject,
                 })
             },
-            { ScriptNodeType.InstantiateScene, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.Instantiate, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.String,
@@ -369,7 +374,7 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.Print, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
                 })
             },
             { ScriptNodeType.Exit, new ScriptNodeTypeInfo(true, false,
@@ -377,79 +382,79 @@ namespace CraftStudioCommon.ProjectData
                 {
                 })
             },
-            { ScriptNodeType.Return, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.Destroy, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.GameObject,
                 })
             },
-            { ScriptNodeType.GetModelAsset, new ScriptNodeTypeInfo(false, true,
-                new List<ScriptNodeHoleType>
-                {
-                    ScriptNodeHoleType.String,
-                })
-            },
-            { ScriptNodeType.GetMapAsset, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.InputGetAxisValue, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.String,
                 })
             },
-            { ScriptNodeType.GetSoundAsset, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.InputIsButtonDown, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.String,
                 })
             },
-            { ScriptNodeType.GetFontAsset, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.InputWasButtonJustPressed, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.String,
                 })
             },
-            { ScriptNodeType.SetMouseLocked, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.InputWasButtonJustReleased, new ScriptNodeTypeInfo(false, true,
+                new List<ScriptNodeHoleType>
+                {
+                    ScriptNodeHoleType.String,
+                })
+            },
+            { ScriptNodeType.InputSetMouseVisible, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Boolean,
                 })
             },
-            { ScriptNodeType.SetMouseVisible, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.InputLockOrUnlockMouse, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GetMousePosition, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.InputGetMousePositionOrDelta, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.SetScreenResolution, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.ScreenSetSize, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.GetScreenSize, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.ScreenGetSize, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                 })
             },
-            { ScriptNodeType.SetFullscreen, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.ScreenSetResizable, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Boolean,
                 })
             },
-            { ScriptNodeType.SetTimeScale, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.AudioSetMasterVolume, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.SetBackgroundColor, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetGravity, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Vector3,
@@ -501,6 +506,13 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.String,
                 })
             },
+            { ScriptNodeType.GameObjectCreateComponent, new ScriptNodeTypeInfo(false, true,
+                new List<ScriptNodeHoleType>
+                {
+                    ScriptNodeHoleType.GameObject,
+                    ScriptNodeHoleType.String,
+                })
+            },
             { ScriptNodeType.GameObjectGetScriptedBehavior, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
@@ -520,10 +532,10 @@ namespace CraftStudioCommon.ProjectData
                 {
                     ScriptNodeHoleType.GameObject,
                     ScriptNodeHoleType.StringValue,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.GameObjectSetPosition, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformSetPosition, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
@@ -531,7 +543,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectSetOrientation, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformSetOrientation, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
@@ -539,7 +551,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectSetEulerAngles, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformSetEulerAngles, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
@@ -547,41 +559,41 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectSetLocalScale, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformSetLocalScale, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.GameObjectGetPosition, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.TransformGetPosition, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectGetOrientation, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.TransformGetOrientation, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectGetEulerAngles, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.TransformGetEulerAngles, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectGetLocalScale, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.TransformGetLocalScale, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
                 })
             },
-            { ScriptNodeType.GameObjectMove, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformMove, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
@@ -589,15 +601,7 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.StringValue,
                 })
             },
-            { ScriptNodeType.GameObjectRotate, new ScriptNodeTypeInfo(true, false,
-                new List<ScriptNodeHoleType>
-                {
-                    ScriptNodeHoleType.GameObject,
-                    ScriptNodeHoleType.Quaternion,
-                    ScriptNodeHoleType.BooleanValue,
-                })
-            },
-            { ScriptNodeType.GameObjectRotateEulerAngles, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformRotate, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
@@ -605,7 +609,15 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.BooleanValue,
                 })
             },
-            { ScriptNodeType.GameObjectLookAt, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.TransformRotateEulerAngles, new ScriptNodeTypeInfo(true, false,
+                new List<ScriptNodeHoleType>
+                {
+                    ScriptNodeHoleType.GameObject,
+                    ScriptNodeHoleType.Vector3,
+                    ScriptNodeHoleType.BooleanValue,
+                })
+            },
+            { ScriptNodeType.TransformLookAt, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.GameObject,
@@ -615,11 +627,11 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.CameraSetProjectionMode, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Camera,
+                    ScriptNodeHoleType.CameraComponent,
                     ScriptNodeHoleType.CameraProjectionMode,
                 })
             },
-            { ScriptNodeType.CameraProjectionModeConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.CameraProjectionMode, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
@@ -628,29 +640,29 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.CameraSetOrthographicScale, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Camera,
+                    ScriptNodeHoleType.CameraComponent,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.CameraSetFieldOfView, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.CameraSetFOV, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Camera,
+                    ScriptNodeHoleType.CameraComponent,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.CameraSetViewportPosition, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.CameraSetRenderViewportPosition, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Camera,
+                    ScriptNodeHoleType.CameraComponent,
                     ScriptNodeHoleType.Number,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.CameraSetViewportSize, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.CameraSetRenderViewportSize, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Camera,
+                    ScriptNodeHoleType.CameraComponent,
                     ScriptNodeHoleType.Number,
                     ScriptNodeHoleType.Number,
                 })
@@ -658,148 +670,148 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.CameraCreateRay, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Camera,
-                    ScriptNodeHoleType.Any,
+                    ScriptNodeHoleType.CameraComponent,
+                    ScriptNodeHoleType.Expression,
                 })
             },
-            { ScriptNodeType.ScriptedBehaviorSetPriority, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.RendererSetOpacity, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ScriptedBehavior,
+                    ScriptNodeHoleType.RendererComponent,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.ScriptedBehaviorGetPriority, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.RendererGetOpacity, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ScriptedBehavior,
+                    ScriptNodeHoleType.RendererComponent,
                 })
             },
             { ScriptNodeType.ModelRendererSetModel, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                     ScriptNodeHoleType.Model,
                 })
             },
             { ScriptNodeType.ModelRendererGetModel, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                 })
             },
             { ScriptNodeType.ModelRendererSetAnimation, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                     ScriptNodeHoleType.ModelAnimation,
                 })
             },
             { ScriptNodeType.ModelRendererGetAnimation, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                 })
             },
-            { ScriptNodeType.ModelRendererSetAnimationSpeed, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.ModelRendererSetAnimationTime, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                     ScriptNodeHoleType.Number,
-                })
-            },
-            { ScriptNodeType.ModelRendererSetAnimationLooping, new ScriptNodeTypeInfo(true, false,
-                new List<ScriptNodeHoleType>
-                {
-                    ScriptNodeHoleType.ModelRenderer,
-                    ScriptNodeHoleType.Boolean,
                 })
             },
             { ScriptNodeType.ModelRendererStartAnimationPlayback, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
+                    ScriptNodeHoleType.Boolean,
+                })
+            },
+            { ScriptNodeType.ModelRendererStopAnimationPlayback, new ScriptNodeTypeInfo(true, false,
+                new List<ScriptNodeHoleType>
+                {
+                    ScriptNodeHoleType.ModelRendererComponent,
                 })
             },
             { ScriptNodeType.ModelRendererIsAnimationPlaying, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                 })
             },
             { ScriptNodeType.ModelRendererGetBlockTransform, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.ModelRenderer,
+                    ScriptNodeHoleType.ModelRendererComponent,
                     ScriptNodeHoleType.String,
                 })
             },
             { ScriptNodeType.MapRendererSetMap, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.MapRenderer,
+                    ScriptNodeHoleType.MapRendererComponent,
                     ScriptNodeHoleType.Map,
                 })
             },
             { ScriptNodeType.MapRendererGetMap, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.MapRenderer,
+                    ScriptNodeHoleType.MapRendererComponent,
                 })
             },
             { ScriptNodeType.MapRendererSetTileSet, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.MapRenderer,
+                    ScriptNodeHoleType.MapRendererComponent,
                     ScriptNodeHoleType.TileSet,
                 })
             },
             { ScriptNodeType.MapRendererGetTileSet, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.MapRenderer,
+                    ScriptNodeHoleType.MapRendererComponent,
                 })
             },
             { ScriptNodeType.TextRendererSetFont, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                     ScriptNodeHoleType.Font,
                 })
             },
             { ScriptNodeType.TextRendererGetFont, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                 })
             },
             { ScriptNodeType.TextRendererSetText, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                     ScriptNodeHoleType.String,
                 })
             },
             { ScriptNodeType.TextRendererGetText, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                 })
             },
             { ScriptNodeType.TextRendererSetAlignment, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                     ScriptNodeHoleType.TextAlignment,
                 })
             },
             { ScriptNodeType.TextRendererGetAlignment, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                 })
             },
-            { ScriptNodeType.TextAlignmentConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.TextAlignment, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
@@ -808,18 +820,18 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.TextRendererGetTextWidth, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.TextRenderer,
+                    ScriptNodeHoleType.TextRendererComponent,
                     ScriptNodeHoleType.String,
                 })
             },
             { ScriptNodeType.PhysicsSetBodyType, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.PhysicsBodyType,
                 })
             },
-            { ScriptNodeType.PhysicsBodyTypeConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.PhysicsBodyType, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.StringValue,
@@ -828,61 +840,61 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.PhysicsSetMass, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.PhysicsSetRotationLocks, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetFreezePositionOrRotation, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.BooleanValue,
                     ScriptNodeHoleType.Boolean,
                     ScriptNodeHoleType.Boolean,
                     ScriptNodeHoleType.Boolean,
                 })
             },
-            { ScriptNodeType.PhysicsSetBoxShape, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetupAsBox, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.PhysicsSetSphereShape, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetupAsSphere, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.PhysicsSetCapsuleShape, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetupAsCapsule, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Number,
                     ScriptNodeHoleType.Number,
                 })
             },
-            { ScriptNodeType.PhysicsSetMapShape, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetupAsMap, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Map,
                     ScriptNodeHoleType.TileSet,
                 })
             },
-            { ScriptNodeType.PhysicsSetLinearFactor, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsWarpEulerAngles, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.PhysicsApplyTorque, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsApplyTorqueOrAngularImpulse, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.BooleanValue,
                     ScriptNodeHoleType.Vector3,
                 })
@@ -890,100 +902,100 @@ namespace CraftStudioCommon.ProjectData
             { ScriptNodeType.PhysicsWarpPosition, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
             { ScriptNodeType.PhysicsWarpOrientation, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Quaternion,
                 })
             },
-            { ScriptNodeType.PhysicsMovePosition, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsOffsetEulerAngles, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.PhysicsMoveOrientation, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsOffsetOrientation, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Quaternion,
                 })
             },
             { ScriptNodeType.PhysicsGetLinearVelocity, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                 })
             },
             { ScriptNodeType.PhysicsSetLinearVelocity, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
             { ScriptNodeType.PhysicsGetAngularVelocity, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                 })
             },
             { ScriptNodeType.PhysicsSetAngularVelocity, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.PhysicsApplyForce, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsApplyForceOrImpulse, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.BooleanValue,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.PhysicsApplyImpulse, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsOffsetPosition, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.BooleanValue,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.PhysicsGetMass, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.PhysicsGetAnisotropicFriction, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                 })
             },
             { ScriptNodeType.PhysicsSetFriction, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Number,
                 })
             },
             { ScriptNodeType.PhysicsGetFriction, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                 })
             },
-            { ScriptNodeType.PhysicsSetAngularFactor, new ScriptNodeTypeInfo(true, false,
+            { ScriptNodeType.PhysicsSetAnisotropicFriction, new ScriptNodeTypeInfo(true, false,
                 new List<ScriptNodeHoleType>
                 {
-                    ScriptNodeHoleType.Physics,
+                    ScriptNodeHoleType.PhysicsComponent,
                     ScriptNodeHoleType.Vector3,
                 })
             },
-            { ScriptNodeType.MapGetBlockIdAt, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MapGetBlockIDAt, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.Map,
@@ -1012,13 +1024,13 @@ namespace CraftStudioCommon.ProjectData
                     ScriptNodeHoleType.MapBlockOrientation,
                 })
             },
-            { ScriptNodeType.BlockOrientationConstant, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.MapBlockOrientation, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.MapBlockOrientationValue,
                 })
             },
-            { ScriptNodeType.TileSetGetBlockName, new ScriptNodeTypeInfo(false, true,
+            { ScriptNodeType.TileSetGetBlockTypeShape, new ScriptNodeTypeInfo(false, true,
                 new List<ScriptNodeHoleType>
                 {
                     ScriptNodeHoleType.TileSet,
@@ -1190,8 +1202,8 @@ namespace CraftStudioCommon.ProjectData
                 {
                     // Both operands are read before the operator symbol is added. The old layout
                     // had no operator hole, so only two hole values follow the name in the stream.
-                    dynamic val1 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
-                    dynamic val2 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
+                    dynamic val1 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
+                    dynamic val2 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
                     // The new kind is set here and the method returns early. Enum.Parse further
                     // down would throw on names like "Add", which are no longer members of
                     // ScriptNodeType.
@@ -1206,16 +1218,16 @@ namespace CraftStudioCommon.ProjectData
                         case "Multiply": HoleValues.Add("*"); break;
                         case "Divide": HoleValues.Add("/"); break;
                     }
-                    // The operands follow the operator, giving the three holes StringValue, Any,
-                    // Any that Serialize will later walk in that order.
+                    // The operands follow the operator, giving the three holes StringValue,
+                    // Expression, Expression that Serialize will later walk in that order.
                     HoleValues.Add(val1);
                     HoleValues.Add(val2);
                     return;
                 }
                 else if (nodeTypeName.StartsWith("Compare") && nodeTypeName != "Compare")
                 {
-                    dynamic val1 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
-                    dynamic val2 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Any, _uiFormatVersion);
+                    dynamic val1 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
+                    dynamic val2 = DeserializeHoleValue(_reader, ScriptNodeHoleType.Expression, _uiFormatVersion);
                     NodeType = ScriptNodeType.Compare;
                     switch (nodeTypeName)
                     {
@@ -1229,7 +1241,7 @@ namespace CraftStudioCommon.ProjectData
                         case "CompareGreaterThanOrEqual": HoleValues.Add(">="); break;
                     }
                     // The operands follow the operator to match the Compare hole list:
-                    // StringValue, Any, Any.
+                    // StringValue, Expression, Expression.
                     HoleValues.Add(val1);
                     HoleValues.Add(val2);
                     return;
@@ -1395,7 +1407,7 @@ namespace CraftStudioCommon.ProjectData
                         return new ScriptNodeHoleCameraProjectionMode { NodeId = id, RawValue = _reader.ReadString() };
                     case ScriptNodeHoleType.PhysicsBodyType:
                         return new ScriptNodeHolePhysicsBodyType { NodeId = id, RawValue = _reader.ReadString() };
-                    // Types such as GameObject, Scene, Any and Table carry only a node id, with no
+                    // Types such as GameObject, Scene and Expression carry only a node id, with no
                     // raw value.
                     default:
                         return new ScriptNodeHolePluggable { NodeId = id };

@@ -144,4 +144,135 @@ namespace CraftStudioCommon.ProjectData
             return newStuff;
         }
     }
+    public class ScriptNodeHoleQuaternion : ScriptNodeHolePluggable
+    {
+        public Quaternion RawValue = Quaternion.Identity;
+        public ScriptNodeHoleQuaternion()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return "Quaternion:New( "+
+                    RawValue.X.ToString(CultureInfo.InvariantCulture)+", "+
+                    RawValue.Y.ToString(CultureInfo.InvariantCulture)+", "+
+                    RawValue.Z.ToString(CultureInfo.InvariantCulture)+", "+
+                    RawValue.W.ToString(CultureInfo.InvariantCulture)+" )";
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue.X);
+            ((dynamic)_writer).Write(RawValue.Y);
+            ((dynamic)_writer).Write(RawValue.Z);
+            ((dynamic)_writer).Write(RawValue.W);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleQuaternion();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    public class ScriptNodeHoleMapBlockOrientation : ScriptNodeHolePluggable
+    {
+        public BlockOrientation RawValue;
+        public ScriptNodeHoleMapBlockOrientation()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return "Map.BlockOrientation." + RawValue.ToString();
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write((byte)RawValue);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleMapBlockOrientation();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    /// <summary>
+    /// The three enum holes below keep the member name as text, e.g. "Center", and write it into
+    /// the Lua table path of that enum.
+    /// </summary>
+    public class ScriptNodeHoleTextAlignment : ScriptNodeHolePluggable
+    {
+        public string RawValue = "Left";
+        public ScriptNodeHoleTextAlignment()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return "TextRenderer.Alignment." + RawValue;
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleTextAlignment();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    public class ScriptNodeHoleCameraProjectionMode : ScriptNodeHolePluggable
+    {
+        public string RawValue = "Perspective";
+        public ScriptNodeHoleCameraProjectionMode()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return "Camera.ProjectionMode." + RawValue;
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHoleCameraProjectionMode();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
+    public class ScriptNodeHolePhysicsBodyType : ScriptNodeHolePluggable
+    {
+        public string RawValue = "Dynamic";
+        public ScriptNodeHolePhysicsBodyType()
+        {}
+        public override string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
+        {
+            if( NodeId == uint.MaxValue ) {
+                return "Physics.BodyType." + RawValue;
+            }
+            return base.SerializeToLua(_script, _uiScriptAPIVersion);
+        }
+        public override void Serialize(object _writer)
+        {
+            ((dynamic)_writer).Write(NodeId);
+            ((dynamic)_writer).Write(RawValue);
+        }
+        public override ScriptNodeHolePluggable DuplicateRawValue()
+        {
+            var newStuff = new ScriptNodeHolePhysicsBodyType();
+            newStuff.RawValue = RawValue;
+            return newStuff;
+        }
+    }
 }

@@ -18,7 +18,7 @@ namespace CraftStudioCommon.ProjectData.Components {
         }
 
         public override void Serialize(BinaryWriter _writer) {
-            _writer.Write((byte)Type);
+            _writer.Write((byte)GameObjectComponentType.NetworkSync);
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace CraftStudioCommon.ProjectData.Components {
         /// Field order here must match Deserialize exactly, because nothing is tagged.
         /// </summary>
         public override void Serialize(BinaryWriter _writer) {
-            _writer.Write((byte)Type);
+            _writer.Write((byte)GameObjectComponentType.Physics);
 
             _writer.Write((byte)BodyType);
             _writer.Write(Mass);

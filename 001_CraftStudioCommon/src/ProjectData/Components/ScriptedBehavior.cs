@@ -11,7 +11,7 @@ namespace CraftStudioCommon.ProjectData.Components
     /// </summary>
     public class ScriptedBehavior : Component
     {
-        public ushort ScriptId = INVALID_ASSET_ENTRY_ID;
+        public ushort ScriptId = ProjectEntry.InvalidEntryId;
         public Dictionary<ushort, ScriptPropertyValue> ScriptPropertyValuesById { get; private set; }
 
         public ScriptedBehavior()
@@ -35,11 +35,11 @@ namespace CraftStudioCommon.ProjectData.Components
         
         public override void Serialize(System.IO.BinaryWriter _writer)
         {
-            _writer.Write((byte)ComponentType.ScriptedBehavior);
+            _writer.Write((byte)GameObjectComponentType.ScriptedBehavior);
             _writer.Write(ScriptId);
             // Placeholder where Deserialize reads and drops a second ushort; both sides must keep
             // the slot.
-            _writer.Write(INVALID_ASSET_ENTRY_ID);
+            _writer.Write(ProjectEntry.InvalidEntryId);
             _writer.Write((ushort)ScriptPropertyValuesById.Count);
             foreach (KeyValuePair<ushort, ScriptPropertyValue> kvp in ScriptPropertyValuesById)
             {
@@ -88,7 +88,7 @@ namespace CraftStudioCommon.ProjectData.Components
             // On a miss TryGetValue writes 0, so the fallback restores the invalid id.
             if (!_aEntryMapping.TryGetValue(ScriptId, out ScriptId))
             {
-                ScriptId = INVALID_ASSET_ENTRY_ID;
+                ScriptId = ProjectEntry.InvalidEntryId;
             }
         }
         

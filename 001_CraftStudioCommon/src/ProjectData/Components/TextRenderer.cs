@@ -40,7 +40,7 @@ namespace CraftStudioCommon.ProjectData.Components {
         /// Order: type, font id, length-prefixed string, alignment byte, opacity float.
         /// </summary>
         public override void Serialize(BinaryWriter _writer) {
-            _writer.Write((byte)Type);
+            _writer.Write((byte)GameObjectComponentType.TextRenderer);
             _writer.Write(FontId);
 
             _writer.Write(Text);

@@ -37,7 +37,7 @@ namespace CraftStudioCommon.ProjectData.Components
         
         public override void Serialize(System.IO.BinaryWriter _writer)
         {
-            _writer.Write((byte)ComponentType.Transform);
+            _writer.Write((byte)GameObjectComponentType.Transform);
             // Write order must match Deserialize: position, scale, then a quaternion.
             _writer.Write(Position);
             _writer.Write(Scale);
