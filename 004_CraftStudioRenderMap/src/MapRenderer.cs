@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CraftStudio.Render.Maths;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using Microsoft.Xna.Framework;

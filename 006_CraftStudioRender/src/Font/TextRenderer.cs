@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using CraftStudio.Render.Primitives;
 using CraftStudioCommon;
-using CraftStudioCommon.ProjectData.Font;
+using static CraftStudioCommon.ProjectData.Font;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -189,14 +189,14 @@ namespace CraftStudio.Render.Font
                TextureCoordinate = new Vector2( (iCharacterIndex % iCharacterPerRow) * miBaseCharacterWidth + miBaseCharacterWidth, ((iCharacterIndex / iCharacterPerRow) + 1) * miBaseCharacterHeight ) / vTextureSize
             };
 
-            // Two triangles per glyph, (0,1,2) and (1,2,3), share the diagonal between vertices 1
-            // and 2.
+            // Two triangles per glyph, (0,1,2) and (1,3,2), share the diagonal between vertices 1
+            // and 2 and wind the same way, so both face +Z.
             maIndices[ i * 6 + 0 ] = (short)(i * 4 + 0);
             maIndices[ i * 6 + 1 ] = (short)(i * 4 + 1);
             maIndices[ i * 6 + 2 ] = (short)(i * 4 + 2);
             maIndices[ i * 6 + 3 ] = (short)(i * 4 + 1);
-            maIndices[ i * 6 + 4 ] = (short)(i * 4 + 2);
-            maIndices[ i * 6 + 5 ] = (short)(i * 4 + 3);
+            maIndices[ i * 6 + 4 ] = (short)(i * 4 + 3);
+            maIndices[ i * 6 + 5 ] = (short)(i * 4 + 2);
 
             miTextWidth += iLength;
          }

@@ -233,8 +233,8 @@ namespace CraftStudio.Render.Map
 			MapChunk _chunk,
 			BlockType[] _aBlockTypes,
 			ushort _uiTileSize,
-			out List<float> lChunkVertices,
-			out List<int> lChunkIndices)
+			ref List<float> lChunkVertices,
+			ref List<int> lChunkIndices)
 		{
 			// Initialize accumulators
 			lChunkVertices = new List<float>(18432);

@@ -83,7 +83,7 @@ namespace CraftStudio.Render.Map.Blocks
         {
             // Flips mirror the points about _origin and write back into _aUV. The caller's array
             // is changed in place.
-            if (_transform.HasFlag(BlockUVQuadTransform.FlipHorizontal))
+            if (_transform.HasFlag(BlockUVQuadTransform.MirrorHorizontal))
             {
                 for (int iPoint = 0; iPoint < 4; iPoint++)
                 {
@@ -92,7 +92,7 @@ namespace CraftStudio.Render.Map.Blocks
             }
             // Flips are applied before rotation. Changing this order changes the result whenever
             // both a flip and a rotation are set.
-            if (_transform.HasFlag(BlockUVQuadTransform.FlipVertical))
+            if (_transform.HasFlag(BlockUVQuadTransform.MirrorVertical))
             {
                 for (int iPoint = 0; iPoint < 4; iPoint++)
                 {

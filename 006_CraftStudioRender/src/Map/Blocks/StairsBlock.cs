@@ -17,9 +17,9 @@ namespace CraftStudio.Render.Map.Blocks {
             // block 1 unit wide and a 32-texel tile gives 2 units.
             float blockSize = _uiTileSize * 0.0625f;
 
-            // The arrays must be sized for the Steps shape before any quad index below is filled;
+            // The arrays must be sized for the Stairs shape before any quad index below is filled;
             // indices 0 to 9 must stay within that count.
-            this.BuildArraysForQuads(BlockLayout.QuadsPerShape[BlockShape.Steps]);
+            this.BuildArraysForQuads(BlockLayout.QuadsPerShape[BlockShape.Stairs]);
 
             // Corners lie on a unit cube centred on the origin. The lower step spans the full
             // depth from y -0.5 to 0, and the upper step spans y 0 to 0.5 for z -0.5 to 0 only.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CraftStudio.Render.Maths;
 using CraftStudio.Render.Primitives;
 using CraftStudioCommon.ProjectData;
 using Microsoft.Xna.Framework;
