@@ -1,5 +1,3 @@
-using NuclearWinter.Primitives;
-
 namespace NuclearWinter.UI
 {
     public enum SectionStyle { Normal, Bold, Italics, Underlined };
