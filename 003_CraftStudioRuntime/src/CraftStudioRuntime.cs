@@ -6,10 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using System.Windows.Forms;
-
-using NuclearWinter;
-
 using CraftStudio.Render;
 using CraftStudio.Render.Camera;
 
@@ -97,7 +93,7 @@ namespace CraftStudioRuntime
 			}
 		}
 
-				protected override void OnExiting(object _sender, EventArgs _args)
+				protected override void OnExiting(object _sender, ExitingEventArgs _args)
 				{
 						GameInstance.OnExiting();
 

@@ -17,7 +17,7 @@ namespace CraftStudioRuntime
         [STAThread]
         static void Main(string[] args)
         {
-						NDesk.Options.OptionSet options = new NDesk.Options.OptionSet() {
+						Mono.Options.OptionSet options = new Mono.Options.OptionSet() {
 								{ "fullscreen",
 									 v => Fullscreen = v != null },
 								{ "path=",

@@ -69,7 +69,7 @@ namespace CraftStudioRuntime.InGame
                 {
                     case GameControl.ControlType.Axis:
                         GameAxis axisValue = Axes[control.Key];
-                        if (control.Value.Source != GameControl.ControlSource.GamePad_Joystick)
+                        if (control.Value.Source != GameControl.ControlSource.JoystickAxis)
                         {
                             bool positive = false;
                             bool negative = false;
@@ -81,11 +81,11 @@ namespace CraftStudioRuntime.InGame
                                     positive = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.KeyboardState.IsKeyDown(control.Value.PositiveKey);
                                     negative = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.KeyboardState.IsKeyDown(control.Value.NegativeKey);
                                     break;
-                                case GameControl.ControlSource.Mouse:
+                                case GameControl.ControlSource.MouseButton:
                                     positive = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.IsMouseButtonDown((int)control.Value.PositiveButtonIndex);
                                     negative = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.IsMouseButtonDown((int)control.Value.NegativeButtonIndex);
                                     break;
-                                case GameControl.ControlSource.GamePad_Buttons:
+                                case GameControl.ControlSource.JoystickButton:
                                     // The button index is a bit position in the XNA Buttons flags,
                                     // so index 3 tests the flag value 8.
                                     positive = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.GamePadStates[(int)control.Value.JoystickIndex].IsButtonDown((Buttons)(1 << control.Value.PositiveButtonIndex));
@@ -159,13 +159,13 @@ namespace CraftStudioRuntime.InGame
                             case GameControl.ControlSource.Keyboard:
                                 buttonValue.IsDown = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.KeyboardState.IsKeyDown(control.Value.PositiveKey);
                                 break;
-                            case GameControl.ControlSource.Mouse:
+                            case GameControl.ControlSource.MouseButton:
                                 buttonValue.IsDown = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.IsMouseButtonDown((int)control.Value.PositiveButtonIndex);
                                 break;
-                            case GameControl.ControlSource.GamePad_Buttons:
+                            case GameControl.ControlSource.JoystickButton:
                                 buttonValue.IsDown = GameInstance.Game.IsActive && GameInstance.Game.InputMgr.GamePadStates[(int)control.Value.JoystickIndex].IsButtonDown((Buttons)(1 << control.Value.PositiveButtonIndex));
                                 break;
-                            case GameControl.ControlSource.GamePad_Joystick:
+                            case GameControl.ControlSource.JoystickAxis:
                                 // A joystick cannot drive a button control.
                                 throw new NotSupportedException();
                         }

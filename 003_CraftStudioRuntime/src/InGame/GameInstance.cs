@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using CraftStudio.Common;
 using CraftStudio.Render;
 
 using Microsoft.Xna.Framework;
@@ -12,10 +11,11 @@ using Microsoft.Xna.Framework.Graphics;
 using CraftStudioCommon.ProjectData;
 
 using BulletSharp;
+using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 using Lidgren.Network;
 
-using LuaInterface;
+using NLua;
 
 //A game instance stores everything that is needed to run a game: assets, components, etc.
 namespace CraftStudioRuntime.InGame
@@ -270,7 +270,7 @@ namespace CraftStudioRuntime.InGame
             mlPendingDestroyedComponents.Clear();
             PhysicsWorld = null;
             PhysicsBroadphase = null;
-            ScriptAPI.Lua.CollectGarbage();
+            ScriptAPI.Lua.DoString("collectgarbage()");
             GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
         }
 
@@ -409,9 +409,10 @@ namespace CraftStudioRuntime.InGame
                         {
                             case NetConnectionStatus.Connected:
                                 // A Connected message creates the player and tags the connection,
-                                // so later messages from it find the player through Tag.
+                                // so later messages from it find the player through Tag. Nothing
+                                // here names or authenticates a player.
                                 uint lId = muiNextNetworkPlayerId++;
-                                lRemoteGamePlayer = new NetworkGamePlayer(lId, lMessage.SenderConnection);
+                                lRemoteGamePlayer = new NetworkGamePlayer(lId, lMessage.SenderConnection, "", false);
                                 NetworkPlayers[lId] = lRemoteGamePlayer;
                                 lMessage.SenderConnection.Tag = lRemoteGamePlayer;
                                 ScriptAPI.NotifyNetworkServerPlayerJoined(lRemoteGamePlayer);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using LuaInterface;
+using NLua;
 
 using Microsoft.Xna.Framework;
 

@@ -1,7 +1,7 @@
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
 using CraftStudioRuntime.InGame.Components;
-using LuaInterface;
+using NLua;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
@@ -101,7 +101,7 @@ end
 
 " );
 
-            LuaComponentNews[typeof( CraftStudioRuntime.InGame.Components.Camera )] = Lua.GetFunction( "Camera.New" );
+            LuaComponentNews[typeof( Components.Camera )] = Lua.GetFunction( "Camera.New" );
 
             Lua.RegisterFunction( "Camera.SetProjectionMode", this, scriptAPIType.GetMethod( "CameraSetProjectionMode" ) );
             Lua.RegisterFunction( "Camera.SetFOV", this, scriptAPIType.GetMethod( "CameraSetFOV" ) );
@@ -321,9 +321,9 @@ end
 
         internal Vector3 UnpackLuaVector3( LuaTable _vLua )
         {
-            // LuaInterface hands Lua numbers back as double. The double unboxing is required
+            // Lua numbers come back as double, or as long for integers, so each is converted
             // before narrowing to float. A missing or non-numeric field throws.
-            Vector3 v = new Vector3( (float)( (double)_vLua["x"] ), (float)( (double)_vLua["y"] ), (float)( (double)_vLua["z"] ) );
+            Vector3 v = new Vector3( (float)( Convert.ToDouble( _vLua["x"] ) ), (float)( Convert.ToDouble( _vLua["y"] ) ), (float)( Convert.ToDouble( _vLua["z"] ) ) );
             // Each unpack disposes the table reference it was given, so the caller must not use
             // _vLua afterwards.
             _vLua.Dispose();
@@ -333,15 +333,15 @@ end
         internal LuaTable CreateLuaVector3( Vector3 _v, bool _bIsOrphaned = true )
         {
             LuaTable vLua = (LuaTable)mLuaVector3New.Call( null, _v.X, _v.Y, _v.Z )[0];
-            // IsOrphaned marks whether the returned table is handed off to Lua with no C#
-            // reference kept. Callers that keep and dispose the table themselves pass false.
-            vLua.IsOrphaned = _bIsOrphaned;
+            // _bIsOrphaned tells whether the returned table is handed off to Lua with no C#
+            // reference kept. Callers that keep and dispose the table themselves pass false. NLua
+            // frees the reference when the table is disposed or collected either way.
             return vLua;
         }
 
         internal Quaternion UnpackLuaQuaternion( LuaTable _qLua )
         {
-            Quaternion q = new Quaternion( (float)( (double)_qLua["x"] ), (float)( (double)_qLua["y"] ), (float)( (double)_qLua["z"] ), (float)( (double)_qLua["w"] ) );
+            Quaternion q = new Quaternion( (float)( Convert.ToDouble( _qLua["x"] ) ), (float)( Convert.ToDouble( _qLua["y"] ) ), (float)( Convert.ToDouble( _qLua["z"] ) ), (float)( Convert.ToDouble( _qLua["w"] ) ) );
             _qLua.Dispose();
             return q;
         }
@@ -349,7 +349,6 @@ end
         internal LuaTable CreateLuaQuaternion( Quaternion _q, bool _bIsOrphaned = true )
         {
             LuaTable qLua = (LuaTable)mLuaQuaternionNew.Call( null, _q.X, _q.Y, _q.Z, _q.W )[0];
-            qLua.IsOrphaned = _bIsOrphaned;
             return qLua;
         }
 
@@ -364,8 +363,6 @@ end
 
             pos.Dispose();
             dir.Dispose();
-
-            rLua.IsOrphaned = _bIsOrphaned;
 
             return rLua;
         }
@@ -407,39 +404,27 @@ end
             // throw KeyNotFoundException.
             scene.NodeTree.Walk( n =>
             {
-                if ( n is ProjectData.GameObject )
+                // the parent has already been added to nodeMappings
+                ushort parentId = nodeMappings[n.ParentNodeId];
+
+                // Each copy gets a fresh id from the live node tree. The scene's own node ids
+                // are never reused, so appending the same scene twice gives distinct ids.
+                GameObject newGameObject = new GameObject( GameInstance, GameInstance.NodeTree.GenerateNextNodeId(), parentId, n.Name );
+                nodeMappings[n.NodeId] = newGameObject.NodeId;
+
+                foreach ( var c in n.AllComponents )
                 {
-                    // the parent has already been added to nodeMappings
-                    ushort parentId = nodeMappings[n.ParentId];
+                    // Built as GameInstance.LoadScene builds them, from the runtime type
+                    // registered for the project component's type.
+                    Type cType = c.GetType();
+                    Components.Component newC = (Components.Component)Components.Component.Instances[cType].GetConstructor( new Type[] { typeof( GameObject ), cType } ).Invoke( new object[] { newGameObject, c } );
+                    newGameObject.AddComponent( newC );
 
-                    ProjectData.GameObject projObj = (ProjectData.GameObject)n;
-                    // Each copy gets a fresh id from the live node tree. The scene's own node ids
-                    // are never reused, so appending the same scene twice gives distinct ids.
-                    GameObject newGameObject = new GameObject( GameInstance, GameInstance.NodeTree.GenerateNextNodeId(), parentId, projObj.Name );
-                    nodeMappings[projObj.Id] = newGameObject.NodeId;
-
-                    foreach ( var c in projObj.Components )
-                    {
-                        Components.Component newC = Components.Component.Create( newGameObject, c );
-                        newGameObject.AddComponent( newC );
-
-                        // Transform doesn't inherit from StartableComponent
-                        StartableComponent sC = newC as StartableComponent;
-                        if ( sC != null )
-                        {
-                            // A component's CallsWhenStarted is taken from the project data only
-                            // when that data implements IStartableComponent. Otherwise it is
-                            // false.
-                            sC.CallsWhenStarted = c is ProjectData.IStartableComponent
-                                && ( (ProjectData.IStartableComponent)c ).CallsWhenStarted;
-
-                            GameInstance.MarkComponentToBeStarted( sC );
-                        }
-                    }
-                    GameInstance.NodeTree.AddNode( newGameObject );
-
-                    lNewGameObjects.Add( newGameObject );
+                    GameInstance.MarkComponentToBeStarted( newC );
                 }
+                GameInstance.NodeTree.AddNode( newGameObject );
+
+                lNewGameObjects.Add( newGameObject );
             } );
 
             // Awake runs only after every object in the copy has been created and added to the
@@ -490,34 +475,23 @@ end
 
             scene.NodeTree.Walk( n =>
             {
-                if ( n is ProjectData.GameObject )
+                // the parent has already been added to nodeMappings
+                ushort parentId = nodeMappings[n.ParentNodeId];
+
+                GameObject newGameObject = new GameObject( GameInstance, GameInstance.NodeTree.GenerateNextNodeId(), parentId, n.Name );
+                nodeMappings[n.NodeId] = newGameObject.NodeId;
+
+                foreach ( var c in n.AllComponents )
                 {
-                    // the parent has already been added to nodeMappings
-                    ushort parentId = nodeMappings[n.ParentId];
+                    Type cType = c.GetType();
+                    Components.Component newC = (Components.Component)Components.Component.Instances[cType].GetConstructor( new Type[] { typeof( GameObject ), cType } ).Invoke( new object[] { newGameObject, c } );
+                    newGameObject.AddComponent( newC );
 
-                    ProjectData.GameObject projObj = (ProjectData.GameObject)n;
-                    GameObject newGameObject = new GameObject( GameInstance, GameInstance.NodeTree.GenerateNextNodeId(), parentId, projObj.Name );
-                    nodeMappings[projObj.Id] = newGameObject.NodeId;
-
-                    foreach ( var c in projObj.Components )
-                    {
-                        Components.Component newC = Components.Component.Create( newGameObject, c );
-                        newGameObject.AddComponent( newC );
-
-                        // Transform doesn't inherit from StartableComponent
-                        StartableComponent sC = newC as StartableComponent;
-                        if ( sC != null )
-                        {
-                            sC.CallsWhenStarted = c is ProjectData.IStartableComponent
-                                && ( (ProjectData.IStartableComponent)c ).CallsWhenStarted;
-
-                            GameInstance.MarkComponentToBeStarted( sC );
-                        }
-                    }
-                    GameInstance.NodeTree.AddNode( newGameObject );
-
-                    lNewGameObjects.Add( newGameObject );
+                    GameInstance.MarkComponentToBeStarted( newC );
                 }
+                GameInstance.NodeTree.AddNode( newGameObject );
+
+                lNewGameObjects.Add( newGameObject );
             } );
 
             foreach ( GameObject o in lNewGameObjects )

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Globalization;
-using LuaInterface;
+using NLua;
+using NLua.Exceptions;
 using CraftStudio.Render;
 using CraftStudioRuntime.InGame.Components;
 using CraftStudioCommon;
@@ -14,7 +15,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using NuclearWinter;
 using Lidgren.Network;
 using System.IO;
 using System.Diagnostics;
@@ -829,17 +829,17 @@ namespace CraftStudioRuntime.InGame
         private NameValueCollection GetLuaTableAsNamedValueCollection(LuaTable _table)
         {
             NameValueCollection result = new NameValueCollection();
-            foreach (DictionaryEntry entry in _table)
+            foreach (KeyValuePair<object, object> entry in _table)
             {
                 // Only strings, doubles and booleans are sent. Values of any other type are
                 // dropped without notice. Keys go through ToString.
                 string strValue = entry.Value as string;
                 if (strValue == null)
                 {
-                    if (entry.Value is double)
+                    if (entry.Value is double || entry.Value is long)
                     {
                         // Write as double with dot (.) as decimal point for portability between locales
-                        strValue = ((double)entry.Value).ToString(CultureInfo.InvariantCulture.NumberFormat);
+                        strValue = Convert.ToDouble(entry.Value).ToString(CultureInfo.InvariantCulture.NumberFormat);
                     }
                     else if (entry.Value is bool)
                     {

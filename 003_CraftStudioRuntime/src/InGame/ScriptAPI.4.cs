@@ -5,8 +5,8 @@ using System.Linq;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioRuntime.InGame.Components;
-using CraftStudioRuntimeCommon;
-using LuaInterface;
+using NLua;
+using NLua.Exceptions;
 using Microsoft.Xna.Framework.Audio;
 using NuclearWinter.Audio;
 
@@ -47,10 +47,10 @@ namespace CraftStudioRuntime.InGame
 
 			ProjectEntryType type = Asset.AssetTypeMap[GameInstance.Game.GamePackage.Assets[usMapId].GetType()];
 
-			string strRelativeFilename = Path.Combine("Data", Runtime.GamePackage.GetPathForAsset(usMapId, type));
+			string strRelativeFilename = Path.Combine("Data", CraftStudioCommon.Runtime.GamePackage.GetPathForAsset(usMapId, type));
 			// The map is loaded under a fresh asset id from GetNextAssetId, so each call yields a
 			// separate copy rather than the packaged asset itself.
-			Map _map = (Map)Asset.LoadFromFile(GameInstance.Game.GamePackage.GetNextAssetId(), type, strRelativeFilename, true);
+			Map _map = (Map)Asset.LoadFromFile(GameInstance.Game.GamePackage.GetNextAssetId(), type, strRelativeFilename);
 
 			LuaTable _mapTable = MakeLuaAsset(_map);
 			// The table is registered under the new id so later lookups of this map by id find the

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using NuclearWinter;
-using NuclearWinter.Animation;
 using CraftStudioCommon.Xna;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
@@ -12,7 +10,7 @@ namespace CraftStudioRuntime.InGame
 {
     partial class ScriptAPI
     {
-        public LuaInterface.LuaTable GameObjectCreateComponent(LuaInterface.LuaTable _self, string _strTypeName)
+        public NLua.LuaTable GameObjectCreateComponent(NLua.LuaTable _self, string _strTypeName)
         {
             // The wrapped object is read before the Lua table reference is disposed. `_self` must
             // not be used after the Dispose call. Every API entry below follows this pattern.
@@ -59,7 +57,7 @@ namespace CraftStudioRuntime.InGame
                     return cpRuntimeComponent.LuaSelf;
             }
         }
-        public LuaInterface.LuaTable GameObjectCreateScriptedBehavior(LuaInterface.LuaTable _self, LuaInterface.LuaTable _script, LuaInterface.LuaTable _propertyValues = null)
+        public NLua.LuaTable GameObjectCreateScriptedBehavior(NLua.LuaTable _self, NLua.LuaTable _script, NLua.LuaTable _propertyValues = null)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -83,7 +81,7 @@ namespace CraftStudioRuntime.InGame
                 // Every string-keyed entry is written onto the script's own Lua table, replacing
                 // any value of the same name. Passing null or an empty table leaves the script
                 // untouched.
-                foreach (System.Collections.DictionaryEntry kvpEntry in _propertyValues)
+                foreach (KeyValuePair<object, object> kvpEntry in _propertyValues)
                 {
                     string strKey = kvpEntry.Key as string; // can also be int for array-like tables
                     if (strKey != null)
@@ -99,7 +97,7 @@ namespace CraftStudioRuntime.InGame
             this.GameInstance.MarkComponentToBeStarted(cpComponent);
             return cpComponent.LuaSelf;
         }
-        public LuaInterface.LuaTable GameObjectGetComponent(LuaInterface.LuaTable _self, string _strTypeName)
+        public NLua.LuaTable GameObjectGetComponent(NLua.LuaTable _self, string _strTypeName)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -115,7 +113,7 @@ namespace CraftStudioRuntime.InGame
             return null;
         }
 
-        public LuaInterface.LuaTable GameObjectGetScriptedBehavior(LuaInterface.LuaTable _self, LuaInterface.LuaTable _script)
+        public NLua.LuaTable GameObjectGetScriptedBehavior(NLua.LuaTable _self, NLua.LuaTable _script)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -136,7 +134,7 @@ namespace CraftStudioRuntime.InGame
             return null;
         }
         
-        public LuaInterface.LuaTable GameObjectGetScriptedBehaviorByScriptName(LuaInterface.LuaTable _self, string _strScriptName)
+        public NLua.LuaTable GameObjectGetScriptedBehaviorByScriptName(NLua.LuaTable _self, string _strScriptName)
         {
             GameObject parent = _self["inner"] as GameObject;
             _self.Dispose();
@@ -154,7 +152,7 @@ namespace CraftStudioRuntime.InGame
             return null;
         }
 
-        public void GameObjectSetParent(LuaInterface.LuaTable _self, LuaInterface.LuaTable _newParent, bool _bKeepLocal = false)
+        public void GameObjectSetParent(NLua.LuaTable _self, NLua.LuaTable _newParent, bool _bKeepLocal = false)
         {
             GameObject gameObject = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -229,7 +227,7 @@ namespace CraftStudioRuntime.InGame
             }
         }
 
-        public LuaInterface.LuaTable GameObjectGetParent(LuaInterface.LuaTable _self)
+        public NLua.LuaTable GameObjectGetParent(NLua.LuaTable _self)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -242,7 +240,7 @@ namespace CraftStudioRuntime.InGame
             }
             return (this.GameInstance.NodeTree.NodesById[parent.ParentNodeId] as GameObject).LuaSelf;
         }
-        public LuaInterface.LuaTable GameObjectFindChild(LuaInterface.LuaTable _self, string _strName, bool _bRecursive = false)
+        public NLua.LuaTable GameObjectFindChild(NLua.LuaTable _self, string _strName, bool _bRecursive = false)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -283,7 +281,7 @@ namespace CraftStudioRuntime.InGame
             }
             return null;
         }
-        public LuaInterface.LuaTable GameObjectGetChildren(LuaInterface.LuaTable _self)
+        public NLua.LuaTable GameObjectGetChildren(NLua.LuaTable _self)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
@@ -292,7 +290,7 @@ namespace CraftStudioRuntime.InGame
             // and the index only advances for kept objects. This keeps the table free of holes, so
             // Lua's length operator and ipairs see every entry. For example, children A,
             // B(pending), C give {[1]=A, [2]=C}.
-            LuaInterface.LuaTable cpChildren = Lua.NewTable();
+            NLua.LuaTable cpChildren = Lua.NewTable();
             int luaIndex = 1;
             foreach (GameObject cpChildGameObject in parent.Children)
             {
@@ -305,11 +303,11 @@ namespace CraftStudioRuntime.InGame
             return (cpChildren);
         }
 
-        public LuaInterface.LuaTable GetRootGameObjects()
+        public NLua.LuaTable GetRootGameObjects()
         {
             // Same filtering as GameObjectGetChildren, applied to the scene's root nodes, with
             // indices starting at 1 for Lua.
-            LuaInterface.LuaTable cpRootGameObjects = Lua.NewTable();
+            NLua.LuaTable cpRootGameObjects = Lua.NewTable();
             int luaIndex = 1;
             foreach (GameObject cpChildGameObject in this.GameInstance.NodeTree.RootNodes)
             {
@@ -322,17 +320,17 @@ namespace CraftStudioRuntime.InGame
             return (cpRootGameObjects);
         }
         
-        public void GameObjectSendMessage(LuaInterface.LuaTable _self, string _strMethodName, LuaInterface.LuaTable _args = null)
+        public void GameObjectSendMessage(NLua.LuaTable _self, string _strMethodName, NLua.LuaTable _args = null)
         {
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
 
             foreach (InGame.Components.Component cpComponent in parent.GetComponents(typeof(InGame.Components.ScriptedBehavior)))
             {
-                LuaInterface.LuaTable script = (cpComponent as InGame.Components.ScriptedBehavior).LuaSelf;
+                NLua.LuaTable script = (cpComponent as InGame.Components.ScriptedBehavior).LuaSelf;
                 // A field under that name that holds a non-function value makes this cast throw. A
                 // missing field yields null and the script is simply skipped.
-                LuaInterface.LuaFunction func = (LuaInterface.LuaFunction)script[_strMethodName];
+                NLua.LuaFunction func = (NLua.LuaFunction)script[_strMethodName];
                 if(func != null)
                 {
                     // The same args table is passed to every script behaviour on the object. A
@@ -351,12 +349,12 @@ namespace CraftStudioRuntime.InGame
         /// The remote variant receives the GameObject directly rather than a Lua wrapper, and the
         /// sender player id is passed as an extra third argument to each handler.
         /// </summary>
-        public void GameObjectRemoteSendMessage(GameObject _obj, string _strMethodName, LuaInterface.LuaTable _args, uint _uiSenderPlayerId, bool _bSentToServer)
+        public void GameObjectRemoteSendMessage(GameObject _obj, string _strMethodName, NLua.LuaTable _args, uint _uiSenderPlayerId, bool _bSentToServer)
         {
             foreach (InGame.Components.Component comp in _obj.GetComponents(typeof(InGame.Components.ScriptedBehavior)))
             {
-                LuaInterface.LuaTable scriptSelf = (comp as InGame.Components.ScriptedBehavior).LuaSelf;
-                LuaInterface.LuaFunction func = (LuaInterface.LuaFunction)scriptSelf[_strMethodName];
+                NLua.LuaTable scriptSelf = (comp as InGame.Components.ScriptedBehavior).LuaSelf;
+                NLua.LuaFunction func = (NLua.LuaFunction)scriptSelf[_strMethodName];
                 NetworkMessageSide side;
                 // Only functions registered in maNetworkMessageHandlers are called. Handlers
                 // marked Any always run. When the message was sent to the server, only Server or
@@ -372,7 +370,7 @@ namespace CraftStudioRuntime.InGame
             }
         }
 
-        public void TransformSetPosition(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaPos)
+        public void TransformSetPosition(NLua.LuaTable _self, NLua.LuaTable _vLuaPos)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -382,7 +380,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalPosition(UnpackLuaVector3(_vLuaPos));
         }
 
-        public void TransformSetPositionXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformSetPositionXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -390,7 +388,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalPosition(new Vector3(_x, _y, _z));
         }
 
-        public void TransformSetLocalPosition(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaPos)
+        public void TransformSetLocalPosition(NLua.LuaTable _self, NLua.LuaTable _vLuaPos)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -400,7 +398,7 @@ namespace CraftStudioRuntime.InGame
             transform.Position = UnpackLuaVector3(_vLuaPos);
         }
         
-        public void TransformSetLocalPositionXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformSetLocalPositionXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -408,7 +406,7 @@ namespace CraftStudioRuntime.InGame
             transform.Position = new Vector3(_x, _y, _z);
         }
 
-        public void TransformSetEulerAngles(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaEulerAngles)
+        public void TransformSetEulerAngles(NLua.LuaTable _self, NLua.LuaTable _vLuaEulerAngles)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -420,7 +418,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalOrientation(Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(vTranslatedEulerAngles.Y), MathHelper.ToRadians(vTranslatedEulerAngles.X), MathHelper.ToRadians(vTranslatedEulerAngles.Z)));
         }
 
-        public void TransformSetEulerAnglesXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformSetEulerAnglesXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -429,7 +427,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalOrientation(Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(vTranslatedEulerAngles.Y), MathHelper.ToRadians(vTranslatedEulerAngles.X), MathHelper.ToRadians(vTranslatedEulerAngles.Z)));
         }
         
-        public void TransformSetLocalEulerAngles(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaEulerAngles)
+        public void TransformSetLocalEulerAngles(NLua.LuaTable _self, NLua.LuaTable _vLuaEulerAngles)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -440,7 +438,7 @@ namespace CraftStudioRuntime.InGame
             transform.Orientation = Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(vTranslatedEulerAngles.Y), MathHelper.ToRadians(vTranslatedEulerAngles.X), MathHelper.ToRadians(vTranslatedEulerAngles.Z));
         }
 
-        public void TransformSetLocalEulerAnglesXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformSetLocalEulerAnglesXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -450,7 +448,7 @@ namespace CraftStudioRuntime.InGame
         }
 
 
-        public void TransformSetOrientation(LuaInterface.LuaTable _self, LuaInterface.LuaTable _qLuaOrientation)
+        public void TransformSetOrientation(NLua.LuaTable _self, NLua.LuaTable _qLuaOrientation)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -459,7 +457,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalOrientation(vTranslatedOrientation);
         }
 
-        public void TransformSetLocalOrientation(LuaInterface.LuaTable _self, LuaInterface.LuaTable _qLuaOrientation)
+        public void TransformSetLocalOrientation(NLua.LuaTable _self, NLua.LuaTable _qLuaOrientation)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -468,7 +466,7 @@ namespace CraftStudioRuntime.InGame
             transform.Orientation = vTranslatedOrientation;
         }
 
-        public void TransformSetLocalScale(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaScale)
+        public void TransformSetLocalScale(NLua.LuaTable _self, NLua.LuaTable _vLuaScale)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -476,7 +474,7 @@ namespace CraftStudioRuntime.InGame
             transform.Scale = UnpackLuaVector3(_vLuaScale);
         }
 
-        public void TransformSetLocalScaleXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformSetLocalScaleXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -484,7 +482,7 @@ namespace CraftStudioRuntime.InGame
             transform.Scale = new Vector3(_x, _y, _z);
         }
         
-        public LuaInterface.LuaTable TransformGetPosition(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetPosition(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -492,7 +490,7 @@ namespace CraftStudioRuntime.InGame
             Vector3 vTranslatedPos = transform.GetGlobalPosition();
             return CreateLuaVector3(vTranslatedPos, true);
         }
-        public LuaInterface.LuaTable TransformGetLocalPosition(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetLocalPosition(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -501,7 +499,7 @@ namespace CraftStudioRuntime.InGame
         }
 
         
-        public LuaInterface.LuaTable TransformGetEulerAngles(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetEulerAngles(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -512,7 +510,7 @@ namespace CraftStudioRuntime.InGame
             return CreateLuaVector3(vTranslatedEulerAngles, true);
         }
 
-        public LuaInterface.LuaTable TransformGetLocalEulerAngles(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetLocalEulerAngles(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -521,7 +519,7 @@ namespace CraftStudioRuntime.InGame
             return CreateLuaVector3(vTranslatedEulerAngles, true);
         }
 
-        public LuaInterface.LuaTable TransformGetOrientation(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetOrientation(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -530,7 +528,7 @@ namespace CraftStudioRuntime.InGame
             return CreateLuaQuaternion(vTranslatedOrientation, true);
         }
 
-        public LuaInterface.LuaTable TransformGetLocalOrientation(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetLocalOrientation(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -539,7 +537,7 @@ namespace CraftStudioRuntime.InGame
             return CreateLuaQuaternion(vTranslatedOrientation, true);
         }
 
-        public LuaInterface.LuaTable TransformGetLocalScale(LuaInterface.LuaTable _self)
+        public NLua.LuaTable TransformGetLocalScale(NLua.LuaTable _self)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -547,7 +545,7 @@ namespace CraftStudioRuntime.InGame
             return CreateLuaVector3(transform.Scale, true);
         }
 
-        public void TransformMove(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaOffset)
+        public void TransformMove(NLua.LuaTable _self, NLua.LuaTable _vLuaOffset)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -558,7 +556,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalPosition(vTranslatedPos);
         }
 
-        public void TransformMoveXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformMoveXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -567,7 +565,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalPosition(vTranslatedPos);
         }
         
-        public void TransformMoveOriented(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaOffset)
+        public void TransformMoveOriented(NLua.LuaTable _self, NLua.LuaTable _vLuaOffset)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -580,7 +578,7 @@ namespace CraftStudioRuntime.InGame
             transform.Position += Vector3.Transform(vTranslatedOffset, transform.Orientation);
         }
 
-        public void TransformMoveOrientedXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformMoveOrientedXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -589,7 +587,7 @@ namespace CraftStudioRuntime.InGame
             transform.Position += Vector3.Transform(vTranslatedOffset, transform.Orientation);
         }
         
-        public void TransformMoveLocal(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaOffset)
+        public void TransformMoveLocal(NLua.LuaTable _self, NLua.LuaTable _vLuaOffset)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -601,7 +599,7 @@ namespace CraftStudioRuntime.InGame
             transform.Position += vTranslatedOffset;
         }
 
-        public void TransformMoveLocalXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformMoveLocalXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -610,7 +608,7 @@ namespace CraftStudioRuntime.InGame
             transform.Position += vTranslatedOffset;
         }
 
-        public void TransformRotateEulerAngles(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaOrientation)
+        public void TransformRotateEulerAngles(NLua.LuaTable _self, NLua.LuaTable _vLuaOrientation)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -624,7 +622,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalOrientation(vNewOrientation);
         }
 
-        public void TransformRotateEulerAnglesXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformRotateEulerAnglesXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -634,7 +632,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalOrientation(vNewOrientation);
         }
 
-        public void TransformRotateLocalEulerAngles(LuaInterface.LuaTable _self, LuaInterface.LuaTable _vLuaOrientation)
+        public void TransformRotateLocalEulerAngles(NLua.LuaTable _self, NLua.LuaTable _vLuaOrientation)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -645,7 +643,7 @@ namespace CraftStudioRuntime.InGame
             transform.Orientation *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(vTranslatedOrientation.Y), MathHelper.ToRadians(vTranslatedOrientation.X), MathHelper.ToRadians(vTranslatedOrientation.Z));
         }
         
-        public void TransformRotateLocalEulerAnglesXYZ(LuaInterface.LuaTable _self, float _x, float _y, float _z)
+        public void TransformRotateLocalEulerAnglesXYZ(NLua.LuaTable _self, float _x, float _y, float _z)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -653,7 +651,7 @@ namespace CraftStudioRuntime.InGame
             transform.Orientation *= Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(_y), MathHelper.ToRadians(_x), MathHelper.ToRadians(_z));
         }
 
-        public void TransformRotate(LuaInterface.LuaTable _self, LuaInterface.LuaTable _qLuaOrientation)
+        public void TransformRotate(NLua.LuaTable _self, NLua.LuaTable _qLuaOrientation)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -666,7 +664,7 @@ namespace CraftStudioRuntime.InGame
             transform.SetGlobalOrientation(vNewOrientation);
         }
     
-        public void TransformRotateLocal(LuaInterface.LuaTable _self, LuaInterface.LuaTable _qLuaOrientation)
+        public void TransformRotateLocal(NLua.LuaTable _self, NLua.LuaTable _qLuaOrientation)
         {
             InGame.Components.Transform transform = _self["inner"] as InGame.Components.Transform; 
             _self.Dispose();
@@ -677,23 +675,23 @@ namespace CraftStudioRuntime.InGame
             transform.Orientation *= vTranslatedOrientation;
         }
 
-        public void CameraSetProjectionMode(LuaInterface.LuaTable _self, Camera.CameraProjectionMode _projectionMode)
+        public void CameraSetProjectionMode(NLua.LuaTable _self, Camera.CameraProjectionMode _projectionMode)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera;
             _self.Dispose();
             // Projection settings live on the wrapped ActualCamera, while viewport position and
             // size are stored on the component itself.
-            cameraComponent.ActualCamera.ProjectionMode = _projectionMode;
+            cameraComponent.ActualCamera.ProjectionMode = (CraftStudio.Render.Camera.ProjectionMode)_projectionMode;
         }
 
-        public Camera.CameraProjectionMode CameraGetProjectionMode(LuaInterface.LuaTable _self)
+        public Camera.CameraProjectionMode CameraGetProjectionMode(NLua.LuaTable _self)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera;
             _self.Dispose();
-            return cameraComponent.ActualCamera.ProjectionMode;
+            return (Camera.CameraProjectionMode)cameraComponent.ActualCamera.ProjectionMode;
         }
         
-        public void CameraSetFOV(LuaInterface.LuaTable _self, float _fFOV)
+        public void CameraSetFOV(NLua.LuaTable _self, float _fFOV)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();
@@ -703,7 +701,7 @@ namespace CraftStudioRuntime.InGame
             cameraComponent.ActualCamera.FOV = MathHelper.ToRadians(_fFOV);
         }
 
-        public float CameraGetFOV(LuaInterface.LuaTable _self)
+        public float CameraGetFOV(NLua.LuaTable _self)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();
@@ -711,7 +709,7 @@ namespace CraftStudioRuntime.InGame
             return MathHelper.ToDegrees(cameraComponent.ActualCamera.FOV);
         }
 
-        public void CameraSetOrthographicScale(LuaInterface.LuaTable _self, float _fOrthographicScale)
+        public void CameraSetOrthographicScale(NLua.LuaTable _self, float _fOrthographicScale)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();
@@ -719,7 +717,7 @@ namespace CraftStudioRuntime.InGame
             cameraComponent.ActualCamera.OrthographicScale = _fOrthographicScale;
         }
 
-        public float CameraGetOrthographicScale(LuaInterface.LuaTable _self)
+        public float CameraGetOrthographicScale(NLua.LuaTable _self)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();
@@ -727,7 +725,7 @@ namespace CraftStudioRuntime.InGame
             return cameraComponent.ActualCamera.OrthographicScale;
         }
 
-        public void CameraSetRenderViewportPosition(LuaInterface.LuaTable _self, float _fX, float _fY)
+        public void CameraSetRenderViewportPosition(NLua.LuaTable _self, float _fX, float _fY)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();
@@ -735,21 +733,21 @@ namespace CraftStudioRuntime.InGame
             cameraComponent.ViewportPosition = new Vector2(_fX, _fY);
         }
 
-        public LuaInterface.LuaTable CameraGetRenderViewportPosition(LuaInterface.LuaTable _self)
+        public NLua.LuaTable CameraGetRenderViewportPosition(NLua.LuaTable _self)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();
 
             // The viewport position is returned as a plain table with x and y fields, not as a
             // vector object.
-            LuaInterface.LuaTable posData = Lua.NewTable();
+            NLua.LuaTable posData = Lua.NewTable();
             posData["x"] = cameraComponent.ViewportPosition.X;
             posData["y"] = cameraComponent.ViewportPosition.Y;
             
             return posData;
         }
 
-        public void CameraSetRenderViewportSize(LuaInterface.LuaTable _self, float _fWidth, float _fHeight)
+        public void CameraSetRenderViewportSize(NLua.LuaTable _self, float _fWidth, float _fHeight)
         {
             InGame.Components.Camera cameraComponent = _self["inner"] as InGame.Components.Camera; 
             _self.Dispose();

@@ -5,7 +5,7 @@ using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioRuntime.InGame.Components;
 
-using LuaInterface;
+using NLua;
 
 using Microsoft.Xna.Framework;
 
@@ -48,10 +48,10 @@ namespace CraftStudioRuntime.InGame
             Camera camera = (Camera)_self["inner"];
             _self.Dispose();
 
-            // Lua numbers arrive as double, so each coordinate is unboxed as double before
-            // truncating to int. A fractional position such as 120.7 becomes pixel 120, and a
+            // Lua numbers arrive as double, or as long for integers, so each coordinate is
+            // converted to double before truncating to int. A fractional position such as 120.7 becomes pixel 120, and a
             // missing or non-number field throws here.
-            Ray ray = camera.ActualCamera.ComputeScreenRay(new Point((int)(double)_position["x"], (int)(double)_position["y"]));
+            Ray ray = camera.ActualCamera.ComputeScreenRay(new Point((int)Convert.ToDouble(_position["x"]), (int)Convert.ToDouble(_position["y"])));
             _position.Dispose();
 
             // The true flag is passed here and in the other returned-to-Lua vectors, while nested
@@ -234,10 +234,9 @@ namespace CraftStudioRuntime.InGame
             ModelRenderer modelRenderer=(ModelRenderer)_self["inner"];
             _self.Dispose();
 
-            // Only the first non-joint node with a matching name is used. If several blocks share
-            // a name, the result depends on the dictionary's enumeration order. Joints are skipped
-            // even when their name matches.
-            ModelNode blockNode=modelRenderer.Renderer.ModelNodeTree.NodesById.Values.FirstOrDefault((p_blockNode) => p_blockNode.Name==_strBlockName && !p_blockNode.IsJoint);
+            // Only the first node with a matching name is used. If several blocks share a name,
+            // the result depends on the dictionary's enumeration order.
+            ModelNode blockNode=modelRenderer.Renderer.ModelNodeTree.NodesById.Values.FirstOrDefault((p_blockNode) => p_blockNode.Name==_strBlockName);
             if(blockNode==null)
                 return null;
 

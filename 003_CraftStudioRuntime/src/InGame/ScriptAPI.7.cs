@@ -1,6 +1,6 @@
 using System;
 using Lidgren.Network;
-using LuaInterface;
+using NLua;
 using BulletSharp;
 //================= IFDEF_WINDOWS_BEGIN
 using MicrosoftXNAVector3 = Microsoft.Xna.Framework.Vector3;
@@ -164,16 +164,16 @@ namespace CraftStudioRuntime.InGame
             {
                 _writer.Write((uint)_table.Keys.Count);
             }
-            foreach (System.Collections.DictionaryEntry kvp in _table)
+            foreach (System.Collections.Generic.KeyValuePair<object, object> kvp in _table)
             {
-                // Lua numbers arrive as double, so integer-looking keys such as array indices 1,
-                // 2, 3 are written as 8-byte doubles. Any key that is not a double is cast to
-                // string and throws if it is some other type.
-                bool _bIsNumberKey = kvp.Key is double;
+                // Lua numbers arrive as double, or as long for integers such as array indices 1,
+                // 2, 3; number keys are all written as 8-byte doubles. Any key that is not a number
+                // is cast to string and throws if it is some other type.
+                bool _bIsNumberKey = kvp.Key is double || kvp.Key is long;
                 _writer.Write((byte)(_bIsNumberKey ? 1 : 0));
                 if (_bIsNumberKey)
                 {
-                    _writer.Write((double)kvp.Key);
+                    _writer.Write(Convert.ToDouble(kvp.Key));
                 }
                 else
                 {
@@ -185,10 +185,10 @@ namespace CraftStudioRuntime.InGame
                     _writer.Write((byte)0);
                     _writer.Write(_strValue);
                 }
-                else if (kvp.Value is double)
+                else if (kvp.Value is double || kvp.Value is long)
                 {
                     _writer.Write((byte)1);
-                    double _fValue = (double)kvp.Value;
+                    double _fValue = Convert.ToDouble(kvp.Value);
                     _writer.Write(_fValue);
                 }
                 else if (kvp.Value is bool)

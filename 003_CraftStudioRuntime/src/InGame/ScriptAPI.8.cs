@@ -4,20 +4,15 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using BulletSharp;
 using CraftStudioRuntime.InGame.Components;
-using CraftStudioRuntime.InGame.Physics;
-using CraftStudioRuntime.Logging;
 using CraftStudioCommon.ProjectData;
-using CraftStudioCommon.ProjectData.Behaviors;
 using CraftStudioCommon.ProjectData.Components;
 using Lidgren.Network;
-using LuaInterface;
+using NLua;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Newtonsoft.Json;
-using NuclearWinter.GameObjects;
-using NuclearWinter.Globalization;
 using CraftStudioCommon;
 using Component = CraftStudioRuntime.InGame.Components.Component;
 using Node = CraftStudioCommon.ProjectData.Node<CraftStudioCommon.ProjectData.SceneNode>;
@@ -220,7 +215,7 @@ namespace CraftStudioRuntime.InGame
         {
 
 
-            NetworkSync networkSync = (NetworkSync) _self["inner"];
+            Components.NetworkSync networkSync = (Components.NetworkSync) _self["inner"];
             _self.Dispose();
 
             if (networkSync.SyncId == uint.MaxValue)
@@ -236,11 +231,11 @@ namespace CraftStudioRuntime.InGame
             if (_recipients != null)
             {
                 recipients = new List<NetConnection>();
-                foreach (DictionaryEntry recipient in _recipients)
+                foreach (KeyValuePair<object, object> recipient in _recipients)
                 {
                     // Each value of the table is the id of a player to add
                     // to the recipients list.
-                    recipients.Add(GameInstance.NetworkPlayers[(uint) (double) recipient.Value].Connection);
+                    recipients.Add(GameInstance.NetworkPlayers[(uint) Convert.ToDouble(recipient.Value)].Connection);
                 }
                 _recipients.Dispose();
             }
@@ -300,7 +295,7 @@ namespace CraftStudioRuntime.InGame
                                                    NetDeliveryMethod _method = NetDeliveryMethod.ReliableOrdered,
                                                    int _channel = 0)
         {
-            NetworkSync networkSync = (NetworkSync)_self["inner"];
+            Components.NetworkSync networkSync = (Components.NetworkSync)_self["inner"];
             _self.Dispose();
 
             if (networkSync.SyncId == uint.MaxValue)

@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Lidgren.Network;
-using LuaInterface;
+using NLua;
+using NLua.Exceptions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Newtonsoft.Json;
-using NuclearWinter.Animation;
 using NuclearWinter.Audio;
 using NuclearWinter.Input;
-using NuclearWinter.Rendering;
-using NDesk.Options;
 
 
 namespace CraftStudioRuntime.InGame
@@ -25,7 +23,9 @@ namespace CraftStudioRuntime.InGame
       public ScriptAPI( GameInstance _gameInstance )
       {
          GameInstance = _gameInstance;
-         Lua = new Lua( false );
+         Lua = new Lua();
+         // NLua passes strings as ASCII unless told otherwise.
+         Lua.State.Encoding = System.Text.Encoding.UTF8;
          maLuaAssetNews = new Dictionary< Type, LuaFunction >();
          LuaComponentNews = new Dictionary< Type, LuaFunction >();
          maSoundEffectsByAssetId = new Dictionary< ushort, SoundEffect >();
@@ -128,7 +128,8 @@ namespace CraftStudioRuntime.InGame
       private const ushort StorageFormatVersion = 2;
       private const string RuntimeAppIdentifier = "CraftStudioRuntime";
 
-      private Dictionary< LuaFunction, NetworkMessageSide > maNetworkMessageHandlers = new Dictionary< LuaFunction, NetworkMessageSide >();
+      // Two LuaFunction objects for one function are equal but hash differently, so all hash alike here.
+      private Dictionary< LuaFunction, NetworkMessageSide > maNetworkMessageHandlers = new Dictionary< LuaFunction, NetworkMessageSide >( EqualityComparer< LuaFunction >.Create( ( a, b ) => a.Equals( b ), f => 0 ) );
       private LuaFunction mLuaVector3New;
       private LuaFunction mLuaQuaternionNew;
       private LuaFunction mLuaPlaneNew;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using LuaInterface;
+using NLua;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -20,7 +20,7 @@ namespace CraftStudioRuntime.InGame.Components
 
 						ActualCamera = new CraftStudio.Render.Camera.Camera();
 
-						ActualCamera.ProjectionMode = _component.ProjectionMode;
+						ActualCamera.ProjectionMode = (ProjectionMode)_component.ProjectionMode;
 						// The project stores the field of view in degrees; the render camera takes
 						// radians.
 						ActualCamera.FOV = MathHelper.ToRadians(_component.FOV);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData.Components;
 using Microsoft.Xna.Framework;
-using LuaInterface;
+using NLua;
 
 namespace CraftStudioRuntime.InGame.Components
 {

@@ -4,7 +4,6 @@ using CraftStudio.Render.Map;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using Microsoft.Xna.Framework;
-using CraftStudioRuntime.Assets;
 using MapRendererComponent = CraftStudioCommon.ProjectData.Components.MapRenderer;
 
 namespace CraftStudioRuntime.InGame.Components

@@ -1,4 +1,4 @@
-using LuaInterface;
+using NLua;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

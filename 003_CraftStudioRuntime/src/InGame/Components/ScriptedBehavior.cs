@@ -1,5 +1,6 @@
 using CraftStudioCommon.ProjectData;
-using LuaInterface;
+using NLua;
+using NLua.Exceptions;
 using System;
 
 namespace CraftStudioRuntime.InGame.Components
@@ -23,7 +24,7 @@ namespace CraftStudioRuntime.InGame.Components
         private CraftStudioCommon.ProjectData.Components.ScriptedBehavior mComponent;
 
         public ScriptedBehavior(GameObject _obj, CraftStudioCommon.ProjectData.Components.ScriptedBehavior _component)
-            : base(_obj)
+            : base(_obj, null)
         {
             mComponent = _component;
 

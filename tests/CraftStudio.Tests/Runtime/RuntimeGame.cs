@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using CraftStudio.Tests.Common;
+using CraftStudioRuntime.InGame;
+using Xunit;
+
+namespace CraftStudio.Tests.Runtime
+{
+	/// <summary>
+	/// The runtime started on a game folder as Program starts it, its frames run one by one on the
+	/// test's thread. Only one game at a time, and the game changes the working directory (put
+	/// back on Dispose): every test using it belongs to the "Runtime" collection.
+	/// </summary>
+	internal sealed class RuntimeGame : IDisposable
+	{
+		public CraftStudioRuntime.CraftStudioRuntime Game { get; private set; }
+		private string mstrPreviousDirectory;
+
+		public RuntimeGame(string _strFolder, bool _bFullscreen = false)
+		{
+			mstrPreviousDirectory = Directory.GetCurrentDirectory();
+			Game = new CraftStudioRuntime.CraftStudioRuntime(_strFolder, _bFullscreen);
+		}
+
+		public GameInstance Instance { get { return Game.GameInstance; } }
+
+		/// <summary>
+		/// The first frame also initialises the game: device, package, startup scene.
+		/// </summary>
+		public void RunFrames(int _iCount)
+		{
+			for (int i = 0; i < _iCount; i++)
+				Game.RunOneFrame();
+		}
+
+		public GameObject Find(string _strName)
+		{
+			return Instance.NodeTree.NodesById.Values.First(_obj => _obj.Name == _strName);
+		}
+
+		/// <summary>
+		/// Writes the sample game, changed by the caller first if need be, into a new temporary
+		/// folder.
+		/// </summary>
+		public static string WriteSample(Action<SampleGame> _change = null)
+		{
+			SampleGame sample = SampleGame.Build();
+			_change?.Invoke(sample);
+			string strFolder = Path.Combine(Path.GetTempPath(), "cs-runtime-" + Guid.NewGuid());
+			sample.Write(strFolder);
+			return strFolder;
+		}
+
+		public void Dispose()
+		{
+			Game.Dispose();
+			Directory.SetCurrentDirectory(mstrPreviousDirectory);
+		}
+	}
+
+	[CollectionDefinition("Runtime", DisableParallelization = true)]
+	public class RuntimeCollection
+	{
+	}
+}
