@@ -660,7 +660,8 @@ namespace CraftStudioRuntime.InGame
             // Only these schemes are handed to the shell. Any other URL is ignored without notice.
             if (_strUrl.StartsWith("http://") || _strUrl.StartsWith("https://") || _strUrl.StartsWith("craftstudio://"))
             {
-                Process.Start(_strUrl);
+                // A URL opens through the shell only when asked, since .NET Core.
+                Process.Start(new ProcessStartInfo(_strUrl) { UseShellExecute = true });
             }
         }
 

@@ -48,7 +48,7 @@ namespace CraftStudio.Tests.Common
 			}
 
 			Assert.True(package.TryGetAsset(package.StartupSceneId, out Scene scene));
-			Assert.Equal(new[] { "Camera", "Map", "Model", "Label" }, scene.NodeTree.RootNodes.Select(n => n.Name));
+			Assert.Equal(new[] { "Camera", "Map", "Model", "Label", "Counter" }, scene.NodeTree.RootNodes.Select(n => n.Name));
 			Assert.True(package.TryGetAsset(sample.Map.Id, out Map map));
 			Assert.Equal(sample.Map.Chunks.Keys.OrderBy(k => k.X), map.Chunks.Keys.OrderBy(k => k.X));
 			Assert.Equal(2, map.GetBlockIDAt(new IntVector3(14, 16, 12)));

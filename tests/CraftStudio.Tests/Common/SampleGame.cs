@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
 using System.IO;
+using System.Linq;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
@@ -13,8 +14,9 @@ namespace CraftStudio.Tests.Common
 {
 	/// <summary>
 	/// Builds the sample game of tests/SampleGame: a scene whose camera sees a small map, a spinning
-	/// two-node model with an animation, a text label and a Lua script driving both. Add an asset
-	/// by appending it to Assets in Build.
+	/// two-node model with an animation, a text label and a Lua script driving both, and a second
+	/// label counting frames through a visual script. Add an asset by appending it to Assets in
+	/// Build.
 	/// </summary>
 	public class SampleGame
 	{
@@ -28,6 +30,7 @@ namespace CraftStudio.Tests.Common
 		public ModelAnimation Animation;
 		public CraftStudioCommon.ProjectData.Font Font;
 		public Script Script;
+		public Script VisualScript;
 		public Scene Scene;
 
 		public const string ScriptContent =
@@ -107,6 +110,9 @@ end
 			game.Script.Content = ScriptContent;
 			game.Assets.Add(new KeyValuePair<string, Asset>("Scripts/Spinner", game.Script));
 
+			game.VisualScript = MakeVisualScript(7);
+			game.Assets.Add(new KeyValuePair<string, Asset>("Scripts/Counter", game.VisualScript));
+
 			game.Scene = new Scene(6);
 			SceneNode camera = game.AddSceneNode("Camera", new Xna.Vector3(0, 3, 9));
 			camera.Transform.Orientation = Xna.Quaternion.CreateFromYawPitchRoll(0, Xna.MathHelper.ToRadians(-15), 0);
@@ -119,6 +125,10 @@ end
 			TextRenderer text = (TextRenderer)label.AddComponent(GameObjectComponentType.TextRenderer);
 			text.FontId = game.Font.Id;
 			text.Text = "Hello";
+			SceneNode counter = game.AddSceneNode("Counter", new Xna.Vector3(0, -0.4f, 3));
+			TextRenderer counterText = (TextRenderer)counter.AddComponent(GameObjectComponentType.TextRenderer);
+			counterText.FontId = game.Font.Id;
+			((ScriptedBehavior)counter.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = game.VisualScript.Id;
 			game.Assets.Add(new KeyValuePair<string, Asset>("Scenes/Main", game.Scene));
 
 			GameControl horizontal = new GameControl(0, "Horizontal");
@@ -144,6 +154,48 @@ end
 			SceneNode node = new SceneNode(Scene.NodeTree, Scene.NodeTree.GenerateNextNodeId(), ushort.MaxValue, _strName, true);
 			node.Transform.Position = _vPosition;
 			Scene.NodeTree.AddNode(node);
+			return node;
+		}
+
+		/// <summary>
+		/// Counts its Updates into its object's text: self.ticks = 0 on Awake, then on each Update
+		/// self.ticks = self.ticks + 1 and the text "Visual " .. self.ticks.
+		/// </summary>
+		private static Script MakeVisualScript(ushort _uiId)
+		{
+			Script script = new Script(_uiId, true);
+			ScriptNode awake = script.NodesById.Values.First(n => n.Data.NodeType == ScriptNodeType.Event && (ScriptNodeEventType)n.Data.HoleValues[0] == ScriptNodeEventType.Awake);
+			ScriptNode update = script.NodesById.Values.First(n => n.Data.NodeType == ScriptNodeType.Event && (ScriptNodeEventType)n.Data.HoleValues[0] == ScriptNodeEventType.Update);
+
+			ScriptNode reset = AddNode(script, ScriptNodeType.SetValue, "self.ticks", new ScriptNodeHolePluggable());
+			script.AttachNode(reset.NodeId, awake.NodeId, true);
+			AddPiece(script, reset, 1, ScriptNodeType.NumberValue, 0.0);
+
+			ScriptNode count = AddNode(script, ScriptNodeType.SetValue, "self.ticks", new ScriptNodeHolePluggable());
+			script.AttachNode(count.NodeId, update.NodeId, true);
+			ScriptNode plus = AddPiece(script, count, 1, ScriptNodeType.BigFourOp, "+", new ScriptNodeHolePluggable(), new ScriptNodeHolePluggable());
+			AddPiece(script, plus, 1, ScriptNodeType.GetValue, "self.ticks");
+			AddPiece(script, plus, 2, ScriptNodeType.NumberValue, 1.0);
+
+			ScriptNode setText = AddNode(script, ScriptNodeType.TextRendererSetText, new ScriptNodeHolePluggable(), new ScriptNodeHoleString());
+			script.AttachNode(setText.NodeId, count.NodeId, false);
+			ScriptNode getText = AddPiece(script, setText, 0, ScriptNodeType.GameObjectGetComponent, new ScriptNodeHolePluggable(), new ScriptNodeHoleString { RawValue = "TextRenderer" });
+			AddPiece(script, getText, 0, ScriptNodeType.GetValue, "self.gameObject");
+			ScriptNode join = AddPiece(script, setText, 1, ScriptNodeType.Concatenate, new ScriptNodeHolePluggable(), new ScriptNodeHolePluggable());
+			AddPiece(script, join, 0, ScriptNodeType.StringValue, "Visual ");
+			AddPiece(script, join, 1, ScriptNodeType.GetValue, "self.ticks");
+			return script;
+		}
+
+		private static ScriptNode AddNode(Script _script, ScriptNodeType _type, params object[] _holes)
+		{
+			return _script.CreateNode(Xna.Point.Zero, new ScriptNodeData(_type, _holes.ToList()));
+		}
+
+		private static ScriptNode AddPiece(Script _script, ScriptNode _upNode, byte _uiHole, ScriptNodeType _type, params object[] _holes)
+		{
+			ScriptNode node = AddNode(_script, _type, _holes);
+			_script.AttachNodePiece(node.NodeId, _upNode.NodeId, _uiHole);
 			return node;
 		}
 

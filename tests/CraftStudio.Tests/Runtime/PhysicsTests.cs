@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CraftStudio.Tests.Common;
-using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
 using CraftStudioRuntime.InGame;
@@ -14,9 +13,10 @@ using PhysicsData = CraftStudioCommon.ProjectData.Components.Physics;
 namespace CraftStudio.Tests.Runtime
 {
 	/// <summary>
-	/// Bodies built by the scene's Physics components, moved by scripts through the Lua API, one
-	/// physics step per frame. Tests near the sample's map stand on it; the others stand at X = 100,
-	/// away from it.
+	/// Bodies built by the scene's Physics components, moved by scripts through the Lua API. The
+	/// first frame loads the scene; then each GameInstance.Update takes one physics step (a frame
+	/// of the game may run several updates, as many as the clock asks). Bodies near the sample's
+	/// map stand on it; the others stand at X = 100, away from it.
 	/// </summary>
 	[Collection("Runtime")]
 	public class PhysicsTests
@@ -48,24 +48,26 @@ end
 				AddBody(_sample, "Ground", new Vector3(100, 0, 0), PhysicsData.RigidBodyType.Static).BoxSize = new Vector3(4, 1, 4);
 				AddBody(_sample, "Crate", new Vector3(100, 3, 0), PhysicsData.RigidBodyType.Dynamic);
 
-				// The map's floor tops at Y = 0 from X = -24 to 25 (block chunks -1 to 1 along X),
-				// with stone cubes two blocks high over X -5 to -3, Z -4 to -3.
+				// Blocks are centred on whole coordinates: the map's floor tops at Y = -0.5 from
+				// X = -24.5 to 24.5 (block chunks -1 to 1 along X), with stone cubes two blocks high
+				// over X -5.5 to -3.5, Z -4.5 to -3.5.
 				AddBody(_sample, "MapCollider", Vector3.Zero, PhysicsData.RigidBodyType.Static, PhysicsData.PhysicsColliderType.Map, DiggerScript).MapId = _sample.Map.Id;
-				AddBody(_sample, "OnStone", new Vector3(-4, 4, -3.5f), PhysicsData.RigidBodyType.Dynamic);
-				AddBody(_sample, "OnLastChunk", new Vector3(17.5f, 3, 0.5f), PhysicsData.RigidBodyType.Dynamic);
-				AddBody(_sample, "PastFloorEnd", new Vector3(30.5f, 3, 0.5f), PhysicsData.RigidBodyType.Dynamic);
-				AddBody(_sample, "Sinker", new Vector3(20.5f, 3, 0.5f), PhysicsData.RigidBodyType.Dynamic);
+				AddBody(_sample, "OnStone", new Vector3(-4.5f, 4, -4), PhysicsData.RigidBodyType.Dynamic);
+				AddBody(_sample, "OnLastChunk", new Vector3(17, 3, 0), PhysicsData.RigidBodyType.Dynamic);
+				AddBody(_sample, "PastFloorEnd", new Vector3(30, 3, 0), PhysicsData.RigidBodyType.Dynamic);
+				AddBody(_sample, "Sinker", new Vector3(20, 3, 0), PhysicsData.RigidBodyType.Dynamic);
 			});
 
 			using (RuntimeGame game = new RuntimeGame(strFolder))
 			{
-				game.RunFrames(120);
+				game.RunFrames(1);
+				Step(game, 120);
 
 				AssertRestsAt(game, "Crate", new Vector3(100, 1, 0));
-				AssertRestsAt(game, "OnStone", new Vector3(-4, 2.5f, -3.5f));
+				AssertRestsAt(game, "OnStone", new Vector3(-4.5f, 2, -4));
 				// Each chunk's mesh holds that chunk's blocks only: the last chunk has floor up to
-				// X = 25 and none past it.
-				AssertRestsAt(game, "OnLastChunk", new Vector3(17.5f, 0.5f, 0.5f));
+				// X = 24.5 and none past it.
+				AssertRestsAt(game, "OnLastChunk", new Vector3(17, 0, 0));
 				Assert.True(game.Find("PastFloorEnd").Transform.GetGlobalPosition().Y < -5);
 				// An edited chunk is rebuilt: the box falls through the hole dug under it.
 				Assert.True(game.Find("Sinker").Transform.GetGlobalPosition().Y < -1);
@@ -99,19 +101,25 @@ end
 
 			using (RuntimeGame game = new RuntimeGame(strFolder))
 			{
-				// Start runs in the first frame, before its step: 30 more steps make half a second.
-				game.RunFrames(31);
-
-				// The impulse of 4 on a mass of 2 gives a speed of 2 along X, at once.
+				game.RunFrames(1);
 				GameObject ball = game.Find("Ball");
+				Components.Physics faller = game.Find("Faller").GetComponent<Components.Physics>();
+				Vector3 vBallStart = ball.Transform.GetGlobalPosition();
+				Vector3 vFallerStartVelocity = faller.Body.LinearVelocity;
+				Step(game, 30);
+
+				// The impulse of 4 on a mass of 2 gives a speed of 2 along X, at once; the ball
+				// keeps its height.
 				LuaTable self = ball.GetComponents(typeof(Components.ScriptedBehavior))[0].LuaSelf;
 				LuaTable velocity = (LuaTable)self["velocity"];
 				Assert.Equal(new Vector3(2, 0, 0), new Vector3(Convert.ToSingle(velocity["x"]), Convert.ToSingle(velocity["y"]), Convert.ToSingle(velocity["z"])));
-				Assert.True(Vector3.Distance(new Vector3(101, 5, 0), ball.Transform.GetGlobalPosition()) < 0.05f);
+				Assert.Equal(5, vBallStart.Y);
+				AssertNear(vBallStart + new Vector3(1, 0, 0), ball.Transform.GetGlobalPosition(), 1e-3f);
 
 				// The faller keeps the velocity set on Z and falls under the script's gravity.
-				Vector3 vFallerVelocity = game.Find("Faller").GetComponent<Components.Physics>().Body.LinearVelocity;
-				Assert.True(Vector3.Distance(new Vector3(0, -4 * 31 / 60.0f, 3), vFallerVelocity) < 0.05f, vFallerVelocity.ToString());
+				Vector3 vFallerVelocity = faller.Body.LinearVelocity;
+				Assert.Equal(3, vFallerStartVelocity.Z);
+				AssertNear(vFallerStartVelocity + new Vector3(0, -2, 0), vFallerVelocity, 1e-3f);
 			}
 		}
 
@@ -132,13 +140,17 @@ end
 
 			using (RuntimeGame game = new RuntimeGame(strFolder))
 			{
-				game.RunFrames(60);
-
+				game.RunFrames(1);
 				GameObject lift = game.Find("Lift");
-				Assert.True(Vector3.Distance(new Vector3(100, 3, 0), lift.Transform.GetGlobalPosition()) < 1e-3f);
+				Vector3 vLiftStart = lift.Transform.GetGlobalPosition();
+				Step(game, 60);
+
+				// The script raised the lift by 3; its body went along, and so did the box on it.
+				Vector3 vLift = lift.Transform.GetGlobalPosition();
+				AssertNear(vLiftStart + new Vector3(0, 3, 0), vLift, 1e-3f);
 				Matrix mtxBody = lift.GetComponent<Components.Physics>().Body.InterpolationWorldTransform;
-				Assert.True(Vector3.Distance(new Vector3(100, 3, 0), mtxBody.Translation) < 1e-3f);
-				Assert.True(Vector3.Distance(new Vector3(100, 4, 0), game.Find("Rider").Transform.GetGlobalPosition()) < 0.1f);
+				AssertNear(vLift, mtxBody.Translation, 1e-3f);
+				AssertNear(vLift + new Vector3(0, 1, 0), game.Find("Rider").Transform.GetGlobalPosition(), 0.1f);
 			}
 		}
 
@@ -165,13 +177,25 @@ end
 			return physics;
 		}
 
+		private static void Step(RuntimeGame _game, int _iCount)
+		{
+			_game.Run(() =>
+			{
+				for (int i = 0; i < _iCount; i++)
+					_game.Instance.Update(1.0f / 60.0f);
+			});
+		}
+
+		private static void AssertNear(Vector3 _vExpected, Vector3 _vActual, float _fTolerance)
+		{
+			Assert.True(Vector3.Distance(_vExpected, _vActual) < _fTolerance, "Expected " + _vExpected + ", got " + _vActual);
+		}
+
 		private static void AssertRestsAt(RuntimeGame _game, string _strName, Vector3 _vExpected)
 		{
 			GameObject obj = _game.Find(_strName);
-			Vector3 vPosition = obj.Transform.GetGlobalPosition();
-			Vector3 vVelocity = obj.GetComponent<Components.Physics>().Body.LinearVelocity;
-			Assert.True(Vector3.Distance(_vExpected, vPosition) < 0.05f, _strName + " at " + vPosition);
-			Assert.True(vVelocity.Length() < 0.05f, _strName + " moving at " + vVelocity);
+			AssertNear(_vExpected, obj.Transform.GetGlobalPosition(), 0.05f);
+			AssertNear(Vector3.Zero, obj.GetComponent<Components.Physics>().Body.LinearVelocity, 0.05f);
 		}
 	}
 }

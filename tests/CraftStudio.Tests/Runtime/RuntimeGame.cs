@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using CraftStudio.Tests.Common;
 using CraftStudioRuntime.InGame;
 using Xunit;
@@ -9,18 +12,23 @@ namespace CraftStudio.Tests.Runtime
 {
 	/// <summary>
 	/// The runtime started on a game folder as Program starts it, its frames run one by one on the
-	/// test's thread. Only one game at a time, and the game changes the working directory (put
-	/// back on Dispose): every test using it belongs to the "Runtime" collection.
+	/// game thread. Only one game at a time, and the game changes the working directory (put back
+	/// on Dispose): every test using it belongs to the "Runtime" collection.
 	/// </summary>
 	internal sealed class RuntimeGame : IDisposable
 	{
+		// What the platform's run loop does between frames and RunOneFrame does not: runs the
+		// graphics work other threads (the map's background chunk builds) queued for the UI thread.
+		private static readonly MethodInfo sRunUIThreadWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+			.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+
 		public CraftStudioRuntime.CraftStudioRuntime Game { get; private set; }
 		private string mstrPreviousDirectory;
 
 		public RuntimeGame(string _strFolder, bool _bFullscreen = false)
 		{
 			mstrPreviousDirectory = Directory.GetCurrentDirectory();
-			Game = new CraftStudioRuntime.CraftStudioRuntime(_strFolder, _bFullscreen);
+			GameThread.Run(() => Game = new CraftStudioRuntime.CraftStudioRuntime(_strFolder, _bFullscreen));
 		}
 
 		public GameInstance Instance { get { return Game.GameInstance; } }
@@ -30,8 +38,22 @@ namespace CraftStudio.Tests.Runtime
 		/// </summary>
 		public void RunFrames(int _iCount)
 		{
-			for (int i = 0; i < _iCount; i++)
-				Game.RunOneFrame();
+			GameThread.Run(() =>
+			{
+				for (int i = 0; i < _iCount; i++)
+				{
+					Game.RunOneFrame();
+					sRunUIThreadWork.Invoke(null, null);
+				}
+			});
+		}
+
+		/// <summary>
+		/// Runs work that needs the graphics device (or must not race the game) on the game thread.
+		/// </summary>
+		public void Run(Action _work)
+		{
+			GameThread.Run(_work);
 		}
 
 		public GameObject Find(string _strName)
@@ -54,8 +76,27 @@ namespace CraftStudio.Tests.Runtime
 
 		public void Dispose()
 		{
-			Game.Dispose();
+			GameThread.Run(() =>
+			{
+				// Chunk builds still going would wait for the UI thread for good, holding the lock
+				// that the next game's map needs.
+				Stopwatch watch = Stopwatch.StartNew();
+				while ((ThreadPool.PendingWorkItemCount > 0 || !IsChunkBuildLockFree()) && watch.ElapsedMilliseconds < 10000)
+				{
+					sRunUIThreadWork.Invoke(null, null);
+					Thread.Sleep(1);
+				}
+				Game.Dispose();
+			});
 			Directory.SetCurrentDirectory(mstrPreviousDirectory);
+		}
+
+		private static bool IsChunkBuildLockFree()
+		{
+			if (!Monitor.TryEnter(typeof(CraftStudio.Render.Map.RenderedMapChunk)))
+				return false;
+			Monitor.Exit(typeof(CraftStudio.Render.Map.RenderedMapChunk));
+			return true;
 		}
 	}
 

@@ -17,7 +17,7 @@ namespace CraftStudio.Tests.Runtime
 	public class RuntimeTests
 	{
 		[Fact]
-		public void SampleGameRunsItsScriptOnTheStartupScene()
+		public void SampleGameRunsItsScriptsOnTheStartupScene()
 		{
 			SampleGame sample = null;
 			using (RuntimeGame game = new RuntimeGame(RuntimeGame.WriteSample(_sample => sample = _sample)))
@@ -26,8 +26,8 @@ namespace CraftStudio.Tests.Runtime
 
 				Assert.Equal(SampleGame.Title, game.Game.Window.Title);
 				GameObject model = game.Find("Model");
-				// Start gave the model its animation; each Update counts a frame into the label and
-				// turns the model by 2 degrees.
+				// The text script's Start gave the model its animation; each Update counts a frame
+				// into the label and turns the model by 2 degrees.
 				Assert.Equal(sample.Animation.Id, model.GetComponent<Components.ModelRenderer>().GetAnimation().Id);
 				string strText = game.Find("Label").GetComponent<Components.TextRenderer>().Renderer.Text;
 				Assert.StartsWith("Frame ", strText);
@@ -35,6 +35,8 @@ namespace CraftStudio.Tests.Runtime
 				Assert.True(iFrames >= 3);
 				Quaternion qExpected = Quaternion.CreateFromYawPitchRoll(MathHelper.ToRadians(2 * iFrames), 0, 0);
 				Assert.True(Math.Abs(Quaternion.Dot(qExpected, model.Transform.Orientation)) > 0.9999f);
+				// The visual script counts the same frames into its own label.
+				Assert.Equal("Visual " + iFrames, game.Find("Counter").GetComponent<Components.TextRenderer>().Renderer.Text);
 			}
 		}
 

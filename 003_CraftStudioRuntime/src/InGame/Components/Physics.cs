@@ -256,8 +256,8 @@ namespace CraftStudioRuntime.InGame.Components
                 IntVector3 vChunkLocation = kvp.Key;
 
                 CraftStudio.Render.Map.RenderedMapChunk rendergeMapChunk = new CraftStudio.Render.Map.RenderedMapChunk();
-                // The vertex and index lists are passed by reference and not cleared between
-                // chunks. Any emptiness check therefore reflects every chunk built so far.
+                // CreateGeometry replaces both lists on each call, so each chunk's mesh holds only
+                // that chunk's geometry.
                 rendergeMapChunk.CreateGeometry(mtxTranslation, kvp.Value, _tileSet.BlockTypes, _tileSet.TileSize, ref listVertices, ref listIndices);
                 if (listVertices.Count > 0)
                 {
