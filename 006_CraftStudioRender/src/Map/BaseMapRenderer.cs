@@ -207,7 +207,7 @@ namespace CraftStudio.Render.Map
                 // returned and drawn before the build has finished.
                 ThreadPool.QueueUserWorkItem(delegate(object _data)
                 {
-                    // Just in case the RenderedMapChunk gets disposed by the main thread, prevent a crash (but do not prevent deadlock)
+                    // Just in case the RenderedMapChunk gets disposed by the main thread, prevent a crash
                     try
                     {
                         curRenderedMapChunk.CreateGeometry(Renderer.Game.GraphicsDevice, chunkMatrix, _chunk, TileSet.BlockTypes, TileSet.TileSize, _vTileSetSize);

@@ -21,6 +21,8 @@ namespace CraftStudio.Render.Map
 
 		private bool mbDisposed = false;
 
+		private readonly object mBuildLock = new object();
+
 		#endregion
 
 		#region Initialization
@@ -93,8 +95,10 @@ namespace CraftStudio.Render.Map
 			ushort _uiTileSize,
 			Vector2 _vTileSetSize)
 		{
-			// The type-wide lock lets only one chunk build at a time across all instances.
-			lock (typeof(RenderedMapChunk))
+			// Builds of one chunk take turns. No lock is shared between chunks: a pool thread's
+			// build waits for the main thread to create its buffers, and the main thread builds
+			// chunks itself (MapRenderer.WarmUp).
+			lock (mBuildLock)
 			{
 				if (mbDisposed) { return; }
 

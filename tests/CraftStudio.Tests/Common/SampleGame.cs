@@ -89,7 +89,8 @@ end
 			game.Model.NodeTree.AddNode(body);
 			ModelNode head = new ModelNode(game.Model.NodeTree, game.Model.NodeTree.GenerateNextNodeId(), body.NodeId, "Head");
 			head.Size = new IntVector3(8);
-			head.Position = new Xna.Vector3(0, 12, 0);
+			// Node positions are in world units: 12 pixels up puts the head on the body.
+			head.Position = new Xna.Vector3(0, 12, 0) * 0.0625f;
 			head.SetupUVQuads(BlockUVUnwrapMode.Full, new Xna.Point(8, 8), true);
 			game.Model.NodeTree.AddNode(head);
 
@@ -97,7 +98,7 @@ end
 			ModelNodeAnimation headAnimation = new ModelNodeAnimation();
 			headAnimation.SetOrientationKeyFrame(0, Xna.Quaternion.Identity);
 			headAnimation.SetOrientationKeyFrame(15, Xna.Quaternion.CreateFromAxisAngle(Xna.Vector3.Up, Xna.MathHelper.Pi));
-			headAnimation.SetPositionKeyFrame(15, new Xna.Vector3(0, 2, 0));
+			headAnimation.SetPositionKeyFrame(15, new Xna.Vector3(0, 2, 0) * 0.0625f);
 			game.Animation.NodeAnimationByNodeNames["Head"] = headAnimation;
 			game.Model.Animations.Add(game.Animation.Id);
 			game.Assets.Add(new KeyValuePair<string, Asset>("Models/Robot", game.Model));

@@ -95,7 +95,7 @@ namespace CraftStudio.Tests.Render
 
 		/// <summary>
 		/// Two 16-pixel nodes, B two units right of its parent A; each is one colour, but its back
-		/// face (quad 3, -Z) takes the other's.
+		/// face (quad 1, -Z) takes the other's, and B's faces have a blue upper left corner.
 		/// </summary>
 		private static NodeTree<ModelNode> CreateModelNodeTree()
 		{
@@ -107,9 +107,9 @@ namespace CraftStudio.Tests.Render
 			tree.AddNode(nodeB);
 
 			nodeA.SetupUVQuads(BlockUVUnwrapMode.Collapsed, new Point(0, 0), true);
-			nodeA.UVQuadOffsets[3] = new Point(32, 0);
+			nodeA.UVQuadOffsets[1] = new Point(48, 0);
 			nodeB.SetupUVQuads(BlockUVUnwrapMode.Collapsed, new Point(32, 0), true);
-			nodeB.UVQuadOffsets[3] = new Point(0, 0);
+			nodeB.UVQuadOffsets[1] = new Point(0, 0);
 			return tree;
 		}
 
@@ -127,6 +127,7 @@ namespace CraftStudio.Tests.Render
 				var modelTexture = new Texture(64, 32);
 				Fill(modelTexture, 0, 0, 32, 32, DrawingColor.Blue);
 				Fill(modelTexture, 32, 0, 32, 32, DrawingColor.Yellow);
+				Fill(modelTexture, 32, 0, 8, 8, DrawingColor.Blue);
 
 				var fontTexture = new Texture(16, 16);
 				Fill(fontTexture, 0, 0, 16, 16, DrawingColor.Magenta);
@@ -157,7 +158,8 @@ namespace CraftStudio.Tests.Render
 					Tuple.Create(new Vector3(-3, 0, 0.5f), Color.Red, "cube block"),
 					Tuple.Create(new Vector3(-1, 0.1f, -0.1f), Color.Lime, "slope block"),
 					Tuple.Create(new Vector3(1, 0, 0.5f), Color.Blue, "model node A"),
-					Tuple.Create(new Vector3(3, 0, 0.5f), Color.Yellow, "model node B"),
+					Tuple.Create(new Vector3(3.25f, -0.25f, 0.5f), Color.Yellow, "model node B"),
+					Tuple.Create(new Vector3(2.75f, 0.25f, 0.5f), Color.Blue, "model node B, upper left corner"),
 					Tuple.Create(new Vector3(-0.25f, 2.75f, 0), Color.Magenta, "glyph, upper left"),
 					Tuple.Create(new Vector3(0.25f, 2.25f, 0), Color.Magenta, "glyph, lower right"),
 					Tuple.Create(new Vector3(0, -2.5f, 0), Color.Black, "empty space")

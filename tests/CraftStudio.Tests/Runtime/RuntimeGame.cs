@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using CraftStudio.Tests.Common;
 using CraftStudioRuntime.InGame;
 using Xunit;
@@ -76,27 +74,8 @@ namespace CraftStudio.Tests.Runtime
 
 		public void Dispose()
 		{
-			GameThread.Run(() =>
-			{
-				// Chunk builds still going would wait for the UI thread for good, holding the lock
-				// that the next game's map needs.
-				Stopwatch watch = Stopwatch.StartNew();
-				while ((ThreadPool.PendingWorkItemCount > 0 || !IsChunkBuildLockFree()) && watch.ElapsedMilliseconds < 10000)
-				{
-					sRunUIThreadWork.Invoke(null, null);
-					Thread.Sleep(1);
-				}
-				Game.Dispose();
-			});
+			GameThread.Run(() => Game.Dispose());
 			Directory.SetCurrentDirectory(mstrPreviousDirectory);
-		}
-
-		private static bool IsChunkBuildLockFree()
-		{
-			if (!Monitor.TryEnter(typeof(CraftStudio.Render.Map.RenderedMapChunk)))
-				return false;
-			Monitor.Exit(typeof(CraftStudio.Render.Map.RenderedMapChunk));
-			return true;
 		}
 	}
 
