@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 using Microsoft.Xna.Framework;
 
@@ -9,13 +11,15 @@ namespace CraftStudio
 {
 		/// <summary>
 		/// The runtime's game: creates the graphics device manager and the input manager, which is
-		/// read once per frame, and loads content from the Content folder.
+		/// read once per frame, and loads content from the Content folder. Work posted to the game
+		/// thread (the web requests' completions) runs once per frame, as a window's message loop ran it.
 		/// </summary>
 		internal class CraftStudioRuntimeBase : Game
 		{
 				public GraphicsDeviceManager Graphics { get; private set; }
 				public InputManager InputMgr { get; private set; }
 				public GameForm Form { get; private set; }
+				private GameSynchronizationContext mSynchronizationContext = new GameSynchronizationContext();
 
 				public CraftStudioRuntimeBase()
 				{
@@ -23,6 +27,7 @@ namespace CraftStudio
 						Content.RootDirectory = "Content";
 						InputMgr = new InputManager(this);
 						Form = new GameForm(Window);
+						SynchronizationContext.SetSynchronizationContext(mSynchronizationContext);
 				}
 
 				public void SetWindowTitle(string _strTitle)
@@ -34,8 +39,29 @@ namespace CraftStudio
 				{
 						// Read here, at the end of the frame's update, for the next frame.
 						InputMgr.Update();
+						mSynchronizationContext.RunPosted();
 
 						base.Update(_time);
+				}
+		}
+
+		/// <summary>
+		/// The game thread's synchronization context: posted work waits for RunPosted.
+		/// </summary>
+		internal class GameSynchronizationContext : SynchronizationContext
+		{
+				private ConcurrentQueue<Tuple<SendOrPostCallback, object>> mPosted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+
+				public override void Post(SendOrPostCallback _callback, object _state)
+				{
+						mPosted.Enqueue(Tuple.Create(_callback, _state));
+				}
+
+				public void RunPosted()
+				{
+						Tuple<SendOrPostCallback, object> work;
+						while (mPosted.TryDequeue(out work))
+								work.Item1(work.Item2);
 				}
 		}
 
