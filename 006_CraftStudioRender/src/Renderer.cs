@@ -38,9 +38,9 @@ namespace CraftStudio.Render
 		public void Draw()
 		{
 			GraphicsDevice device = Game.GraphicsDevice;
-			// Textures come from Texture2D.FromStream, which does not premultiply alpha; point
+			// BasicEffect multiplies its colour by Alpha and TextureCache premultiplies textures; point
 			// sampling keeps the tiles' inset UVs from blending with their neighbours.
-			device.BlendState = BlendState.NonPremultiplied;
+			device.BlendState = BlendState.AlphaBlend;
 			device.DepthStencilState = DepthStencilState.Default;
 			device.SamplerStates[0] = SamplerState.PointClamp;
 

@@ -38,7 +38,7 @@ namespace CraftStudio.Render
          if (!mTextureCache.TryGetValue(_id, out entry))
          {
             MemoryStream hTextureStream = new MemoryStream(_textureData);
-            Texture2D texture = Texture2D.FromStream(mGraphicsDevice, hTextureStream);
+            Texture2D texture = Texture2D.FromStream(mGraphicsDevice, hTextureStream, DefaultColorProcessors.PremultiplyAlpha);
             hTextureStream.Dispose();
 
             entry = new TextureEntry { Users = 1, Texture = texture };

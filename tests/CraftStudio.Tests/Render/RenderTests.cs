@@ -165,9 +165,12 @@ namespace CraftStudio.Tests.Render
 					Tuple.Create(new Vector3(0, -2.5f, 0), Color.Black, "empty space")
 				};
 
+				// Over the black background, opacity o draws o of each colour.
+				foreach (float fOpacity in new[] { 1f, 0.5f })
 				foreach (ProjectionMode mode in new[] { ProjectionMode.Perspective, ProjectionMode.Orthographic })
 				{
 					camera.ProjectionMode = mode;
+					mapRenderer.Opacity = modelRenderer.Opacity = textRenderer.Opacity = fOpacity;
 					device.Clear(Color.Black);
 					renderer.Update(0.016f);
 					renderer.Draw();
@@ -179,8 +182,9 @@ namespace CraftStudio.Tests.Render
 					{
 						Vector3 vScreen = camera.Viewport.Project(point.Item1, camera.ProjectionMatrix, camera.ViewMatrix, Matrix.Identity);
 						Color actual = aPixels[(int)vScreen.Y * GraphicsFixture.Width + (int)vScreen.X];
-						Assert.True(Math.Abs(actual.R - point.Item2.R) < 8 && Math.Abs(actual.G - point.Item2.G) < 8 && Math.Abs(actual.B - point.Item2.B) < 8,
-							string.Format("{0} {1} at {2}: expected {3}, found {4}", mode, point.Item3, vScreen, point.Item2, actual));
+						Color wanted = new Color(point.Item2.ToVector3() * fOpacity);
+						Assert.True(Math.Abs(actual.R - wanted.R) < 8 && Math.Abs(actual.G - wanted.G) < 8 && Math.Abs(actual.B - wanted.B) < 8,
+							string.Format("{0} {1} at {2}, opacity {3}: expected {4}, found {5}", mode, point.Item3, vScreen, fOpacity, wanted, actual));
 					}
 				}
 			});
