@@ -414,10 +414,7 @@ end
 
                 foreach ( var c in n.AllComponents )
                 {
-                    // Built as GameInstance.LoadScene builds them, from the runtime type
-                    // registered for the project component's type.
-                    Type cType = c.GetType();
-                    Components.Component newC = (Components.Component)Components.Component.Instances[cType].GetConstructor( new Type[] { typeof( GameObject ), cType } ).Invoke( new object[] { newGameObject, c } );
+                    Components.Component newC = Components.Component.Create( newGameObject, c );
                     newGameObject.AddComponent( newC );
 
                     GameInstance.MarkComponentToBeStarted( newC );
@@ -483,8 +480,7 @@ end
 
                 foreach ( var c in n.AllComponents )
                 {
-                    Type cType = c.GetType();
-                    Components.Component newC = (Components.Component)Components.Component.Instances[cType].GetConstructor( new Type[] { typeof( GameObject ), cType } ).Invoke( new object[] { newGameObject, c } );
+                    Components.Component newC = Components.Component.Create( newGameObject, c );
                     newGameObject.AddComponent( newC );
 
                     GameInstance.MarkComponentToBeStarted( newC );

@@ -71,5 +71,14 @@ namespace CraftStudioRuntime.InGame.Components
             { typeof (CraftStudioCommon.ProjectData.Components.Physics), typeof (Physics) },
             { typeof (CraftStudioCommon.ProjectData.Components.NetworkSync), typeof (NetworkSync) },
         };
+
+        /// <summary>
+        /// Builds the runtime component registered in Instances for the project component's type.
+        /// </summary>
+        public static Component Create(GameObject _gameObject, CraftStudioCommon.ProjectData.Components.Component _component)
+        {
+            Type componentType = _component.GetType();
+            return (Component)Instances[componentType].GetConstructor(new Type[] { typeof(GameObject), componentType }).Invoke(new object[] { _gameObject, _component });
+        }
     }
 }
