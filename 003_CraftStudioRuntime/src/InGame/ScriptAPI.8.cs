@@ -95,7 +95,7 @@ namespace CraftStudioRuntime.InGame
         /// <summary>
         /// Regex to confirm valid identifier characters
         /// </summary>
-        static Regex sIdentifierRegex = new Regex(@"[A-Za-z][A-Za-z0-9_]*");
+        static Regex sIdentifierRegex = new Regex(@"^[A-Za-z][A-Za-z0-9_]*\z");
 
         /// <summary>
         /// Read a Lua table from a network stream. Each entry of the table

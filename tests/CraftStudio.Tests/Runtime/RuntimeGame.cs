@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using CraftStudio.Tests.Common;
+using CraftStudioCommon.ProjectData;
+using CraftStudioCommon.ProjectData.Components;
 using CraftStudioRuntime.InGame;
 using Xunit;
 
@@ -70,6 +73,23 @@ namespace CraftStudio.Tests.Runtime
 			string strFolder = Path.Combine(Path.GetTempPath(), "cs-runtime-" + Guid.NewGuid());
 			sample.Write(strFolder);
 			return strFolder;
+		}
+
+		/// <summary>
+		/// Writes the sample game with one more root object, named like the script, whose behavior
+		/// runs the given script.
+		/// </summary>
+		public static string WriteSampleWithScript(string _strName, string _strContent)
+		{
+			return WriteSample(_sample =>
+			{
+				Script script = new Script(40, true, false);
+				script.Content = _strContent;
+				_sample.Assets.Add(new KeyValuePair<string, Asset>("Scripts/" + _strName, script));
+				SceneNode node = new SceneNode(_sample.Scene.NodeTree, _sample.Scene.NodeTree.GenerateNextNodeId(), ushort.MaxValue, _strName, true);
+				((ScriptedBehavior)node.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = script.Id;
+				_sample.Scene.NodeTree.AddNode(node);
+			});
 		}
 
 		public void Dispose()

@@ -125,5 +125,64 @@ end
 				Assert.Empty(game.Find("Empty").GetComponents(typeof(Components.ScriptedBehavior)));
 			}
 		}
+
+		const string StorageScript = @"
+function Behavior:Awake()
+    local progress = { name = ""Crate"", level = 3, done = true, items = { ""key"", pos = { x = 1.5 } } }
+    CS.Storage.Save( ""Progress_1"", progress, function( error ) self.saveError = error end )
+    CS.Storage.Load( ""Progress_1"", function( error, data ) self.loaded = data end )
+    self.badSaved, self.badError = pcall( CS.Storage.Save, ""bad name!"", { a = 1 }, function() end )
+end
+";
+
+		[Fact]
+		public void ScriptsSaveAndLoadTablesUnderValidNamesOnly()
+		{
+			string strFolder = RuntimeGame.WriteSampleWithScript("Storage", StorageScript);
+			using (RuntimeGame game = new RuntimeGame(strFolder))
+			{
+				game.RunFrames(1);
+				LuaTable self = game.Find("Storage").GetComponents(typeof(Components.ScriptedBehavior))[0].LuaSelf;
+				game.Run(() =>
+				{
+					Assert.Null(self["saveError"]);
+					LuaTable loaded = (LuaTable)self["loaded"];
+					Assert.Equal("Crate", loaded["name"]);
+					Assert.Equal(3.0, Convert.ToDouble(loaded["level"]));
+					Assert.Equal(true, loaded["done"]);
+					LuaTable items = (LuaTable)loaded["items"];
+					Assert.Equal("key", items[1]);
+					Assert.Equal(1.5, Convert.ToDouble(((LuaTable)items["pos"])["x"]));
+
+					Assert.Equal(false, self["badSaved"]);
+					Assert.StartsWith("Invalid identifier", ((Exception)self["badError"]).InnerException.Message);
+				});
+				Assert.Equal(new[] { "Progress_1.cssave" }, Directory.GetFiles(Path.Combine(strFolder, "Storage")).Select(Path.GetFileName));
+			}
+		}
+
+		const string ScreenScript = @"
+function Behavior:Awake()
+    CS.Screen.SetSize( 640, 360 )
+    self.size = CS.Screen.GetSize()
+end
+";
+
+		[Fact]
+		public void ScriptsResizeTheScreen()
+		{
+			using (RuntimeGame game = new RuntimeGame(RuntimeGame.WriteSampleWithScript("Screen", ScreenScript)))
+			{
+				game.RunFrames(1);
+				LuaTable self = game.Find("Screen").GetComponents(typeof(Components.ScriptedBehavior))[0].LuaSelf;
+				game.Run(() =>
+				{
+					LuaTable size = (LuaTable)self["size"];
+					Assert.Equal(640.0, Convert.ToDouble(size["x"]));
+					Assert.Equal(360.0, Convert.ToDouble(size["y"]));
+					Assert.Equal(new Point(640, 360), game.Game.Window.ClientBounds.Size);
+				});
+			}
+		}
 	}
 }
