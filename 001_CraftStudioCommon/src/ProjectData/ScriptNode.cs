@@ -1416,6 +1416,13 @@ namespace CraftStudioCommon.ProjectData
                         l_sSerializedNode += ":GetAlignment()";
                     }
                     break;
+                case ScriptNodeType.TextAlignment:
+                    {
+                        string l_sAlignment = (string)Data.HoleValues[0];
+
+                        l_sSerializedNode += "TextRenderer.Alignment." + l_sAlignment;
+                    }
+                    break;
                 case ScriptNodeType.TextRendererGetTextWidth:
                     {
                         ScriptNodeHolePluggable l_plugGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
@@ -1631,9 +1638,9 @@ namespace CraftStudioCommon.ProjectData
                         bool l_bAngularImpulse = (bool)Data.HoleValues[1];
                         ScriptNodeHoleVector3 l_holeTorque = (ScriptNodeHoleVector3)Data.HoleValues[2];
 
-                        // HoleValues[1] true emits ApplyAngularImpulse and false emits
+                        // HoleValues[1] true emits ApplyTorqueImpulse and false emits
                         // ApplyTorque.
-                        string l_sTorque = l_bAngularImpulse ? ":ApplyAngularImpulse( " : ":ApplyTorque( ";
+                        string l_sTorque = l_bAngularImpulse ? ":ApplyTorqueImpulse( " : ":ApplyTorque( ";
 
                         l_sSerializedNode += l_plugGameObject.SerializeToLua( _script, _uiScriptAPIVersion );
                         l_sSerializedNode += l_sTorque + l_holeTorque.SerializeToLua( _script, _uiScriptAPIVersion ) + " )";

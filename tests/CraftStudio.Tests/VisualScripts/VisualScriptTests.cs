@@ -13,16 +13,20 @@ namespace CraftStudio.Tests.VisualScripts
 {
 	public class VisualScriptTests
 	{
-		// Just what the generated Lua calls: Behavior, Vector3:New and a game object whose
-		// transform and camera record their calls.
+		// Just what the generated Lua calls: Behavior, Vector3:New, TextRenderer.Alignment and a game
+		// object whose transform and components record their calls.
 		const string TestGlobals = @"
 Behavior = {}
 Vector3 = {}
 function Vector3:New( x, y, z ) return { x = x, y = y, z = z } end
+TextRenderer = { Alignment = { Center = ""center"" } }
 calls = {}
-local camera = { SetFOV = function( self, fov ) calls.fov = fov end }
+local components = {
+    Camera = { SetFOV = function( self, fov ) calls.fov = fov end },
+    TextRenderer = { SetAlignment = function( self, alignment ) calls.alignment = alignment end },
+    Physics = { ApplyTorqueImpulse = function( self, v ) calls.torqueImpulse = v end } }
 local transform = { SetPosition = function( self, v ) calls.position = v end }
-Behavior.gameObject = { transform = transform, GetComponent = function( self, name ) calls.component = name return camera end }
+Behavior.gameObject = { transform = transform, GetComponent = function( self, name ) return components[name] end }
 ticks = 0
 ";
 
@@ -91,6 +95,16 @@ ticks = 0
 			script.AttachNode(setFov.NodeId, setPosition.NodeId, false);
 			ScriptNode getCamera = Piece(script, setFov, 0, ScriptNodeType.GameObjectGetComponent, Empty(), new ScriptNodeHoleString { RawValue = "Camera" });
 			Piece(script, getCamera, 0, ScriptNodeType.GetValue, "self.gameObject");
+			// An alignment piece in its hole, and an angular impulse
+			ScriptNode setAlignment = Add(script, ScriptNodeType.TextRendererSetAlignment, Empty(), new ScriptNodeHoleTextAlignment());
+			script.AttachNode(setAlignment.NodeId, setFov.NodeId, false);
+			ScriptNode getText = Piece(script, setAlignment, 0, ScriptNodeType.GameObjectGetComponent, Empty(), new ScriptNodeHoleString { RawValue = "TextRenderer" });
+			Piece(script, getText, 0, ScriptNodeType.GetValue, "self.gameObject");
+			Piece(script, setAlignment, 1, ScriptNodeType.TextAlignment, "Center");
+			ScriptNode spin = Add(script, ScriptNodeType.PhysicsApplyTorqueOrAngularImpulse, Empty(), true, new ScriptNodeHoleVector3 { RawValue = new Vector3(0, 4, 0) });
+			script.AttachNode(spin.NodeId, setAlignment.NodeId, false);
+			ScriptNode getPhysics = Piece(script, spin, 0, ScriptNodeType.GameObjectGetComponent, Empty(), new ScriptNodeHoleString { RawValue = "Physics" });
+			Piece(script, getPhysics, 0, ScriptNodeType.GetValue, "self.gameObject");
 
 			// ticks = ticks + 1 on each Update
 			ScriptNode setTicks = Add(script, ScriptNodeType.SetValue, "ticks", Empty());
@@ -125,8 +139,9 @@ ticks = 0
 				Assert.Equal(20.0, Convert.ToDouble(state["sum"]));
 				Assert.Equal("yes", state["branch"]);
 				Assert.Equal(2.0, Convert.ToDouble(state["ticks"]));
-				Assert.Equal("Camera", state["calls.component"]);
 				Assert.Equal(60.0, Convert.ToDouble(state["calls.fov"]));
+				Assert.Equal("center", state["calls.alignment"]);
+				Assert.Equal(4.0, Convert.ToDouble(state["calls.torqueImpulse.y"]));
 				Assert.Equal(new[] { 1.0, 2.5, -3.0 }, new[] { "x", "y", "z" }.Select(c => Convert.ToDouble(state["calls.position." + c])));
 			}
 		}
