@@ -1,13 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using CraftStudioCommon.ProjectData;
-using CraftStudioCommon.ProjectData.Components;
 using NLua;
 using Xunit;
 using Components = CraftStudioRuntime.InGame.Components;
@@ -64,15 +61,7 @@ end
 				}
 			}) { IsBackground = true }.Start();
 
-			string strFolder = RuntimeGame.WriteSample(_sample =>
-			{
-				Script script = new Script(40, true, false);
-				script.Content = WebScript.Replace("FREE_PORT", FreePort().ToString()).Replace("PORT", iPort.ToString());
-				_sample.Assets.Add(new KeyValuePair<string, Asset>("Scripts/Web", script));
-				SceneNode node = new SceneNode(_sample.Scene.NodeTree, _sample.Scene.NodeTree.GenerateNextNodeId(), ushort.MaxValue, "Web", true);
-				((ScriptedBehavior)node.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = script.Id;
-				_sample.Scene.NodeTree.AddNode(node);
-			});
+			string strFolder = RuntimeGame.WriteSampleWithScript("Web", WebScript.Replace("FREE_PORT", FreePort().ToString()).Replace("PORT", iPort.ToString()));
 
 			using (RuntimeGame game = new RuntimeGame(strFolder))
 			{
