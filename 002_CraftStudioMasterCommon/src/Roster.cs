@@ -30,6 +30,7 @@ namespace CraftStudioMasterCommon
         {
             this.Entries.Clear();
             this.EntriesById.Clear();
+            this.PresencesById.Clear();
 
             UInt32 numEntries = _reader.ReadUInt32();
             for (int i = 0; i < numEntries; ++i)
