@@ -54,10 +54,13 @@ namespace CraftStudio.Render.Map.Blocks
 
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            // Every quad returns the same center: half the tile across and a quarter down, the
-            // middle of the upper half tile area.
+            // Half the tile across, and the middle of the area GetUVPoints gives: a quarter down
+            // for the half-tall sides, half down for the full-tile top and bottom (3 and 5).
             switch (_iQuad)
             {
+                case 3:
+                case 5:
+                    return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + _uiTileSize / 2);
                 default:
                     return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + _uiTileSize / 4);
             }

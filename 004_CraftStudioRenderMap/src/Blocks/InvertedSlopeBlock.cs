@@ -52,7 +52,8 @@ namespace CraftStudio.Render.Map.Blocks
 
         /// <summary>
         /// The sloped quad 2 is longer than a tile side, so its area is stretched to 1.4 tile
-        /// heights; with a 16 pixel tile the height is 22 and the center sits 11 down.
+        /// heights, starting 0.4 tile above the offset; with a 16 pixel tile the height is 22 and
+        /// the center sits 11 below its top, 5 below the offset.
         /// </summary>
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
@@ -65,7 +66,7 @@ namespace CraftStudio.Render.Map.Blocks
                     break;
             }
 
-            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + iHeight / 2);
+            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (_uiTileSize - iHeight) + iHeight / 2);
         }
 
         public static Point[] GetUVPoints(int _iQuad, Point _uvOffset, ushort _uiTileSize)

@@ -68,9 +68,10 @@ namespace CraftStudio.Render.Map.Blocks
         /// <returns></returns>
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            // _iQuad is ignored, so every face gets the centre of a half-by-half region, (tile/4,
-            // tile/4) past the offset. For a 16 pixel tile that is (4, 4).
-            return new Point(_uvOffset.X + _uiTileSize / 4, _uvOffset.Y + _uiTileSize / 4);
+            // The centre of the region GetUVPoints gives: half the tile wide, and full height for
+            // the side faces or half height for the end caps (quads 3 and 5). For a 16 pixel tile
+            // that is (4, 8), or (4, 4) for the caps.
+            return new Point(_uvOffset.X + _uiTileSize / 4, _uvOffset.Y + ((_iQuad == 3 || _iQuad == 5) ? _uiTileSize / 4 : _uiTileSize / 2));
         }
 
 

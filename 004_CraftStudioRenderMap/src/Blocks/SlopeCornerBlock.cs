@@ -73,8 +73,11 @@ namespace CraftStudio.Render.Map.Blocks
         {
             ushort sizeY = _uiTileSize;
 
-            // _iQuad is ignored; every face is centred on the full tile, (tile/2, tile/2) past the
-            // offset.
+            // Every face is centred on the area GetUVPoints gives: the full tile, or for the sloped
+            // faces 1 and 2 an area 1.4 tiles tall.
+            if (_iQuad == 1 || _iQuad == 2)
+                sizeY = (ushort)(_uiTileSize * 1.4f);
+
             return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + sizeY / 2);
         }
 

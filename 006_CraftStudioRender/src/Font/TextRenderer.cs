@@ -99,7 +99,7 @@ namespace CraftStudio.Render.Font
       {
          int iWidth = 0;
          // This value is not used when measuring; only the glyph offsets count.
-         var iCharacterPerRow = Texture.Width / miBaseCharacterWidth;
+         var iCharacterPerRow = Texture?.Width / miBaseCharacterWidth;
          for( int i = 0; i < _strText.Length; ++i )
          {
             int iCharValue = _strText[ i ];

@@ -140,7 +140,7 @@ namespace CraftStudio.Render.Map
 									if (uiCurrentVertexIndex + primitive.Vertices.Length >= 65535)
 									{
 										// Finish this buffer and start a new one
-										if (mbDisposed) { return; }
+										if (mbDisposed) { lVertexBuffers.ForEach(b => b.Dispose()); lIndexBuffers.ForEach(b => b.Dispose()); return; }
 										VertexBuffer vertexBuffer = new VertexBuffer(
 											_graphicsDevice,
 											VertexPositionNormalTexture.VertexDeclaration,
@@ -187,8 +187,8 @@ namespace CraftStudio.Render.Map
 					}
 				}
 
-				// Dispose may have run during the build; the new buffers are then left unused.
-				if (mbDisposed) { return; }
+				// Dispose may have run during the build; the new buffers are then released unused.
+				if (mbDisposed) { lVertexBuffers.ForEach(b => b.Dispose()); lIndexBuffers.ForEach(b => b.Dispose()); return; }
 				// An all-empty chunk adds no buffers, so Draw does nothing.
 				if (lVertices.Count > 0)
 				{
@@ -213,7 +213,7 @@ namespace CraftStudio.Render.Map
 
 				lock (this)
 				{
-					if (mbDisposed) { return; }
+					if (mbDisposed) { lVertexBuffers.ForEach(b => b.Dispose()); lIndexBuffers.ForEach(b => b.Dispose()); return; }
 					// The old buffers are released only once their replacements are ready.
 					foreach (var vertexBuffer in mlVertexBuffers) { vertexBuffer.Dispose(); }
 					foreach (var indexBuffer in mlIndexBuffers) { indexBuffer.Dispose(); }

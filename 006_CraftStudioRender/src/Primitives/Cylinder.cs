@@ -35,15 +35,16 @@ namespace CraftStudio.Render.Primitives
 				heading += angle;
 			}
 	
-			// Each side is a quad of two triangles, so 6 indices per side; no caps are built.
+			// Each side is a quad of two triangles, so 6 indices per side; no caps are built. Both
+			// wind clockwise as seen from outside, like Primitive's quads.
 			Indices = new short[_iSides * 3 * 2];
 			for (int i = 0; i < _iSides; i++)
 			{
 				Indices[i * 6] = (short)(i * 2);
-				Indices[i * 6 + 1] = (short)((i * 2 + 1) % Vertices.Length);
 				// The modulo wraps the last side back to the first pair; with 32 sides, index 64
 				// becomes 0.
-				Indices[i * 6 + 2] = (short)((i * 2 + 2) % Vertices.Length);
+				Indices[i * 6 + 1] = (short)((i * 2 + 2) % Vertices.Length);
+				Indices[i * 6 + 2] = (short)((i * 2 + 1) % Vertices.Length);
 	
 				Indices[i * 6 + 3] = (short)((i * 2 + 1) % Vertices.Length);
 				Indices[i * 6 + 4] = (short)((i * 2 + 2) % Vertices.Length);

@@ -27,14 +27,15 @@ namespace CraftStudio.Render.Primitives
                 positionAngle += number;
             }
 
-            // Six indices per side, for two triangles. The modulo wraps the last side back to the
-            // first pair. Indices are shorts, so _iSides * 2 must fit in a short.
+            // Six indices per side, for two triangles, both wound clockwise as seen from above. The
+            // modulo wraps the last side back to the first pair. Indices are shorts, so _iSides * 2
+            // must fit in a short.
             Indices = new short[_iSides * 3 * 2];
             for (int i = 0; i < _iSides; i++)
             {
                 Indices[i * 6] = (short)(i * 2);
-                Indices[i * 6 + 1] = (short)((i * 2 + 1) % Vertices.Length);
-                Indices[i * 6 + 2] = (short)((i * 2 + 2) % Vertices.Length);
+                Indices[i * 6 + 1] = (short)((i * 2 + 2) % Vertices.Length);
+                Indices[i * 6 + 2] = (short)((i * 2 + 1) % Vertices.Length);
                 Indices[i * 6 + 3] = (short)((i * 2 + 1) % Vertices.Length);
                 Indices[i * 6 + 4] = (short)((i * 2 + 2) % Vertices.Length);
                 Indices[i * 6 + 5] = (short)((i * 2 + 3) % Vertices.Length);

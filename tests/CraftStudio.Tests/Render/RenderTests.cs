@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CraftStudio.Render;
 using CraftStudio.Render.Model;
 using CraftStudioCommon;
@@ -218,6 +219,53 @@ namespace CraftStudio.Tests.Render
 
 			// From the left, under the cube: nothing.
 			Assert.False(mapRenderer.RayIntersects(new Ray(new Vector3(-5, -2, 0), Vector3.UnitX), out vHit, out vAdjacent, out fDistance, out vNormal));
+		}
+
+		[Theory]
+		[InlineData(BlockShape.Post, 0)]
+		[InlineData(BlockShape.HorizontalSlab, 5)]
+		[InlineData(BlockShape.Slope, 4)]
+		[InlineData(BlockShape.InvertedSlope, 2)]
+		[InlineData(BlockShape.SlopeCorner, 1)]
+		public void MirroredFaceSamplesTheSameTileArea(BlockShape _shape, int _iQuad)
+		{
+			// A face mirrored both ways shows its area upside down and backwards, not another one.
+			Func<BlockUVQuadTransform, float[]> area = _transform =>
+			{
+				var blockType = new BlockType(_shape, BlockUVUnwrapMode.Full, new Point[0], new BlockUVQuadTransform[0]);
+				blockType.SetupUVQuads(BlockUVUnwrapMode.Full, new Point(64, 64), 16);
+				blockType.UVQuadTransforms[_iQuad] = _transform;
+				var primitive = CraftStudio.Render.Map.BlockGeometryGenerator.GetGeometryForBlockType(blockType, 16, new Vector2(256, 256));
+				var uvs = new List<Vector2>();
+				for (int i = 0; i < 4; i++)
+					uvs.Add(primitive.Vertices[_iQuad * 4 + i].TextureCoordinate * 256);
+				return new[] { uvs.Min(uv => uv.X), uvs.Max(uv => uv.X), uvs.Min(uv => uv.Y), uvs.Max(uv => uv.Y) };
+			};
+
+			float[] plain = area(BlockUVQuadTransform.None);
+			float[] mirrored = area(BlockUVQuadTransform.MirrorHorizontal | BlockUVQuadTransform.MirrorVertical);
+			for (int i = 0; i < 4; i++)
+				Assert.Equal(plain[i], mirrored[i], 2);
+		}
+
+		[Fact]
+		public void CylinderAndDiscTrianglesAllFaceTheSameWayAsQuads()
+		{
+			// Primitive's quads wind clockwise as seen from outside: their normal by the right-hand
+			// rule points in, so counter-clockwise culling keeps the side facing the camera.
+			Action<CraftStudio.Render.Primitives.Primitive, Func<Vector3, Vector3>> check = (_primitive, _outward) =>
+			{
+				for (int i = 0; i < _primitive.Indices.Length; i += 3)
+				{
+					Vector3 a = _primitive.Vertices[_primitive.Indices[i]].Position;
+					Vector3 b = _primitive.Vertices[_primitive.Indices[i + 1]].Position;
+					Vector3 c = _primitive.Vertices[_primitive.Indices[i + 2]].Position;
+					Assert.True(Vector3.Dot(Vector3.Cross(b - a, c - a), _outward((a + b + c) / 3)) < 0, "triangle " + i / 3);
+				}
+			};
+
+			check(new CraftStudio.Render.Primitives.Cylinder(0.5f, 1f, 8), _center => new Vector3(_center.X, 0, _center.Z));
+			check(new CraftStudio.Render.Primitives.Disc(1f, 0.5f, 8), _center => Vector3.UnitY);
 		}
 
 		/// <summary>

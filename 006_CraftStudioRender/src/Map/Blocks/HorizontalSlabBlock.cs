@@ -53,10 +53,9 @@ namespace CraftStudio.Render.Map.Blocks
         /// </summary>
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            // The centre is a quarter tile down, matching the half-height side faces. Quads 3 and
-            // 5 use a full tile, so for them this centre lies off-centre, and the edge inset pulls
-            // their corners on that basis.
-            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + _uiTileSize / 4);
+            // The centre is a quarter tile down, matching the half-height side faces; quads 3 and
+            // 5 use a full tile, so theirs is half a tile down.
+            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + ((_iQuad == 3 || _iQuad == 5) ? _uiTileSize / 2 : _uiTileSize / 4));
         }
 
         /// <summary>

@@ -59,12 +59,12 @@ namespace CraftStudio.Render.Map.Blocks
             ushort uiHeight = _uiTileSize;
             switch (_iQuad)
             {
-                // The slanted face is about 1.4 tiles tall (close to the square root of 2), so its
-                // UV centre moves down to match. For a tile size of 16, the height is 22 and the
-                // centre Y is 11.
+                // The slanted face is about 1.4 tiles tall (close to the square root of 2) and its
+                // area starts above the offset, so its UV centre moves up to match. For a tile
+                // size of 16, the height is 22, the area starts at -6 and the centre Y is 5.
                 case 2: { uiHeight = (ushort)(_uiTileSize * 1.4f); break; }
             }
-            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + uiHeight / 2);
+            return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (_uiTileSize - uiHeight) + uiHeight / 2);
         }
 
         /// <summary>

@@ -46,8 +46,10 @@ namespace CraftStudio.Render.Map.Blocks
         // Gets the center of block.
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            // The center is a quarter tile in on both axes; for a 16 tile that is offset + (4, 4).
-            return new Point(_uvOffset.X + (ushort)(_uiTileSize / 4), _uvOffset.Y + _uiTileSize / 4);
+            // The center of the region GetUVPoints gives: a quarter tile in, and half the tile down
+            // for the full-height side faces or a quarter for top and bottom; for a 16 tile that is
+            // offset + (4, 8), or (4, 4).
+            return new Point(_uvOffset.X + (ushort)(_uiTileSize / 4), _uvOffset.Y + (((BlockQuadType)_iQuad == BlockQuadType.Bottom || (BlockQuadType)_iQuad == BlockQuadType.Top) ? _uiTileSize / 4 : _uiTileSize / 2));
         }
 
         // Returns UVs of the points on the block.

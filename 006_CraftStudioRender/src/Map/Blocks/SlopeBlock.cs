@@ -73,9 +73,9 @@ namespace CraftStudio.Render.Map.Blocks
       }
 
       /// <summary>
-      /// For the sloped quad 4, the vertical extent grows to 1.4 times the tile. With a tile size
-      /// of 16 that is 22 (16 × 1.4 = 22.4, truncated), so the center Y is the offset plus 11,
-      /// while the center X stays at the offset plus 8.
+      /// For the sloped quad 4, the vertical extent grows to 1.4 times the tile, upward from the
+      /// tile's bottom. With a tile size of 16 that is 22 (16 × 1.4 = 22.4, truncated), from -6 to
+      /// 16, so the center Y is the offset plus 5, while the center X stays at the offset plus 8.
       /// </summary>
       public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
       {
@@ -85,7 +85,7 @@ namespace CraftStudio.Render.Map.Blocks
          {
             quadAdjustmentDiv = (ushort)(_uiTileSize * 1.4f);
          }
-         return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + quadAdjustmentDiv / 2);
+         return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (_uiTileSize - quadAdjustmentDiv) + quadAdjustmentDiv / 2);
       }
 
       public static Point[] GetUVPoints(int _iQuad, Point _uvOffset, ushort _uiTileSize)

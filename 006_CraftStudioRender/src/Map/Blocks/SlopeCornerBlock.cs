@@ -45,12 +45,12 @@ namespace CraftStudio.Render.Map.Blocks
         }
 
         /// <summary>
-        /// The quad index is ignored here, so every face of this shape uses the center of a full
-        /// tile.
+        /// Every face of this shape uses the center of a full tile, but for the sloped faces 1 and
+        /// 2, whose area is 1.4 tiles tall.
         /// </summary>
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            var uiTileSize = _uiTileSize;
+            var uiTileSize = (_iQuad == 1 || _iQuad == 2) ? (ushort)(_uiTileSize * 1.4f) : _uiTileSize;
             return new Point(_uvOffset.X + (_uiTileSize / 2), _uvOffset.Y + (uiTileSize / 2));
         }
 
