@@ -83,8 +83,7 @@ namespace CraftStudioCommon.ProjectData
 			// Read chunks.
 			if (_reader.BaseStream.Position < _reader.BaseStream.Length)
 			{
-				// A chunk read failure is logged and swallowed, so the map loads with whatever
-				// chunks were read before the failure.
+				// A chunk read failure is logged and thrown on, as the other load errors are.
 				try
 				{
                     map.Chunks.Deserialize(_reader);
@@ -92,6 +91,7 @@ namespace CraftStudioCommon.ProjectData
 				catch
 				{
 					Console.WriteLine("Failed to deserialize chunks from map stream");
+					throw;
 				}
 			}
 			

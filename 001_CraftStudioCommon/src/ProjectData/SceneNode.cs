@@ -78,6 +78,10 @@ public class SceneNode : Node<SceneNode> {
                     component.ComponentId = (ushort)iComponentIndex;
                 }
                 node.maComponentsById[component.ComponentId] = component;
+                // Older formats stored no next id: it follows the highest id read.
+                if (_uiFormatVersion < 4 && component.ComponentId >= node.muiNextComponentId) {
+                    node.muiNextComponentId = (ushort)(component.ComponentId + 1);
+                }
                 // Find transform.
                 if (component is CraftStudioCommon.ProjectData.Components.Transform) {
                     node.Transform = (CraftStudioCommon.ProjectData.Components.Transform)component;
@@ -88,6 +92,7 @@ public class SceneNode : Node<SceneNode> {
             node.Transform = new CraftStudioCommon.ProjectData.Components.Transform();
             node.mlComponents.Add(node.Transform);
             // Transform must always have Id 0.
+            node.Transform.ComponentId = node.GetNextComponentId();
             node.maComponentsById[node.Transform.ComponentId] = node.Transform;
             node.Transform.Position = _reader.ReadVector3();
             node.Transform.Scale = _reader.ReadVector3();

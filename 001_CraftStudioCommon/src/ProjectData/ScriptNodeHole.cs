@@ -17,6 +17,10 @@ namespace CraftStudioCommon.ProjectData
         {}
         public virtual string SerializeToLua(Script _script, ushort _uiScriptAPIVersion)
         {
+            // An unplugged hole with no literal of its own is nil.
+            if( NodeId == uint.MaxValue ) {
+                return "nil";
+            }
             // Plugged holes emit the connected node's Lua instead of a literal, so a subclass's
             // RawValue is ignored whenever NodeId is set.
             return _script.NodesById[NodeId].SerializeToLua(_script, 0, _uiScriptAPIVersion);

@@ -104,7 +104,7 @@ public class Texture {
         MemoryStream stream = new MemoryStream(mRawData);
         mImage = (Bitmap)Bitmap.FromStream(stream);
         mImage.SetResolution(96, 96);
-        stream.Dispose();
+        // The stream is left open: GDI+ reads from it for the bitmap's whole lifetime.
     }
 
     private void SaveImageToData() {

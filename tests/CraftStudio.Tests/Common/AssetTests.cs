@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -6,6 +7,7 @@ using System.Linq;
 using CraftStudioCommon;
 using CraftStudioCommon.ProjectData;
 using CraftStudioCommon.ProjectData.Components;
+using Lidgren.Network;
 using Xunit;
 using Font = CraftStudioCommon.ProjectData.Font;
 using Xna = Microsoft.Xna.Framework;
@@ -140,6 +142,10 @@ namespace CraftStudio.Tests.Common
 			Assert.Equal(BlockOrientation.South, back.GetBlockOrientationAt(new IntVector3(3, 2, 1)));
 			Assert.Equal(0, back.GetBlockIDAt(Map.InitialBlockPosition));
 			Assert.Equal(0xFF, back.GetBlockIDAt(new IntVector3(0, 1, 1)));
+
+			// A map stream cut short inside its chunk data does not load.
+			byte[] data = GamePackageWriter.GetBytes(map);
+			Assert.Throws<InvalidDataException>(() => Asset.Deserialize(1, data.Take(data.Length - 10).ToArray()));
 		}
 
 		[Fact]
@@ -225,6 +231,10 @@ namespace CraftStudio.Tests.Common
 			physics.ColliderType = Physics.PhysicsColliderType.Map;
 			physics.MapId = 4;
 			physics.FreezeRotation[1] = true;
+			NetBuffer message = new NetBuffer();
+			message.Write((byte)Physics.MessageType.SetTileSetId);
+			message.Write((ushort)7);
+			physics.ApplyMessage(message);
 			node.AddComponent(GameObjectComponentType.NetworkSync);
 
 			Scene back = RoundTrip(scene);
@@ -250,6 +260,46 @@ namespace CraftStudio.Tests.Common
 			Physics physicsBack = nodeBack.AllComponents.OfType<Physics>().Single();
 			Assert.Equal((Physics.RigidBodyType.Kinematic, Physics.PhysicsColliderType.Map, (ushort)4), (physicsBack.BodyType, physicsBack.ColliderType, physicsBack.MapId));
 			Assert.Equal(new[] { false, true, false }, physicsBack.FreezeRotation);
+
+			// Entries renumbered: every id the components hold follows.
+			back.UpdateAssetReferences(new Dictionary<ushort, ushort> { { 3, 30 }, { 4, 40 }, { 7, 70 } });
+			Assert.Equal((ushort)70, physicsBack.TileSetId);
+			Assert.Equal((ushort)40, physicsBack.MapId);
+		}
+
+		[Fact]
+		public void OldSceneFormatsGiveNewComponentsTheirOwnIds()
+		{
+			// Version 1 holds the transform's fields alone, version 3 a transform component with
+			// its id; neither stores the next component id.
+			foreach (ushort uiVersion in new ushort[] { 1, 3 })
+			{
+				MemoryStream stream = new MemoryStream();
+				BinaryWriter writer = new BinaryWriter(stream);
+				writer.Write((byte)ProjectEntryType.Scene);
+				writer.Write(uiVersion);
+				writer.Write((ushort)1);
+				writer.Write((ushort)1);
+				writer.Write((ushort)0);
+				writer.Write(ushort.MaxValue);
+				writer.Write("Old");
+				if (uiVersion == 3)
+				{
+					writer.Write((byte)1);
+					writer.Write((ushort)0);
+					writer.Write((byte)GameObjectComponentType.Transform);
+				}
+				foreach (float f in new float[] { 1, 2, 3, 1, 1, 1, 0, 0, 0 })
+					writer.Write(f);
+
+				SceneNode node = ((Scene)Asset.Deserialize(1, stream.ToArray())).NodeTree.RootNodes.Single();
+				node.AddComponent(GameObjectComponentType.Camera);
+
+				Assert.Equal(new ushort[] { 0, 1 }, node.AllComponents.Select(c => c.ComponentId));
+				Assert.True(node.TryGetComponentById(0, out Component transform));
+				Assert.Same(node.Transform, transform);
+				Assert.Equal(new Xna.Vector3(1, 2, 3), node.Transform.Position);
+			}
 		}
 
 		[Fact]

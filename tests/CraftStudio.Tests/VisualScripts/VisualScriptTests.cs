@@ -105,6 +105,10 @@ ticks = 0
 			script.AttachNode(spin.NodeId, setAlignment.NodeId, false);
 			ScriptNode getPhysics = Piece(script, spin, 0, ScriptNodeType.GameObjectGetComponent, Empty(), new ScriptNodeHoleString { RawValue = "Physics" });
 			Piece(script, getPhysics, 0, ScriptNodeType.GetValue, "self.gameObject");
+			// Unplugged operands are nil: unplugged = ( nil == nil )
+			ScriptNode setUnplugged = Add(script, ScriptNodeType.SetValue, "unplugged", Empty());
+			script.AttachNode(setUnplugged.NodeId, spin.NodeId, false);
+			Piece(script, setUnplugged, 1, ScriptNodeType.Compare, "==", Empty(), Empty());
 
 			// ticks = ticks + 1 on each Update
 			ScriptNode setTicks = Add(script, ScriptNodeType.SetValue, "ticks", Empty());
@@ -138,6 +142,7 @@ ticks = 0
 
 				Assert.Equal(20.0, Convert.ToDouble(state["sum"]));
 				Assert.Equal("yes", state["branch"]);
+				Assert.True((bool)state["unplugged"]);
 				Assert.Equal(2.0, Convert.ToDouble(state["ticks"]));
 				Assert.Equal(60.0, Convert.ToDouble(state["calls.fov"]));
 				Assert.Equal("center", state["calls.alignment"]);
@@ -186,6 +191,7 @@ ticks = 0
 			Assert.Contains(luaById.Values, l => l.Contains("Quaternion:New( 0.5, -0.5, 0.25, 0.75 )"));
 			Assert.Contains(luaById.Values, l => l.Contains(":SetAlignment( TextRenderer.Alignment.Right )"));
 			Assert.Contains(luaById.Values, l => l.Contains(":SetBodyType( Physics.BodyType.Kinematic )"));
+			Assert.Contains(luaById.Values, l => l.Contains(":SetFriction( -0.25 )"));
 			Assert.Contains(luaById.Values, l => l.Contains("Map.BlockOrientation.West )"));
 			Assert.Contains(luaById.Values, l => l.Contains(":SetName( \"a\\\"b\\\\c\\nd\" )"));
 

@@ -190,7 +190,7 @@ namespace CraftStudioCommon.ProjectData.Components {
         }
 
         /// <summary>
-        /// A reference with no mapping becomes InvalidEntryId. TileSetId is not remapped here.
+        /// A reference with no mapping becomes InvalidEntryId.
         /// </summary>
         public override void UpdateAssetReferences(Dictionary<ushort, ushort> _aEntryMapping) {
             if (!_aEntryMapping.TryGetValue(ModelId, out ModelId)) {
@@ -198,6 +198,9 @@ namespace CraftStudioCommon.ProjectData.Components {
             }
             if (!_aEntryMapping.TryGetValue(MapId, out MapId)) {
                 MapId = ProjectEntry.InvalidEntryId;
+            }
+            if (!_aEntryMapping.TryGetValue(TileSetId, out TileSetId)) {
+                TileSetId = ProjectEntry.InvalidEntryId;
             }
         }
 
@@ -287,7 +290,13 @@ namespace CraftStudioCommon.ProjectData.Components {
                     throw new GameObjectComponentInvalidMessageException("Invalid Physics SetIsTrigger message");
                 }
                 break;
-            // SetTileSetId has no case and ends up in the default throw.
+            case MessageType.SetTileSetId:
+                try {
+                    TileSetId = _msg.ReadUInt16();
+                } catch {
+                    throw new GameObjectComponentInvalidMessageException("Invalid Physics SetTileSetId message");
+                }
+                break;
             case MessageType.SetFreezePosition: {
                     try {
                         // The payload is an axis index followed by a flag byte. An index of 3 or
