@@ -121,7 +121,7 @@ namespace CraftStudioCommon.ProjectData
 
         public void SaveChunksToFile(string _strFilepath)
         {
-            using (FileStream outputStream = File.OpenWrite(_strFilepath))
+            using (FileStream outputStream = File.Create(_strFilepath))
             {
                 using (BinaryWriter writer = new BinaryWriter(outputStream))
                 {

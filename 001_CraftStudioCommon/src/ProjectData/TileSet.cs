@@ -68,7 +68,9 @@ public class Texture {
             Bitmap newImage = (Bitmap)System.Drawing.Image.FromStream(stream);
             newImage.SetResolution(96, 96);
             gc.DrawImage(newImage, _uiX, _uiY);
+            newImage.Dispose();
         }
+        gc.Dispose();
         mbIsDirty = true;
     }
 
@@ -93,6 +95,7 @@ public class Texture {
             if (newImage.Height > mImage.Height) {
                 gc.FillRectangle(brush, new Rectangle(0, mImage.Height, newImage.Width, (newImage.Height - mImage.Height)));
             }
+            brush.Dispose();
             mImage.Dispose();
         }
         gc.Dispose();
