@@ -349,7 +349,9 @@ namespace CraftStudioRuntime.InGame
             mlPendingDestroyedComponents.Clear();
             foreach (GameObject gameObject in mlPendingDestroyedGameObjects)
             {
-                DestroyGameObjectRecursive(gameObject);
+                // A child marked with its parent is already gone with it, its node deleted.
+                if (gameObject.NodeTree != null)
+                    DestroyGameObjectRecursive(gameObject);
             }
             mlPendingDestroyedGameObjects.Clear();
 

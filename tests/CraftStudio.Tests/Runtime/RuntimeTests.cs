@@ -126,6 +126,31 @@ end
 			}
 		}
 
+		const string DestroyScript = @"
+function Behavior:Awake()
+    self.parent = CS.CreateGameObject( ""Parent"" )
+    CS.CreateGameObject( ""Child"", self.parent )
+end
+
+function Behavior:Update()
+    if self.parent ~= nil then
+        CS.Destroy( self.parent )
+        CS.Destroy( self.parent:FindChild( ""Child"" ) )
+        self.parent = nil
+    end
+end
+";
+
+		[Fact]
+		public void ScriptsDestroyAParentAndItsChildInOneFrame()
+		{
+			using (RuntimeGame game = new RuntimeGame(RuntimeGame.WriteSampleWithScript("Destroyer", DestroyScript)))
+			{
+				game.RunFrames(3);
+				Assert.DoesNotContain(game.Instance.NodeTree.NodesById.Values, _obj => _obj.Name == "Parent" || _obj.Name == "Child");
+			}
+		}
+
 		const string StorageScript = @"
 function Behavior:Awake()
     local progress = { name = ""Crate"", level = 3, done = true, items = { ""key"", pos = { x = 1.5 } } }
