@@ -40,12 +40,19 @@ function Behavior:Update()
 end
 ";
 
+		// Given to a static box: it keeps no mass and does not fall.
+		const string MassScript = @"
+function Behavior:Awake()
+    self.gameObject.physics:SetMass( 5 )
+end
+";
+
 		[Fact]
 		public void DynamicBodiesFallAndRestOnStaticBoxesAndMapBlocks()
 		{
 			string strFolder = RuntimeGame.WriteSample(_sample =>
 			{
-				AddBody(_sample, "Ground", new Vector3(100, 0, 0), PhysicsData.RigidBodyType.Static).BoxSize = new Vector3(4, 1, 4);
+				AddBody(_sample, "Ground", new Vector3(100, 0, 0), PhysicsData.RigidBodyType.Static, PhysicsData.PhysicsColliderType.Box, MassScript).BoxSize = new Vector3(4, 1, 4);
 				AddBody(_sample, "Crate", new Vector3(100, 3, 0), PhysicsData.RigidBodyType.Dynamic);
 
 				// Blocks are centred on whole coordinates: the map's floor tops at Y = -0.5 from
@@ -169,7 +176,7 @@ end
 			physics.ColliderType = _colliderType;
 			if (_strScript != null)
 			{
-				Script script = new Script(30, true, false);
+				Script script = new Script((ushort)(30 + _sample.Assets.Count), true, false);
 				script.Content = _strScript;
 				_sample.Assets.Add(new KeyValuePair<string, Asset>("Scripts/" + _strName, script));
 				((ScriptedBehavior)node.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = script.Id;

@@ -190,11 +190,11 @@ namespace CraftStudioRuntime.InGame.Components
 
             mfMass = _fMass;
 
-            if (Body != null)
+            // Only a dynamic body takes the mass. Otherwise it is stored and applied by SetupBody
+            // when the body becomes dynamic, as static and kinematic bodies keep mass 0.
+            if (Body != null && mBodyType == PhysicsComponent.RigidBodyType.Dynamic)
             {
                 BulletSharp.Vector3 inertia = BulletSharp.Vector3.Zero;
-                // The mass properties are applied whatever the body type. For a non-dynamic body
-                // this can give it nonzero mass.
                 Body.CollisionShape.CalculateLocalInertia(mfMass, ref inertia);
                 Body.SetMassProps(mfMass, inertia);
             }
