@@ -21,10 +21,13 @@ namespace CraftStudio.Tests.Runtime
 	[Collection("Runtime")]
 	public class PhysicsTests
 	{
-		// Digs a hole in the floor under "Sinker" after a second.
+		// Turns the map collider kinematic and back to static, then digs a hole in the floor under
+		// "Sinker" after a second.
 		const string DiggerScript = @"
 function Behavior:Awake()
     self.frame = 0
+    self.gameObject.physics:SetBodyType( Physics.BodyType.Kinematic )
+    self.gameObject.physics:SetBodyType( Physics.BodyType.Static )
 end
 
 function Behavior:Update()

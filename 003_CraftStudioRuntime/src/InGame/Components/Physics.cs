@@ -93,7 +93,8 @@ namespace CraftStudioRuntime.InGame.Components
 
         /// <summary>
         /// Changing the type rebuilds the body around the current shape, since mass, inertia and
-        /// flags are fixed at creation.
+        /// flags are fixed at creation. A map collider is set up again from its map, so that it
+        /// stays registered for the map's edits.
         /// </summary>
         public void SetBodyType(PhysicsComponent.RigidBodyType _bodyType)
         {
@@ -101,7 +102,11 @@ namespace CraftStudioRuntime.InGame.Components
                 return;
 
             mBodyType = _bodyType;
-            if (Body != null)
+            if (mMap != null)
+            {
+                SetupAsMap(mMap, mTileSet);
+            }
+            else if (Body != null)
             {
                 CollisionShape shape = Body.CollisionShape;
                 SetupBody(shape);
