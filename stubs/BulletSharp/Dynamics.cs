@@ -15,11 +15,6 @@ namespace BulletSharp
 	public class DiscreteDynamicsWorld
 	{
 		internal readonly Jitter2.World JWorld = new Jitter2.World();
-		/// <summary>
-		/// Kinematic bodies moved since the last step, which stop on their transform after it.
-		/// </summary>
-		internal readonly List<RigidBody> MovedKinematicBodies = new List<RigidBody>();
-		internal float TimeStep = 1.0f / 60.0f;
 
 		/// <summary>
 		/// Jitter2 needs no dispatcher, broadphase bounds or solver: these are not used.
@@ -52,21 +47,31 @@ namespace BulletSharp
 		}
 
 		/// <summary>
-		/// Advances the world by timeStep in one step, and returns the number of steps taken.
+		/// Advances the world by timeStep in one step, and returns the number of steps taken. As in
+		/// Bullet, each kinematic body takes its motion state's transform: it moves there during the
+		/// step, with the velocity that takes it there, so that it pushes what it meets.
 		/// </summary>
 		public int StepSimulation(float timeStep)
 		{
 			if (timeStep <= 0.0f)
 				return 0;
 
-			TimeStep = timeStep;
+			List<RigidBody> kinematicBodies = new List<RigidBody>();
+			foreach (JRigidBody jitterBody in JWorld.RigidBodies)
+			{
+				if (jitterBody.MotionType == MotionType.Kinematic && jitterBody.Tag is RigidBody body)
+					kinematicBodies.Add(body);
+			}
+			foreach (RigidBody body in kinematicBodies)
+			{
+				body.StartKinematic(timeStep);
+			}
 			JWorld.Step(timeStep, false);
 
-			foreach (RigidBody body in MovedKinematicBodies)
+			foreach (RigidBody body in kinematicBodies)
 			{
 				body.StopKinematic();
 			}
-			MovedKinematicBodies.Clear();
 			return 1;
 		}
 	}
@@ -113,17 +118,18 @@ namespace BulletSharp
 		private JVector mLinearVelocity;
 		private JVector mAngularVelocity;
 
-		private Matrix mKinematicTarget;
-
 		public RigidBody(RigidBodyConstructionInfo constructionInfo)
 		{
 			CollisionShape = constructionInfo.CollisionShape;
-			mPosition = constructionInfo.MotionState.StartTransform.Origin;
-			mOrientation = constructionInfo.MotionState.StartTransform.Rotation;
+			MotionState = constructionInfo.MotionState;
+			mPosition = MotionState.WorldTransform.Origin;
+			mOrientation = MotionState.WorldTransform.Rotation;
 			SetMassProps(constructionInfo.Mass, constructionInfo.LocalInertia);
 		}
 
 		public CollisionShape CollisionShape { get; private set; }
+
+		public DefaultMotionState MotionState { get; private set; }
 
 		public CollisionFlags CollisionFlags
 		{
@@ -186,8 +192,8 @@ namespace BulletSharp
 		public Vector3 AnisotropicFriction { get; set; } = new Vector3(1.0f, 1.0f, 1.0f);
 
 		/// <summary>
-		/// Setting it moves the body there at once; a kinematic body moves there during the next
-		/// step instead, with the velocity that takes it there, so that it pushes what it meets.
+		/// Setting it moves the body there at once, but a kinematic body in a world: as in Bullet,
+		/// the next step moves it to its motion state's transform whatever this is set to.
 		/// </summary>
 		public Matrix WorldTransform
 		{
@@ -199,22 +205,7 @@ namespace BulletSharp
 					mPosition = value.Origin;
 					mOrientation = value.Rotation;
 				}
-				else if (JitterBody.MotionType == MotionType.Kinematic)
-				{
-					float fInverseStep = 1.0f / mWorld.TimeStep;
-					JitterBody.Velocity = (value.Origin - JitterBody.Position) * fInverseStep;
-
-					JQuaternion qTurn = value.Rotation * JQuaternion.Conjugate(JitterBody.Orientation);
-					if (qTurn.W < 0.0f)
-						qTurn = JQuaternion.Multiply(qTurn, -1.0f);
-					JQuaternion.ToAxisAngle(qTurn, out JVector vAxis, out float fAngle);
-					JitterBody.AngularVelocity = fAngle > 0.0f ? vAxis * (fAngle * fInverseStep) : JVector.Zero;
-
-					mKinematicTarget = value;
-					if (!mWorld.MovedKinematicBodies.Contains(this))
-						mWorld.MovedKinematicBodies.Add(this);
-				}
-				else
+				else if (JitterBody.MotionType != MotionType.Kinematic)
 				{
 					JitterBody.Position = value.Origin;
 					JitterBody.Orientation = value.Rotation;
@@ -366,7 +357,6 @@ namespace BulletSharp
 			if (CollisionShape is CompoundShape compound)
 				compound.Detach(this);
 			mShapeParts.Clear();
-			mWorld.MovedKinematicBodies.Remove(this);
 			mWorld.JWorld.Remove(JitterBody);
 			JitterBody = null;
 			mWorld = null;
@@ -396,13 +386,30 @@ namespace BulletSharp
 			}
 		}
 
+		/// <summary>
+		/// Gives a kinematic body the velocity that takes it to its motion state's transform in the
+		/// step.
+		/// </summary>
+		internal void StartKinematic(float _fTimeStep)
+		{
+			Matrix target = MotionState.WorldTransform;
+			float fInverseStep = 1.0f / _fTimeStep;
+			JitterBody.Velocity = (target.Origin - JitterBody.Position) * fInverseStep;
+
+			JQuaternion qTurn = target.Rotation * JQuaternion.Conjugate(JitterBody.Orientation);
+			if (qTurn.W < 0.0f)
+				qTurn = JQuaternion.Multiply(qTurn, -1.0f);
+			JQuaternion.ToAxisAngle(qTurn, out JVector vAxis, out float fAngle);
+			JitterBody.AngularVelocity = fAngle > 0.0f ? vAxis * (fAngle * fInverseStep) : JVector.Zero;
+		}
+
 		internal void StopKinematic()
 		{
 			if (JitterBody == null)
 				return;
 
-			JitterBody.Position = mKinematicTarget.Origin;
-			JitterBody.Orientation = mKinematicTarget.Rotation;
+			JitterBody.Position = MotionState.WorldTransform.Origin;
+			JitterBody.Orientation = MotionState.WorldTransform.Rotation;
 			JitterBody.Velocity = JVector.Zero;
 			JitterBody.AngularVelocity = JVector.Zero;
 		}

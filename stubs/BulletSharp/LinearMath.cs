@@ -58,15 +58,15 @@ namespace BulletSharp
 	}
 
 	/// <summary>
-	/// Only gives a body its starting transform.
+	/// Gives a body its starting transform, and a kinematic body its transform at each step.
 	/// </summary>
 	public class DefaultMotionState
 	{
-		internal Matrix StartTransform;
+		public Matrix WorldTransform { get; set; }
 
 		public DefaultMotionState(Matrix startTrans)
 		{
-			StartTransform = startTrans;
+			WorldTransform = startTrans;
 		}
 	}
 }

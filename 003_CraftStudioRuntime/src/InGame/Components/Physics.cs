@@ -293,7 +293,10 @@ namespace CraftStudioRuntime.InGame.Components
             if (mBodyType == PhysicsComponent.RigidBodyType.Static)
                 throw new Exception("Can't update transform for static physics body");
 
-            Body.WorldTransform = (BulletSharp.Matrix)(Matrix.CreateFromQuaternion(GameObject.Transform.GetGlobalOrientation()) * Matrix.CreateTranslation(GameObject.Transform.GetGlobalPosition()));
+            BulletSharp.Matrix mtxWarp = (BulletSharp.Matrix)(Matrix.CreateFromQuaternion(GameObject.Transform.GetGlobalOrientation()) * Matrix.CreateTranslation(GameObject.Transform.GetGlobalPosition()));
+            Body.WorldTransform = mtxWarp;
+            // A kinematic body takes its motion state's transform at each step.
+            Body.MotionState.WorldTransform = mtxWarp;
         }
 
         public override void Update(float _fElapsedTime)
