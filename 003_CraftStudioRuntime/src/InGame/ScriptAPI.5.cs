@@ -89,6 +89,7 @@ namespace CraftStudioRuntime.InGame
                         cpComponent.LuaSelf[strKey] = kvpEntry.Value;
                     }
                 }
+                _propertyValues.Dispose();
             }
             
             // Awake runs only after the property values are in place. Moving it above the copy
