@@ -326,7 +326,8 @@ namespace CraftStudioRuntime.InGame
             GameObject parent = _self["inner"] as GameObject; 
             _self.Dispose();
 
-            foreach (InGame.Components.Component cpComponent in parent.GetComponents(typeof(InGame.Components.ScriptedBehavior)))
+            // The list is copied because a handler may add behaviours while the loop runs.
+            foreach (InGame.Components.Component cpComponent in new List<InGame.Components.Component>(parent.GetComponents(typeof(InGame.Components.ScriptedBehavior))))
             {
                 NLua.LuaTable script = (cpComponent as InGame.Components.ScriptedBehavior).LuaSelf;
                 // A field under that name that holds a non-function value makes this cast throw. A
@@ -352,7 +353,7 @@ namespace CraftStudioRuntime.InGame
         /// </summary>
         public void GameObjectRemoteSendMessage(GameObject _obj, string _strMethodName, NLua.LuaTable _args, uint _uiSenderPlayerId, bool _bSentToServer)
         {
-            foreach (InGame.Components.Component comp in _obj.GetComponents(typeof(InGame.Components.ScriptedBehavior)))
+            foreach (InGame.Components.Component comp in new List<InGame.Components.Component>(_obj.GetComponents(typeof(InGame.Components.ScriptedBehavior))))
             {
                 NLua.LuaTable scriptSelf = (comp as InGame.Components.ScriptedBehavior).LuaSelf;
                 NLua.LuaFunction func = (NLua.LuaFunction)scriptSelf[_strMethodName];

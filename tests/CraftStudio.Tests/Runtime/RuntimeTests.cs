@@ -151,6 +151,45 @@ end
 			}
 		}
 
+		// The first behavior adds a copy of itself, then sends Ping; its own Ping adds another copy.
+		const string PingScript = @"
+function Behavior:Awake()
+    if self.copy == nil then
+        self.gameObject:CreateScriptedBehavior( CS.FindAsset( ""Scripts/Receiver"", ""Script"" ), { copy = 1 } )
+    end
+end
+
+function Behavior:Update()
+    if self.copy == nil and not self.sent then
+        self.sent = true
+        self.gameObject:SendMessage( ""Ping"" )
+    end
+end
+
+function Behavior:Ping()
+    self.pinged = true
+    if self.copy == nil then
+        self.gameObject:CreateScriptedBehavior( CS.FindAsset( ""Scripts/Receiver"", ""Script"" ), { copy = 2 } )
+    end
+end
+";
+
+		[Fact]
+		public void MessagesReachEveryBehaviorThoughAHandlerAddsOne()
+		{
+			using (RuntimeGame game = new RuntimeGame(RuntimeGame.WriteSampleWithScript("Receiver", PingScript)))
+			{
+				game.RunFrames(2);
+				IList<Components.Component> behaviors = game.Find("Receiver").GetComponents(typeof(Components.ScriptedBehavior));
+				game.Run(() =>
+				{
+					Assert.Equal(3, behaviors.Count);
+					Assert.Equal(true, behaviors[0].LuaSelf["pinged"]);
+					Assert.Equal(true, behaviors[1].LuaSelf["pinged"]);
+				});
+			}
+		}
+
 		const string StorageScript = @"
 function Behavior:Awake()
     local progress = { name = ""Crate"", level = 3, done = true, items = { ""key"", pos = { x = 1.5 } } }
