@@ -21,10 +21,13 @@ namespace CraftStudio.Tests.Runtime
 	[Collection("Runtime")]
 	public class PhysicsTests
 	{
-		// Digs a hole in the floor under "Sinker" after a second.
+		// Turns the map collider kinematic and back to static, then digs a hole in the floor under
+		// "Sinker" after a second.
 		const string DiggerScript = @"
 function Behavior:Awake()
     self.frame = 0
+    self.gameObject.physics:SetBodyType( Physics.BodyType.Kinematic )
+    self.gameObject.physics:SetBodyType( Physics.BodyType.Static )
 end
 
 function Behavior:Update()
@@ -40,12 +43,19 @@ function Behavior:Update()
 end
 ";
 
+		// Given to a static box: it keeps no mass and does not fall.
+		const string MassScript = @"
+function Behavior:Awake()
+    self.gameObject.physics:SetMass( 5 )
+end
+";
+
 		[Fact]
 		public void DynamicBodiesFallAndRestOnStaticBoxesAndMapBlocks()
 		{
 			string strFolder = RuntimeGame.WriteSample(_sample =>
 			{
-				AddBody(_sample, "Ground", new Vector3(100, 0, 0), PhysicsData.RigidBodyType.Static).BoxSize = new Vector3(4, 1, 4);
+				AddBody(_sample, "Ground", new Vector3(100, 0, 0), PhysicsData.RigidBodyType.Static, PhysicsData.PhysicsColliderType.Box, MassScript).BoxSize = new Vector3(4, 1, 4);
 				AddBody(_sample, "Crate", new Vector3(100, 3, 0), PhysicsData.RigidBodyType.Dynamic);
 
 				// Blocks are centred on whole coordinates: the map's floor tops at Y = -0.5 from
@@ -169,7 +179,7 @@ end
 			physics.ColliderType = _colliderType;
 			if (_strScript != null)
 			{
-				Script script = new Script(30, true, false);
+				Script script = new Script((ushort)(30 + _sample.Assets.Count), true, false);
 				script.Content = _strScript;
 				_sample.Assets.Add(new KeyValuePair<string, Asset>("Scripts/" + _strName, script));
 				((ScriptedBehavior)node.AddComponent(GameObjectComponentType.ScriptedBehavior)).ScriptId = script.Id;

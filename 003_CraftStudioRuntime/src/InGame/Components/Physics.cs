@@ -93,7 +93,8 @@ namespace CraftStudioRuntime.InGame.Components
 
         /// <summary>
         /// Changing the type rebuilds the body around the current shape, since mass, inertia and
-        /// flags are fixed at creation.
+        /// flags are fixed at creation. A map collider is set up again from its map, so that it
+        /// stays registered for the map's edits.
         /// </summary>
         public void SetBodyType(PhysicsComponent.RigidBodyType _bodyType)
         {
@@ -101,7 +102,11 @@ namespace CraftStudioRuntime.InGame.Components
                 return;
 
             mBodyType = _bodyType;
-            if (Body != null)
+            if (mMap != null)
+            {
+                SetupAsMap(mMap, mTileSet);
+            }
+            else if (Body != null)
             {
                 CollisionShape shape = Body.CollisionShape;
                 SetupBody(shape);
@@ -190,11 +195,11 @@ namespace CraftStudioRuntime.InGame.Components
 
             mfMass = _fMass;
 
-            if (Body != null)
+            // Only a dynamic body takes the mass. Otherwise it is stored and applied by SetupBody
+            // when the body becomes dynamic, as static and kinematic bodies keep mass 0.
+            if (Body != null && mBodyType == PhysicsComponent.RigidBodyType.Dynamic)
             {
                 BulletSharp.Vector3 inertia = BulletSharp.Vector3.Zero;
-                // The mass properties are applied whatever the body type. For a non-dynamic body
-                // this can give it nonzero mass.
                 Body.CollisionShape.CalculateLocalInertia(mfMass, ref inertia);
                 Body.SetMassProps(mfMass, inertia);
             }
@@ -288,7 +293,10 @@ namespace CraftStudioRuntime.InGame.Components
             if (mBodyType == PhysicsComponent.RigidBodyType.Static)
                 throw new Exception("Can't update transform for static physics body");
 
-            Body.WorldTransform = (BulletSharp.Matrix)(Matrix.CreateFromQuaternion(GameObject.Transform.GetGlobalOrientation()) * Matrix.CreateTranslation(GameObject.Transform.GetGlobalPosition()));
+            BulletSharp.Matrix mtxWarp = (BulletSharp.Matrix)(Matrix.CreateFromQuaternion(GameObject.Transform.GetGlobalOrientation()) * Matrix.CreateTranslation(GameObject.Transform.GetGlobalPosition()));
+            Body.WorldTransform = mtxWarp;
+            // A kinematic body takes its motion state's transform at each step.
+            Body.MotionState.WorldTransform = mtxWarp;
         }
 
         public override void Update(float _fElapsedTime)
