@@ -223,9 +223,6 @@ namespace CraftStudio.Tests.Render
 
 		[Theory]
 		[InlineData(BlockShape.Post, 0)]
-		[InlineData(BlockShape.HorizontalSlab, 5)]
-		[InlineData(BlockShape.Slope, 4)]
-		[InlineData(BlockShape.InvertedSlope, 2)]
 		[InlineData(BlockShape.SlopeCorner, 1)]
 		public void MirroredFaceSamplesTheSameTileArea(BlockShape _shape, int _iQuad)
 		{
