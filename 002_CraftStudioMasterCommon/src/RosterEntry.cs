@@ -1,5 +1,7 @@
 namespace CraftStudioMasterCommon
 {
+	using System.IO;
+
 	public class RosterEntry
 	{
 		public RosterEntry()
@@ -9,7 +11,7 @@ namespace CraftStudioMasterCommon
 		/// Fields are written in a fixed order: id, entry type as a byte, name, status as a byte.
 		/// Deserialize reads them back in the same order, so both methods must change together.
 		/// </summary>
-		public void Serialize(dynamic _writer)
+		public void Serialize(BinaryWriter _writer)
 		{
 			_writer.Write(Id);
 			_writer.Write((byte)EntryType);
@@ -17,21 +19,16 @@ namespace CraftStudioMasterCommon
 			_writer.Write((byte)Status);
 		}
 
-		public static RosterEntry Deserialize(dynamic _reader)
+		public static RosterEntry Deserialize(BinaryReader _reader)
 		{
-			dynamic val1 = _reader.ReadInt64();
-			// The enum arrives as the byte written by Serialize and is cast back to its enum here.
-			RosterEntryType val2 = (RosterEntryType)_reader.ReadByte();
-			dynamic val3 = _reader.ReadString();
-			RosterEntryStatus val4 = (RosterEntryStatus)_reader.ReadByte();
-
 			RosterEntry entry = new RosterEntry();
-			entry.Id = val1;
-			entry.EntryType = val2;
-			entry.Name = val3;
-			entry.Status = val4;
+			entry.Id = _reader.ReadInt64();
+			// The enum arrives as the byte written by Serialize and is cast back to its enum here.
+			entry.EntryType = (RosterEntryType)_reader.ReadByte();
+			entry.Name = _reader.ReadString();
+			entry.Status = (RosterEntryStatus)_reader.ReadByte();
 
-			return (entry);
+			return entry;
 		}
 
 		public long Id;

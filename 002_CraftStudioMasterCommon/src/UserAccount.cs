@@ -8,9 +8,9 @@ namespace CraftStudioMasterCommon
 
 	public class UserAccount
 	{
-		public UserAccount(long iUserId, string _strUsername, UserAccountType _accountType)
+		public UserAccount(long _iUserId, string _strUsername, UserAccountType _accountType)
 		{
-			UserId = iUserId;
+			UserId = _iUserId;
 			Username = _strUsername;
 			AccountType = _accountType;
 		}
