@@ -46,11 +46,14 @@ end
 			listener.Prefixes.Add("http://127.0.0.1:" + iPort + "/");
 			listener.Start();
 			int iAnswered = 0;
+			// Answers wait until the first frame is over, however fast this machine is.
+			ManualResetEventSlim firstFrameDone = new ManualResetEventSlim();
 			new Thread(() =>
 			{
 				while (iAnswered < 2)
 				{
 					HttpListenerContext context = listener.GetContext();
+					firstFrameDone.Wait();
 					string strBody = context.Request.Url.AbsolutePath == "/data"
 						? "{\"query\": \"" + context.Request.Url.Query + "\", \"count\": 3}"
 						: new StreamReader(context.Request.InputStream).ReadToEnd();
@@ -67,14 +70,18 @@ end
 			{
 				// The first frame loads the scene, whose script sends the requests.
 				game.RunFrames(1);
+				firstFrameDone.Set();
 				LuaTable self = game.Find("Web").GetComponents(typeof(Components.ScriptedBehavior))[0].LuaSelf;
+				// The refused request may fail, and its callback run, within the first frame.
+				long iCallsAfterFirstFrame = 0;
+				game.Run(() => iCallsAfterFirstFrame = (long)self["calls"]);
 
 				// While no frame runs, answered requests wait for the game thread.
 				Stopwatch watch = Stopwatch.StartNew();
 				while (iAnswered < 2 && watch.Elapsed < TimeSpan.FromSeconds(10))
 					Thread.Sleep(10);
 				Thread.Sleep(500);
-				game.Run(() => Assert.Equal(0L, self["calls"]));
+				game.Run(() => Assert.Equal(iCallsAfterFirstFrame, self["calls"]));
 
 				while (watch.Elapsed < TimeSpan.FromSeconds(20) && (long)self["calls"] < 3)
 					game.RunFrames(1);
