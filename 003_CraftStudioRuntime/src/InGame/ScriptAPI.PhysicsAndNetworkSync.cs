@@ -2,21 +2,8 @@ using System;
 using Lidgren.Network;
 using NLua;
 using BulletSharp;
-//================= IFDEF_WINDOWS_BEGIN
-using MicrosoftXNAVector3 = Microsoft.Xna.Framework.Vector3;
-using MicrosoftXNADouble = System.Double;
-using MicrosoftXNASingle = System.Single;
-using MicrosoftXNAByte = System.Byte;
-using MicrosoftXNASByte = System.SByte;
-using MicrosoftXNAInt16 = System.Int16;
-using MicrosoftXNAUInt16 = System.UInt16;
-using MicrosoftXNAInt32 = System.Int32;
-using MicrosoftXNAUInt32 = System.UInt32;
-using MicrosoftXNAInt64 = System.Int64;
-using MicrosoftXNAUInt64 = System.UInt64;
-using MicrosoftXNAQuaternion = Microsoft.Xna.Framework.Quaternion;
-using MicrosoftXNAMatrix = Microsoft.Xna.Framework.Matrix;
-//================= IFDEF_WINDOWS_END
+using Vector3 = Microsoft.Xna.Framework.Vector3;
+using Quaternion = Microsoft.Xna.Framework.Quaternion;
 
 
 namespace CraftStudioRuntime.InGame
@@ -34,7 +21,7 @@ namespace CraftStudioRuntime.InGame
             // read first, before _self is disposed.
             _self.Dispose();
 
-            MicrosoftXNAQuaternion _bodyOrientation = physicsComponent.GameObject.Transform.GetGlobalOrientation();
+            Quaternion _bodyOrientation = physicsComponent.GameObject.Transform.GetGlobalOrientation();
             // The script rotation is multiplied on the left, so it is applied after the current
             // orientation as a world-space rotation.
             _bodyOrientation = UnpackLuaQuaternion(_luaQuaternion) * _bodyOrientation;
@@ -67,7 +54,7 @@ namespace CraftStudioRuntime.InGame
         {
             Components.Physics physics = (Components.Physics)_self["inner"];
             _self.Dispose();
-            MicrosoftXNAVector3 friction = UnpackLuaVector3(_luaFriction);
+            Vector3 friction = UnpackLuaVector3(_luaFriction);
             physics.Body.AnisotropicFriction = friction;
             physics.Body.Activate();
         }
@@ -89,11 +76,11 @@ namespace CraftStudioRuntime.InGame
             Components.Physics _otherPhysics = (Components.Physics)_other["inner"];
             _other.Dispose();
 
-            MicrosoftXNAVector3 _vAnchorSelf = UnpackLuaVector3(_anchorSelf);
-            MicrosoftXNAVector3 _vAnchorOther = UnpackLuaVector3(_anchorOther);
+            Vector3 _vAnchorSelf = UnpackLuaVector3(_anchorSelf);
+            Vector3 _vAnchorOther = UnpackLuaVector3(_anchorOther);
 
-            MicrosoftXNAVector3 _vAxisSelf = UnpackLuaVector3(_axisSelf);
-            MicrosoftXNAVector3 _vAxisOther = UnpackLuaVector3(_axisOther);
+            Vector3 _vAxisSelf = UnpackLuaVector3(_axisSelf);
+            Vector3 _vAxisOther = UnpackLuaVector3(_axisOther);
 
             // Each call adds a new constraint to the world, so calling it twice gives two hinges
             // between the same bodies.
