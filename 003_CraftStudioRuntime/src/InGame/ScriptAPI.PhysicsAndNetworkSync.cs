@@ -21,11 +21,11 @@ namespace CraftStudioRuntime.InGame
             // read first, before _self is disposed.
             _self.Dispose();
 
-            Quaternion _bodyOrientation = physicsComponent.GameObject.Transform.GetGlobalOrientation();
+            Quaternion qBodyOrientation = physicsComponent.GameObject.Transform.GetGlobalOrientation();
             // The script rotation is multiplied on the left, so it is applied after the current
             // orientation as a world-space rotation.
-            _bodyOrientation = UnpackLuaQuaternion(_luaQuaternion) * _bodyOrientation;
-            physicsComponent.GameObject.Transform.SetGlobalOrientation(_bodyOrientation);
+            qBodyOrientation = UnpackLuaQuaternion(_luaQuaternion) * qBodyOrientation;
+            physicsComponent.GameObject.Transform.SetGlobalOrientation(qBodyOrientation);
             // The body is warped to the transform that was just set, so physics picks up the new
             // orientation instead of overwriting it on the next step.
             physicsComponent.WarpToGameObjectTransform();
@@ -73,18 +73,18 @@ namespace CraftStudioRuntime.InGame
             Components.Physics physics = (Components.Physics)_self["inner"];
             _self.Dispose();
 
-            Components.Physics _otherPhysics = (Components.Physics)_other["inner"];
+            Components.Physics otherPhysics = (Components.Physics)_other["inner"];
             _other.Dispose();
 
-            Vector3 _vAnchorSelf = UnpackLuaVector3(_anchorSelf);
-            Vector3 _vAnchorOther = UnpackLuaVector3(_anchorOther);
+            Vector3 vAnchorSelf = UnpackLuaVector3(_anchorSelf);
+            Vector3 vAnchorOther = UnpackLuaVector3(_anchorOther);
 
-            Vector3 _vAxisSelf = UnpackLuaVector3(_axisSelf);
-            Vector3 _vAxisOther = UnpackLuaVector3(_axisOther);
+            Vector3 vAxisSelf = UnpackLuaVector3(_axisSelf);
+            Vector3 vAxisOther = UnpackLuaVector3(_axisOther);
 
             // Each call adds a new constraint to the world, so calling it twice gives two hinges
             // between the same bodies.
-            GameInstance.PhysicsWorld.AddConstraint(new HingeConstraint(physics.Body, _otherPhysics.Body, _vAnchorSelf, _vAnchorOther, _vAxisSelf, _vAxisOther));
+            GameInstance.PhysicsWorld.AddConstraint(new HingeConstraint(physics.Body, otherPhysics.Body, vAnchorSelf, vAnchorOther, vAxisSelf, vAxisOther));
         }
 
         //NetworkSync.SetupSynchronisation(self, id)
