@@ -104,7 +104,7 @@ namespace CraftStudioRuntime.InGame
         private void PrepareRemoteMessage(NetOutgoingMessage _msg, uint _uiSyncId, string _strMethodName, LuaTable _args)
         {
             //0 byte packet type -> remote method invocation
-            _msg.Write((byte)0);
+            _msg.Write((byte)RuntimeMessageType.RemoteMessage);
 
             _msg.Write(_uiSyncId);
 
@@ -169,24 +169,22 @@ namespace CraftStudioRuntime.InGame
                 string _strValue = (kvp.Value as string);
                 if (_strValue != null)
                 {
-                    _writer.Write((byte)0);
+                    _writer.Write((byte)NetworkMessageArgType.String);
                     _writer.Write(_strValue);
                 }
                 else if (kvp.Value is double || kvp.Value is long)
                 {
-                    _writer.Write((byte)1);
-                    double _fValue = Convert.ToDouble(kvp.Value);
-                    _writer.Write(_fValue);
+                    _writer.Write((byte)NetworkMessageArgType.Number);
+                    _writer.Write(Convert.ToDouble(kvp.Value));
                 }
                 else if (kvp.Value is bool)
                 {
-                    _writer.Write((byte)2);
-                    bool _bValue = (bool)kvp.Value;
-                    _writer.Write(_bValue);
+                    _writer.Write((byte)NetworkMessageArgType.Boolean);
+                    _writer.Write((bool)kvp.Value);
                 }
                 else if (kvp.Value is LuaTable)
                 {
-                    _writer.Write((byte)3);
+                    _writer.Write((byte)NetworkMessageArgType.Table);
                     // Nested tables reuse the same count width, so in small mode every level is
                     // limited to 255 keys. Nesting has no depth limit, and a table that contains
                     // itself recurses until the stack overflows.
