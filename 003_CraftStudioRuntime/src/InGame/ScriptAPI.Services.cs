@@ -286,7 +286,7 @@ namespace CraftStudioRuntime.InGame
                         using (BinaryWriter writer = new BinaryWriter(fileStream))
                         {
                             // Write format version identifier
-                            writer.Write((ushort)2);
+                            writer.Write(StorageFormatVersion);
                             
                             WriteLuaTable(writer, _table, false);
                         }
@@ -357,7 +357,7 @@ namespace CraftStudioRuntime.InGame
                             ushort uiFormatVersion = reader.ReadUInt16();
                             // Files written by a newer format are refused rather than misread. The
                             // error reaches the callback as its message.
-                            if (uiFormatVersion > 2)
+                            if (uiFormatVersion > StorageFormatVersion)
                             {
                                 throw new NotSupportedException();
                             }
