@@ -872,14 +872,13 @@ namespace CraftStudioRuntime.InGame
                 {
                     object value = null;
                     
-                    int iTablesCount = tables.Count;
-                    int iTablesCount_1 = iTablesCount - 1;
-                    LuaTable current = iTablesCount_1 >= 0 ? tables.Peek() : null;
+                    int iCurrentTable = tables.Count - 1;
+                    LuaTable current = iCurrentTable >= 0 ? tables.Peek() : null;
                     // Each open table has a counter in indexes. 0 means an object, so values go
                     // under strKey. A value of 1 or more means an array, and the next element goes
                     // at that 1-based slot. current and iIndex are read before this token changes
                     // the stack.
-                    int iIndex = iTablesCount_1 >= 0 ? indexes[iTablesCount_1] : 0;
+                    int iIndex = iCurrentTable >= 0 ? indexes[iCurrentTable] : 0;
 
                     if (reader.Value == null)
                     {
@@ -887,37 +886,37 @@ namespace CraftStudioRuntime.InGame
                         {
                             case JsonToken.StartObject:
                                 // Create table
-                                LuaTable table0 = Lua.NewTable();
+                                LuaTable objectTable = Lua.NewTable();
                                 
                                 // Save it
-                                tables.Push(table0);
+                                tables.Push(objectTable);
                                 
                                 // Reset counter
                                 indexes.Add(0);
                                 
                                 // The new table is also stored into its parent (or becomes the
                                 // result) below, before nested tokens fill it.
-                                value = table0;
+                                value = objectTable;
                                 break;
                             case JsonToken.StartArray:
                                 // Create table
-                                LuaTable table1 = Lua.NewTable();
+                                LuaTable arrayTable = Lua.NewTable();
                                 
                                 // Save it
-                                tables.Push(table1);
+                                tables.Push(arrayTable);
                                 
                                 // Reset counter
                                 indexes.Add(1);
                                 
-                                value = table1;
+                                value = arrayTable;
                                 break;
                             case JsonToken.EndObject:
                             case JsonToken.EndArray:
                                 // Table is done, remove it
                                 tables.Pop();
-                                // iTablesCount_1 is the index of the table being closed, so the
+                                // iCurrentTable is the index of the table being closed, so the
                                 // stack and the counters stay the same depth.
-                                indexes.RemoveAt(iTablesCount_1);
+                                indexes.RemoveAt(iCurrentTable);
                                 // End tokens carry no value to store, so the append step is
                                 // skipped.
                                 continue;
@@ -967,7 +966,7 @@ namespace CraftStudioRuntime.InGame
                             // Store in table
                             current[iIndex] = value;
                             // Increment counter
-                            indexes[iTablesCount_1] = indexes[iTablesCount_1] + 1;
+                            indexes[iCurrentTable] = indexes[iCurrentTable] + 1;
                         }
                         else
                         {
