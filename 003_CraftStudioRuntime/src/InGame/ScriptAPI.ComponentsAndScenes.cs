@@ -510,12 +510,12 @@ end
             object inner = _obj["inner"];
             _obj.Dispose();
 
-            GameObject gO = inner as GameObject;
-            if ( gO != null )
+            GameObject gameObject = inner as GameObject;
+            if ( gameObject != null )
             {
                 // Objects and components are only marked here. They are destroyed later by
                 // GameInstance, not during this call.
-                GameInstance.MarkGameObjectForDestruction( gO );
+                GameInstance.MarkGameObjectForDestruction( gameObject );
             }
             else
             {

@@ -111,13 +111,13 @@ namespace CraftStudioRuntime.InGame
         public LuaTable ReadLuaTable(dynamic _reader, bool _bSmallTables)
         {
             LuaTable result = Lua.NewTable();
-            uint uiBuckedArraySize = (_bSmallTables) ? _reader.ReadByte() : _reader.ReadUInt32();
+            uint uiEntryCount = (_bSmallTables) ? _reader.ReadByte() : _reader.ReadUInt32();
 
             // Nested tables are read depth first; the enclosing tables and
             // their remaining entry counts are kept on an explicit stack.
             Stack<KeyValuePair<LuaTable, uint>> pending = new Stack<KeyValuePair<LuaTable, uint>>();
             LuaTable current = result;
-            uint uiRemaining = uiBuckedArraySize;
+            uint uiRemaining = uiEntryCount;
             while (true)
             {
                 if (uiRemaining == 0)

@@ -236,7 +236,7 @@ namespace CraftStudioRuntime.InGame
 
             // Only the first node with a matching name is used. If several blocks share a name,
             // the result depends on the dictionary's enumeration order.
-            ModelNode blockNode=modelRenderer.Renderer.ModelNodeTree.NodesById.Values.FirstOrDefault((p_blockNode) => p_blockNode.Name==_strBlockName);
+            ModelNode blockNode=modelRenderer.Renderer.ModelNodeTree.NodesById.Values.FirstOrDefault((node) => node.Name==_strBlockName);
             if(blockNode==null)
                 return null;
 

@@ -987,10 +987,10 @@ namespace CraftStudioRuntime.InGame
 
         public float ModelAnimationGetDuration(LuaTable _self)
         {
-            var obj = (ModelAnimation)_self["inner"];
+            var animation = (ModelAnimation)_self["inner"];
             _self.Dispose();
             // Duration is scaled by 0.033333335, about 1/30, so 30 units give 1.0 returned.
-            return obj.Duration * 0.033333335f;
+            return animation.Duration * 0.033333335f;
         }
     }
 }
