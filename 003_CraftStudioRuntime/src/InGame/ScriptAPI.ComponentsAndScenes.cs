@@ -385,7 +385,7 @@ end
             _sceneToInstantiate.Dispose();
 
             // 65535 means the new objects have no parent and sit at the root.
-            ushort parentNodeId = 65535;
+            ushort parentNodeId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 parentNodeId = ( (GameObject)( _parentGameObject["inner"] ) ).NodeId;
@@ -397,7 +397,7 @@ end
             // 65535 is the scene's "no parent" id. Mapping it to parentNodeId reparents the
             // scene's root objects under _parentGameObject, or leaves them as roots when none was
             // given.
-            nodeMappings[65535] = parentNodeId;
+            nodeMappings[ushort.MaxValue] = parentNodeId;
 
             // Walk must visit each parent before its children, because nodeMappings[n.ParentId]
             // has to find the parent's new id already stored. A child seen before its parent would
@@ -448,7 +448,7 @@ end
             Scene scene = (Scene)( _sceneToInstantiate["inner"] );
             _sceneToInstantiate.Dispose();
 
-            ushort parentNodeId = 65535;
+            ushort parentNodeId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 parentNodeId = ( (GameObject)( _parentGameObject["inner"] ) ).NodeId;
@@ -465,7 +465,7 @@ end
             List<GameObject> lNewGameObjects = new List<GameObject>();
             // Instantiate always wraps the copy in a new object named _strName. The scene's root
             // nodes map to that wrapper, not to the caller's parent.
-            nodeMappings[65535] = parentObj.NodeId;
+            nodeMappings[ushort.MaxValue] = parentObj.NodeId;
             // The wrapper goes first in the list, so it is awoken together with the copied
             // objects, after they all exist.
             lNewGameObjects.Add( parentObj );
@@ -551,7 +551,7 @@ end
 
         public LuaTable CreateGameObject( string _strName, LuaTable _parentGameObject = null )
         {
-            ushort parentNodeId = 65535;
+            ushort parentNodeId = ushort.MaxValue;
             if ( _parentGameObject != null )
             {
                 parentNodeId = ( (GameObject)( _parentGameObject["inner"] ) ).NodeId;

@@ -187,7 +187,7 @@ namespace CraftStudioRuntime.InGame
             }
 
             // update parent
-            if (gameObject.ParentNodeId != 65535)
+            if (gameObject.ParentNodeId != ushort.MaxValue)
             {
                 GameObject oldParentGameObject = this.GameInstance.NodeTree.NodesById[gameObject.ParentNodeId] as GameObject;
 
@@ -215,7 +215,7 @@ namespace CraftStudioRuntime.InGame
             {
                 // Passing nil as the new parent turns the object into a root node, using the same
                 // 65535 marker tested above.
-                gameObject.ParentNodeId = 65535;
+                gameObject.ParentNodeId = ushort.MaxValue;
                 
                 this.GameInstance.NodeTree.RootNodes.Add(gameObject);
             }
@@ -235,7 +235,7 @@ namespace CraftStudioRuntime.InGame
 
             // Root objects carry the 65535 marker and return nil to Lua rather than a lookup into
             // NodesById.
-            if (parent.ParentNodeId == 65535)
+            if (parent.ParentNodeId == ushort.MaxValue)
             {
                 return null;
             }

@@ -214,7 +214,7 @@ namespace CraftStudioRuntime.InGame
       public void Reset()
       {
          // 65535 is ushort.MaxValue, used here as the "no scene pending" mark.
-         SceneIdToLoad = 65535;
+         SceneIdToLoad = ushort.MaxValue;
       }
 
       #endregion
