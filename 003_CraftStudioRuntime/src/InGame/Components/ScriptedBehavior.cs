@@ -44,7 +44,7 @@ namespace CraftStudioRuntime.InGame.Components
                 var luaNew = GameObject.GameInstance.ScriptAPI.LuaComponentNews[typeof(ScriptedBehavior)];
                 // The Lua constructor returns a result array; only its first value is kept as this
                 // component's Lua table.
-                LuaSelf = ((object[])luaNew.Call(null, this, GameObject.LuaSelf, luaScript))[0] as LuaTable;
+                LuaSelf = luaNew.Call(null, this, GameObject.LuaSelf, luaScript)[0] as LuaTable;
 
                 var script = (Script)luaScript["inner"];
 
@@ -69,17 +69,17 @@ namespace CraftStudioRuntime.InGame.Components
                 ScriptPropertyValue propValue;
                 // True when the component stores no value for this property, so the script's
                 // declared default is used instead.
-                var notDefault = !mComponent.ScriptPropertyValuesById.TryGetValue(prop.Id, out propValue);
+                var useDefault = !mComponent.ScriptPropertyValuesById.TryGetValue(prop.Id, out propValue);
                 switch (prop.PropertyType)
                 {
                     case ScriptProperty.ScriptPropertyType.Boolean:
-                        LuaSelf[prop.PropertyName] = notDefault ? prop.DefaultValue.BooleanValue : propValue.BooleanValue;
+                        LuaSelf[prop.PropertyName] = useDefault ? prop.DefaultValue.BooleanValue : propValue.BooleanValue;
                         break;
                     case ScriptProperty.ScriptPropertyType.Number:
-                        LuaSelf[prop.PropertyName] = notDefault ? prop.DefaultValue.NumberValue : propValue.NumberValue;
+                        LuaSelf[prop.PropertyName] = useDefault ? prop.DefaultValue.NumberValue : propValue.NumberValue;
                         break;
                     case ScriptProperty.ScriptPropertyType.String:
-                        LuaSelf[prop.PropertyName] = notDefault ? prop.DefaultValue.StringValue : propValue.StringValue;
+                        LuaSelf[prop.PropertyName] = useDefault ? prop.DefaultValue.StringValue : propValue.StringValue;
                         break;
                     default:
                         // An unknown property type aborts construction, so no hooks are captured
