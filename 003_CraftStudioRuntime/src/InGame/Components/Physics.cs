@@ -260,10 +260,10 @@ namespace CraftStudioRuntime.InGame.Components
             {
                 IntVector3 vChunkLocation = kvp.Key;
 
-                CraftStudio.Render.Map.RenderedMapChunk rendergeMapChunk = new CraftStudio.Render.Map.RenderedMapChunk();
+                CraftStudio.Render.Map.RenderedMapChunk renderedMapChunk = new CraftStudio.Render.Map.RenderedMapChunk();
                 // CreateGeometry replaces both lists on each call, so each chunk's mesh holds only
                 // that chunk's geometry.
-                rendergeMapChunk.CreateGeometry(mtxTranslation, kvp.Value, _tileSet.BlockTypes, _tileSet.TileSize, ref listVertices, ref listIndices);
+                renderedMapChunk.CreateGeometry(mtxTranslation, kvp.Value, _tileSet.BlockTypes, _tileSet.TileSize, ref listVertices, ref listIndices);
                 if (listVertices.Count > 0)
                 {
                     TriangleIndexVertexArray array = new TriangleIndexVertexArray(listIndices.ToArray(), listVertices.ToArray());
@@ -330,8 +330,8 @@ namespace CraftStudioRuntime.InGame.Components
 
                     Matrix mtxTranslation = Matrix.CreateTranslation(-MapChunk.ChunkSizeVector * 0.5f * mTileSet.TileSize * 0.0625f);
 
-                    var rendergeMapChunk = new CraftStudio.Render.Map.RenderedMapChunk();
-                    rendergeMapChunk.CreateGeometry(mtxTranslation, mMap.Chunks[vDirtyChunk], mTileSet.BlockTypes, mTileSet.TileSize, ref listVertices, ref listIndices);
+                    var renderedMapChunk = new CraftStudio.Render.Map.RenderedMapChunk();
+                    renderedMapChunk.CreateGeometry(mtxTranslation, mMap.Chunks[vDirtyChunk], mTileSet.BlockTypes, mTileSet.TileSize, ref listVertices, ref listIndices);
                     if (listVertices.Count > 0)
                     {
                         TriangleIndexVertexArray array = new TriangleIndexVertexArray(listIndices.ToArray(), listVertices.ToArray());
