@@ -74,7 +74,6 @@ namespace CraftStudioRuntime.InGame.Components
 								return false;
 						}
 
-						var frustum = new BoundingFrustum(GameObject.Transform.ComputeGlobalMatrix() * _mtxViewProj);
 						return true;
 				}
 
