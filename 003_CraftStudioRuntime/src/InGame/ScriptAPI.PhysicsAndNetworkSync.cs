@@ -136,12 +136,12 @@ namespace CraftStudioRuntime.InGame
             // Key and value tags follow this layout: key tag 1 means a double key and 0 a string
             // key; value tags are 0 string, 1 double, 2 bool, 3 nested table. A reader must use
             // the same tags and order.
-            int _nKeyCount = _table.Keys.Count;
+            int iKeyCount = _table.Keys.Count;
             if (_bSmallTables)
             {
                 // In small mode the count is one byte, so 255 keys is the largest size allowed. A
                 // table with 256 keys is rejected before anything is written.
-                if (_nKeyCount > Byte.MaxValue)
+                if (iKeyCount > Byte.MaxValue)
                 {
                     throw new NotSupportedException("Can't serialize a table woth more than " + Byte.MaxValue + " keys");
                 }
@@ -156,9 +156,9 @@ namespace CraftStudioRuntime.InGame
                 // Lua numbers arrive as double, or as long for integers such as array indices 1,
                 // 2, 3; number keys are all written as 8-byte doubles. Any key that is not a number
                 // is cast to string and throws if it is some other type.
-                bool _bIsNumberKey = kvp.Key is double || kvp.Key is long;
-                _writer.Write((byte)(_bIsNumberKey ? 1 : 0));
-                if (_bIsNumberKey)
+                bool bIsNumberKey = kvp.Key is double || kvp.Key is long;
+                _writer.Write((byte)(bIsNumberKey ? 1 : 0));
+                if (bIsNumberKey)
                 {
                     _writer.Write(Convert.ToDouble(kvp.Key));
                 }
@@ -166,11 +166,11 @@ namespace CraftStudioRuntime.InGame
                 {
                     _writer.Write((string)kvp.Key);
                 }
-                string _strValue = (kvp.Value as string);
-                if (_strValue != null)
+                string strValue = (kvp.Value as string);
+                if (strValue != null)
                 {
                     _writer.Write((byte)NetworkMessageArgType.String);
-                    _writer.Write(_strValue);
+                    _writer.Write(strValue);
                 }
                 else if (kvp.Value is double || kvp.Value is long)
                 {
