@@ -2,21 +2,8 @@ using System;
 using Lidgren.Network;
 using NLua;
 using BulletSharp;
-//================= IFDEF_WINDOWS_BEGIN
-using MicrosoftXNAVector3 = Microsoft.Xna.Framework.Vector3;
-using MicrosoftXNADouble = System.Double;
-using MicrosoftXNASingle = System.Single;
-using MicrosoftXNAByte = System.Byte;
-using MicrosoftXNASByte = System.SByte;
-using MicrosoftXNAInt16 = System.Int16;
-using MicrosoftXNAUInt16 = System.UInt16;
-using MicrosoftXNAInt32 = System.Int32;
-using MicrosoftXNAUInt32 = System.UInt32;
-using MicrosoftXNAInt64 = System.Int64;
-using MicrosoftXNAUInt64 = System.UInt64;
-using MicrosoftXNAQuaternion = Microsoft.Xna.Framework.Quaternion;
-using MicrosoftXNAMatrix = Microsoft.Xna.Framework.Matrix;
-//================= IFDEF_WINDOWS_END
+using Vector3 = Microsoft.Xna.Framework.Vector3;
+using Quaternion = Microsoft.Xna.Framework.Quaternion;
 
 
 namespace CraftStudioRuntime.InGame
@@ -34,11 +21,11 @@ namespace CraftStudioRuntime.InGame
             // read first, before _self is disposed.
             _self.Dispose();
 
-            MicrosoftXNAQuaternion _bodyOrientation = physicsComponent.GameObject.Transform.GetGlobalOrientation();
+            Quaternion qBodyOrientation = physicsComponent.GameObject.Transform.GetGlobalOrientation();
             // The script rotation is multiplied on the left, so it is applied after the current
             // orientation as a world-space rotation.
-            _bodyOrientation = UnpackLuaQuaternion(_luaQuaternion) * _bodyOrientation;
-            physicsComponent.GameObject.Transform.SetGlobalOrientation(_bodyOrientation);
+            qBodyOrientation = UnpackLuaQuaternion(_luaQuaternion) * qBodyOrientation;
+            physicsComponent.GameObject.Transform.SetGlobalOrientation(qBodyOrientation);
             // The body is warped to the transform that was just set, so physics picks up the new
             // orientation instead of overwriting it on the next step.
             physicsComponent.WarpToGameObjectTransform();
@@ -67,7 +54,7 @@ namespace CraftStudioRuntime.InGame
         {
             Components.Physics physics = (Components.Physics)_self["inner"];
             _self.Dispose();
-            MicrosoftXNAVector3 friction = UnpackLuaVector3(_luaFriction);
+            Vector3 friction = UnpackLuaVector3(_luaFriction);
             physics.Body.AnisotropicFriction = friction;
             physics.Body.Activate();
         }
@@ -86,18 +73,18 @@ namespace CraftStudioRuntime.InGame
             Components.Physics physics = (Components.Physics)_self["inner"];
             _self.Dispose();
 
-            Components.Physics _otherPhysics = (Components.Physics)_other["inner"];
+            Components.Physics otherPhysics = (Components.Physics)_other["inner"];
             _other.Dispose();
 
-            MicrosoftXNAVector3 _vAnchorSelf = UnpackLuaVector3(_anchorSelf);
-            MicrosoftXNAVector3 _vAnchorOther = UnpackLuaVector3(_anchorOther);
+            Vector3 vAnchorSelf = UnpackLuaVector3(_anchorSelf);
+            Vector3 vAnchorOther = UnpackLuaVector3(_anchorOther);
 
-            MicrosoftXNAVector3 _vAxisSelf = UnpackLuaVector3(_axisSelf);
-            MicrosoftXNAVector3 _vAxisOther = UnpackLuaVector3(_axisOther);
+            Vector3 vAxisSelf = UnpackLuaVector3(_axisSelf);
+            Vector3 vAxisOther = UnpackLuaVector3(_axisOther);
 
             // Each call adds a new constraint to the world, so calling it twice gives two hinges
             // between the same bodies.
-            GameInstance.PhysicsWorld.AddConstraint(new HingeConstraint(physics.Body, _otherPhysics.Body, _vAnchorSelf, _vAnchorOther, _vAxisSelf, _vAxisOther));
+            GameInstance.PhysicsWorld.AddConstraint(new HingeConstraint(physics.Body, otherPhysics.Body, vAnchorSelf, vAnchorOther, vAxisSelf, vAxisOther));
         }
 
         //NetworkSync.SetupSynchronisation(self, id)
@@ -117,7 +104,7 @@ namespace CraftStudioRuntime.InGame
         private void PrepareRemoteMessage(NetOutgoingMessage _msg, uint _uiSyncId, string _strMethodName, LuaTable _args)
         {
             //0 byte packet type -> remote method invocation
-            _msg.Write((byte)0);
+            _msg.Write((byte)RuntimeMessageType.RemoteMessage);
 
             _msg.Write(_uiSyncId);
 
@@ -149,12 +136,12 @@ namespace CraftStudioRuntime.InGame
             // Key and value tags follow this layout: key tag 1 means a double key and 0 a string
             // key; value tags are 0 string, 1 double, 2 bool, 3 nested table. A reader must use
             // the same tags and order.
-            int _nKeyCount = _table.Keys.Count;
+            int iKeyCount = _table.Keys.Count;
             if (_bSmallTables)
             {
                 // In small mode the count is one byte, so 255 keys is the largest size allowed. A
                 // table with 256 keys is rejected before anything is written.
-                if (_nKeyCount > Byte.MaxValue)
+                if (iKeyCount > Byte.MaxValue)
                 {
                     throw new NotSupportedException("Can't serialize a table woth more than " + Byte.MaxValue + " keys");
                 }
@@ -169,9 +156,9 @@ namespace CraftStudioRuntime.InGame
                 // Lua numbers arrive as double, or as long for integers such as array indices 1,
                 // 2, 3; number keys are all written as 8-byte doubles. Any key that is not a number
                 // is cast to string and throws if it is some other type.
-                bool _bIsNumberKey = kvp.Key is double || kvp.Key is long;
-                _writer.Write((byte)(_bIsNumberKey ? 1 : 0));
-                if (_bIsNumberKey)
+                bool bIsNumberKey = kvp.Key is double || kvp.Key is long;
+                _writer.Write((byte)(bIsNumberKey ? 1 : 0));
+                if (bIsNumberKey)
                 {
                     _writer.Write(Convert.ToDouble(kvp.Key));
                 }
@@ -179,27 +166,25 @@ namespace CraftStudioRuntime.InGame
                 {
                     _writer.Write((string)kvp.Key);
                 }
-                string _strValue = (kvp.Value as string);
-                if (_strValue != null)
+                string strValue = (kvp.Value as string);
+                if (strValue != null)
                 {
-                    _writer.Write((byte)0);
-                    _writer.Write(_strValue);
+                    _writer.Write((byte)NetworkMessageArgType.String);
+                    _writer.Write(strValue);
                 }
                 else if (kvp.Value is double || kvp.Value is long)
                 {
-                    _writer.Write((byte)1);
-                    double _fValue = Convert.ToDouble(kvp.Value);
-                    _writer.Write(_fValue);
+                    _writer.Write((byte)NetworkMessageArgType.Number);
+                    _writer.Write(Convert.ToDouble(kvp.Value));
                 }
                 else if (kvp.Value is bool)
                 {
-                    _writer.Write((byte)2);
-                    bool _bValue = (bool)kvp.Value;
-                    _writer.Write(_bValue);
+                    _writer.Write((byte)NetworkMessageArgType.Boolean);
+                    _writer.Write((bool)kvp.Value);
                 }
                 else if (kvp.Value is LuaTable)
                 {
-                    _writer.Write((byte)3);
+                    _writer.Write((byte)NetworkMessageArgType.Table);
                     // Nested tables reuse the same count width, so in small mode every level is
                     // limited to 255 keys. Nesting has no depth limit, and a table that contains
                     // itself recurses until the stack overflows.
