@@ -87,10 +87,10 @@ namespace CraftStudio.Render.Map
 
 			// Positions and normals get the same rotation so lighting follows the turned faces; a
 			// null primitive from an unhandled shape fails here.
-			for (int i2 = 0; i2 < oPrimitive.Vertices.Length; i2++)
+			for (int iVertex = 0; iVertex < oPrimitive.Vertices.Length; iVertex++)
 			{
-				oPrimitive.Vertices[i2].Position = Vector3.Transform(oPrimitive.Vertices[i2].Position, rot);
-				oPrimitive.Vertices[i2].Normal = Vector3.TransformNormal(oPrimitive.Vertices[i2].Normal, rot);
+				oPrimitive.Vertices[iVertex].Position = Vector3.Transform(oPrimitive.Vertices[iVertex].Position, rot);
+				oPrimitive.Vertices[iVertex].Normal = Vector3.TransformNormal(oPrimitive.Vertices[iVertex].Normal, rot);
 			}
 
 			return oPrimitive;
@@ -123,10 +123,10 @@ namespace CraftStudio.Render.Map
 					throw new NotSupportedException();
 			}
 
-			for (int i2 = 0; i2 < oPrimitive.Vertices.Length; i2++)
+			for (int iVertex = 0; iVertex < oPrimitive.Vertices.Length; iVertex++)
 			{
-				oPrimitive.Vertices[i2].Position = Vector3.Transform(oPrimitive.Vertices[i2].Position, rot);
-				oPrimitive.Vertices[i2].Normal = Vector3.TransformNormal(oPrimitive.Vertices[i2].Normal, rot);
+				oPrimitive.Vertices[iVertex].Position = Vector3.Transform(oPrimitive.Vertices[iVertex].Position, rot);
+				oPrimitive.Vertices[iVertex].Normal = Vector3.TransformNormal(oPrimitive.Vertices[iVertex].Normal, rot);
 			}
 
 			return oPrimitive;
