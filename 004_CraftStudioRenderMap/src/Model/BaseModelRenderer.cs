@@ -118,15 +118,15 @@ namespace CraftStudio.Render.Model
             // Check intersection with the children nodes' block
             foreach (ModelNode childNode in _block.Children)
             {
-                float fCurDistance2;
-                Vector3 vNormal2;
-                ModelNode testNode = RayIntersectsBlock(_ray, childNode, out fCurDistance2, out vNormal2);
+                float fChildDistance;
+                Vector3 vChildNormal;
+                ModelNode testNode = RayIntersectsBlock(_ray, childNode, out fChildDistance, out vChildNormal);
                 // A child hit is kept only if it is strictly nearer than this block's own hit, so
                 // on a tie the parent wins.
-                if (testNode != null && fCurDistance2 < fDistance)
+                if (testNode != null && fChildDistance < fDistance)
                 {
-                    fDistance = fCurDistance2;
-                    _vNormal = vNormal2;
+                    fDistance = fChildDistance;
+                    _vNormal = vChildNormal;
                     hitNode = testNode;
                 }
             }
