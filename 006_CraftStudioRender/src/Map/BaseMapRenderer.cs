@@ -359,7 +359,7 @@ namespace CraftStudio.Render.Map
                    vCurBlockPosition.Z >= 0 && vCurBlockPosition.Z < MapChunk.ChunkDepth)
             {
                 // Blocks are stored X fastest, then Y, then Z.
-                int iIndex = (int)vCurBlockPosition.Z * MapChunk.ChunkWidth * MapChunk.ChunkHeight + (int)vCurBlockPosition.Y * MapChunk.ChunkWidth + (int)vCurBlockPosition.X;
+                int iIndex = vCurBlockPosition.Z * MapChunk.ChunkWidth * MapChunk.ChunkHeight + vCurBlockPosition.Y * MapChunk.ChunkWidth + vCurBlockPosition.X;
                 byte byID = curChunkData.BlockIDs[iIndex];
                 BlockOrientation blockOrientation = (BlockOrientation)curChunkData.BlockOrientations[iIndex];
 
@@ -381,9 +381,9 @@ namespace CraftStudio.Render.Map
                     if (RayIntersectsPrimitive(ref blockRay, curBlockPrimitive, out fDistanceToBlock, out iHitQuad, out vPlaneNormal) && fDistanceToBlock < _fClosestIntersection)
                     {
                         float fDistanceToCollisionBox;
-                        int iBoxIterationCount;
+                        int iBoxTriangle;
                         Vector3 vBoxNormal;
-                        if (RayIntersectsPrimitive(ref blockRay, mCollisionBox, out fDistanceToCollisionBox, out iBoxIterationCount, out vBoxNormal))
+                        if (RayIntersectsPrimitive(ref blockRay, mCollisionBox, out fDistanceToCollisionBox, out iBoxTriangle, out vBoxNormal))
                         {
                             _fClosestIntersection = fDistanceToBlock;
                             _vNormal = vPlaneNormal;
@@ -391,23 +391,23 @@ namespace CraftStudio.Render.Map
                             // The hit index is read as a quad pair index of the unit box: indices
                             // 0-1, 2-3, 4-5, 6-7, 8-9 and 10+ map to the -Z, +Z, +X, -Y, -X and +Y
                             // neighbours.
-                            if (iBoxIterationCount < 2)
+                            if (iBoxTriangle < 2)
                             {
                                 _vAdjacentBlockPosition = vCurBlockPosition + new IntVector3(0, 0, -1);
                             }
-                            else if (iBoxIterationCount < 4)
+                            else if (iBoxTriangle < 4)
                             {
                                 _vAdjacentBlockPosition = vCurBlockPosition + new IntVector3(0, 0, 1);
                             }
-                            else if (iBoxIterationCount < 6)
+                            else if (iBoxTriangle < 6)
                             {
                                 _vAdjacentBlockPosition = vCurBlockPosition + new IntVector3(1, 0, 0);
                             }
-                            else if (iBoxIterationCount < 8)
+                            else if (iBoxTriangle < 8)
                             {
                                 _vAdjacentBlockPosition = vCurBlockPosition + new IntVector3(0, -1, 0);
                             }
-                            else if (iBoxIterationCount < 10)
+                            else if (iBoxTriangle < 10)
                             {
                                 _vAdjacentBlockPosition = vCurBlockPosition + new IntVector3(-1, 0, 0);
                             }
@@ -479,9 +479,9 @@ namespace CraftStudio.Render.Map
             // Same block-space conversion and rounding as RayIntersects, so the center chunk
             // matches the chunk a ray from the camera starts in.
             Vector3 vChunkLocation = _vOffset / TileSet.TileSize / 0.0625f + MapChunk.ChunkSizeVector * 0.5f;
-            vChunkLocation = new Vector3((float)(int)Math.Round(vChunkLocation.X, 0, MidpointRounding.AwayFromZero), (float)(int)Math.Round(vChunkLocation.Y, 0, MidpointRounding.AwayFromZero), (float)(int)Math.Round(vChunkLocation.Z, 0, MidpointRounding.AwayFromZero));
+            vChunkLocation = new Vector3((int)Math.Round(vChunkLocation.X, 0, MidpointRounding.AwayFromZero), (int)Math.Round(vChunkLocation.Y, 0, MidpointRounding.AwayFromZero), (int)Math.Round(vChunkLocation.Z, 0, MidpointRounding.AwayFromZero));
 
-            Vector3 vCenterChunk = new Vector3((float)(int)Math.Floor(vChunkLocation.X / MapChunk.ChunkWidth), (float)(int)Math.Floor(vChunkLocation.Y / MapChunk.ChunkHeight), (float)(int)Math.Floor(vChunkLocation.Z / MapChunk.ChunkDepth));
+            Vector3 vCenterChunk = new Vector3((int)Math.Floor(vChunkLocation.X / MapChunk.ChunkWidth), (int)Math.Floor(vChunkLocation.Y / MapChunk.ChunkHeight), (int)Math.Floor(vChunkLocation.Z / MapChunk.ChunkDepth));
             return new IntVector3((int)vCenterChunk.X, (int)vCenterChunk.Y, (int)vCenterChunk.Z);
         }
 
