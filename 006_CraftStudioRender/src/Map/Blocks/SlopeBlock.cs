@@ -16,14 +16,14 @@ namespace CraftStudio.Render.Map.Blocks
       {
          // A tile size of 16 gives a scale of 1, so the corners span -0.5 to 0.5; a tile size of
          // 32 doubles that.
-         float uiUVToWorld = _uiTileSize * 0.0625f;
+         float fTileSize = _uiTileSize * 0.0625f;
          BuildArraysForQuads(BlockLayout.QuadsPerShape[BlockShape.Slope]);
-         Vector3 c000 = new Vector3(-0.5f, 0.5f, -0.5f) * uiUVToWorld;
-         Vector3 c100 = new Vector3(0.5f, 0.5f, -0.5f) * uiUVToWorld;
-         Vector3 c010 = new Vector3(0.5f, -0.5f, -0.5f) * uiUVToWorld;
-         Vector3 c001 = new Vector3(-0.5f, -0.5f, -0.5f) * uiUVToWorld;
-         Vector3 c110 = new Vector3(-0.5f, -0.5f, 0.5f) * uiUVToWorld;
-         Vector3 c111 = new Vector3(0.5f, -0.5f, 0.5f) * uiUVToWorld;
+         Vector3 c000 = new Vector3(-0.5f, 0.5f, -0.5f) * fTileSize;
+         Vector3 c100 = new Vector3(0.5f, 0.5f, -0.5f) * fTileSize;
+         Vector3 c010 = new Vector3(0.5f, -0.5f, -0.5f) * fTileSize;
+         Vector3 c001 = new Vector3(-0.5f, -0.5f, -0.5f) * fTileSize;
+         Vector3 c110 = new Vector3(-0.5f, -0.5f, 0.5f) * fTileSize;
+         Vector3 c111 = new Vector3(0.5f, -0.5f, 0.5f) * fTileSize;
          this.SetupQuadPositions(0, new Vector3[]
 			{
 				c000, 
@@ -79,62 +79,59 @@ namespace CraftStudio.Render.Map.Blocks
       /// </summary>
       public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
       {
-         ushort quadAdjustmentDiv = _uiTileSize;
-         int iQuad = _iQuad;
-         if (iQuad == 4)
+         ushort uiHeight = _uiTileSize;
+         if (_iQuad == 4)
          {
-            quadAdjustmentDiv = (ushort)(_uiTileSize * 1.4f);
+            uiHeight = (ushort)(_uiTileSize * 1.4f);
          }
-         return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (_uiTileSize - quadAdjustmentDiv) + quadAdjustmentDiv / 2);
+         return new Point(_uvOffset.X + _uiTileSize / 2, _uvOffset.Y + (_uiTileSize - uiHeight) + uiHeight / 2);
       }
 
       public static Point[] GetUVPoints(int _iQuad, Point _uvOffset, ushort _uiTileSize)
       {
-         Point[] array = new Point[4];
-         int iQuad = _iQuad;
-         switch (iQuad)
+         Point[] aPoints = new Point[4];
+         switch (_iQuad)
          {
             case 1:
             {
                // The second and third points match, just as the second and third corners of quad 1
                // match.
-               array[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y);
-               array[1] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
-               array[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
-               array[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
+               aPoints[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y);
+               aPoints[1] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
+               aPoints[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
+               aPoints[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
                break;
             }
             case 3:
             {
                // The first and fourth corners of quad 3 are the same position, so points 0 and 3
                // map to that single vertex.
-               array[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
-               array[1] = new Point(_uvOffset.X, _uvOffset.Y);
-               array[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
-               array[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
+               aPoints[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
+               aPoints[1] = new Point(_uvOffset.X, _uvOffset.Y);
+               aPoints[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
+               aPoints[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
                break;
             }
             case 4:
             {
-               ushort baseHeight = _uiTileSize;
                // The top edge sits 0.4 of a tile above the offset, so it can reach into the tile
                // above it. With a tile size of 16 that is 6 pixels.
-               array[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y - (int)(_uiTileSize * 0.4f));
-               array[1] = new Point(_uvOffset.X, _uvOffset.Y - (int)(_uiTileSize * 0.4f));
-               array[2] = new Point(_uvOffset.X, _uvOffset.Y + baseHeight);
-               array[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
+               aPoints[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y - (int)(_uiTileSize * 0.4f));
+               aPoints[1] = new Point(_uvOffset.X, _uvOffset.Y - (int)(_uiTileSize * 0.4f));
+               aPoints[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
+               aPoints[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
                break;
             }
             default:
             {
-               array[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y);
-               array[1] = new Point(_uvOffset.X, _uvOffset.Y);
-               array[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
-               array[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
+               aPoints[0] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y);
+               aPoints[1] = new Point(_uvOffset.X, _uvOffset.Y);
+               aPoints[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize);
+               aPoints[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize);
                break;
             }
          }
-         return array;
+         return aPoints;
       }
    }
 }
