@@ -11,14 +11,14 @@ namespace CraftStudio.Render.Map.Blocks
         {
             // Geometry is authored in a 16-unit block space, so a 32-pixel tile gives a scale of 2
             // and every corner lands at ±1.
-            var fValue = (float)_uiTileSize/16f;
+            var fUnitSize = _uiTileSize/16f;
 
             BuildArraysForQuads(BlockLayout.QuadsPerShape[BlockShape.SlopeCorner]);
-            var v1 = new Vector3(0.5f, 0.5f, -0.5f) * fValue;
-            var v2 = new Vector3(0.5f, -0.5f, -0.5f) * fValue;
-            var v3 = new Vector3(-0.5f, -0.5f, -0.5f) * fValue;
-            var v4 = new Vector3(-0.5f, -0.5f, 0.5f) * fValue;
-            var v5 = new Vector3(0.5f, -0.5f, 0.5f) * fValue;
+            var v1 = new Vector3(0.5f, 0.5f, -0.5f) * fUnitSize;
+            var v2 = new Vector3(0.5f, -0.5f, -0.5f) * fUnitSize;
+            var v3 = new Vector3(-0.5f, -0.5f, -0.5f) * fUnitSize;
+            var v4 = new Vector3(-0.5f, -0.5f, 0.5f) * fUnitSize;
+            var v5 = new Vector3(0.5f, -0.5f, 0.5f) * fUnitSize;
 
             // Faces 0 to 3 repeat v1 as their first two corners, so each four-corner quad
             // collapses into a triangle meeting at the raised corner.
@@ -32,12 +32,12 @@ namespace CraftStudio.Render.Map.Blocks
             SetupQuadNormal(0, Vector3.UnitX);
             // The sloped faces lean diagonally, so their normals are built unnormalized and then
             // scaled to unit length.
-            var vector = new Vector3(0, 1, 1);
-            vector.Normalize();
-            SetupQuadNormal(1, vector);
-            var vector2 = new Vector3(-1, 1, 0);
-            vector2.Normalize();
-            SetupQuadNormal(2, vector2);
+            var normal1 = new Vector3(0, 1, 1);
+            normal1.Normalize();
+            SetupQuadNormal(1, normal1);
+            var normal2 = new Vector3(-1, 1, 0);
+            normal2.Normalize();
+            SetupQuadNormal(2, normal2);
             SetupQuadNormal(3, -Vector3.UnitZ);
             SetupQuadNormal(4, -Vector3.UnitY);
 
@@ -50,8 +50,8 @@ namespace CraftStudio.Render.Map.Blocks
         /// </summary>
         public static Point GetUVCenter(int _iQuad, Point _uvOffset, ushort _uiTileSize)
         {
-            var uiTileSize = (_iQuad == 1 || _iQuad == 2) ? (ushort)(_uiTileSize * 1.4f) : _uiTileSize;
-            return new Point(_uvOffset.X + (_uiTileSize / 2), _uvOffset.Y + (uiTileSize / 2));
+            var sizeY = (_iQuad == 1 || _iQuad == 2) ? (ushort)(_uiTileSize * 1.4f) : _uiTileSize;
+            return new Point(_uvOffset.X + (_uiTileSize / 2), _uvOffset.Y + (sizeY / 2));
         }
 
         public static Point[] GetUVPoints(int _iQuad, Point _uvOffset, ushort _uiTileSize)
@@ -73,15 +73,15 @@ namespace CraftStudio.Render.Map.Blocks
                     // The sloped faces take a V range 1.4 tiles tall instead of 1, stretching the
                     // texture along the longer slope; with a 16-pixel tile the bottom row sits 16
                     // + 6 = 22 pixels down, since the cast truncates 6.4.
-                    results[1] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)((float)_uiTileSize * 0.4f));
-                    results[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)((float)_uiTileSize * 0.4f));
-                    results[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize + (int)((float)_uiTileSize * 0.4f));
+                    results[1] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)(_uiTileSize * 0.4f));
+                    results[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)(_uiTileSize * 0.4f));
+                    results[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize + (int)(_uiTileSize * 0.4f));
                     break;
                 case 2:
                     results[0] = new Point(_uvOffset.X, _uvOffset.Y);
-                    results[1] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)((float)_uiTileSize * 0.4f));
-                    results[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)((float)_uiTileSize * 0.4f));
-                    results[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize + (int)((float)_uiTileSize * 0.4f));
+                    results[1] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)(_uiTileSize * 0.4f));
+                    results[2] = new Point(_uvOffset.X, _uvOffset.Y + _uiTileSize + (int)(_uiTileSize * 0.4f));
+                    results[3] = new Point(_uvOffset.X + _uiTileSize, _uvOffset.Y + _uiTileSize + (int)(_uiTileSize * 0.4f));
                     break;
                 case 3:
                     results[0] = new Point(_uvOffset.X, _uvOffset.Y);

@@ -9,27 +9,27 @@ namespace CraftStudio.Render.Map.Blocks
         {
             // Scale from the 16-unit block space to the tile size, so a 16-pixel tile leaves the
             // positions at ±0.5 and 0.
-            var fValue = (float)_uiTileSize/16f;
+            var fBlockScale = _uiTileSize/16f;
 
             // Vertices use only the coordinates -0.5, 0 and 0.5, so every face is a full, half or
             // quarter square of the block.
             BuildArraysForQuads(BlockLayout.QuadsPerShape[BlockShape.StairsCorner]);
-            var v1 = new Vector3(0.5f, 0.5f, -0.5f) * fValue;
-            var v2 = new Vector3(0f, 0.5f, -0.5f) * fValue;
-            var v3 = new Vector3(0.5f, 0.5f, 0f) * fValue;
-            var v4 = new Vector3(0f, 0.5f, 0f) * fValue;
-            var v5 = new Vector3(-0.5f, 0f, 0f) * fValue;
-            var v6 = new Vector3(0f, 0f, 0f) * fValue;
-            var v7 = new Vector3(0f, 0f, -0.5f) * fValue;
-            var v8 = new Vector3(-0.5f, -0.5f, -0.5f) * fValue;
-            var v9 = new Vector3(-0.5f, 0f, 0.5f) * fValue;
-            var v10 = new Vector3(-0.5f, -0.5f, 0.5f) * fValue;
-            var v11 = new Vector3(0.5f, 0f, 0.5f) * fValue;
-            var v12 = new Vector3(0.5f, -0.5f, 0.5f) * fValue;
-            var v13 = new Vector3(0.5f, 0f, -0.5f) * fValue;
-            var v14 = new Vector3(0.5f, -0.5f, -0.5f) * fValue;
-            var v15 = new Vector3(-0.5f, 0f, -0.5f) * fValue;
-            var v16 = new Vector3(0.5f, 0f, 0f) * fValue;
+            var v1 = new Vector3(0.5f, 0.5f, -0.5f) * fBlockScale;
+            var v2 = new Vector3(0f, 0.5f, -0.5f) * fBlockScale;
+            var v3 = new Vector3(0.5f, 0.5f, 0f) * fBlockScale;
+            var v4 = new Vector3(0f, 0.5f, 0f) * fBlockScale;
+            var v5 = new Vector3(-0.5f, 0f, 0f) * fBlockScale;
+            var v6 = new Vector3(0f, 0f, 0f) * fBlockScale;
+            var v7 = new Vector3(0f, 0f, -0.5f) * fBlockScale;
+            var v8 = new Vector3(-0.5f, -0.5f, -0.5f) * fBlockScale;
+            var v9 = new Vector3(-0.5f, 0f, 0.5f) * fBlockScale;
+            var v10 = new Vector3(-0.5f, -0.5f, 0.5f) * fBlockScale;
+            var v11 = new Vector3(0.5f, 0f, 0.5f) * fBlockScale;
+            var v12 = new Vector3(0.5f, -0.5f, 0.5f) * fBlockScale;
+            var v13 = new Vector3(0.5f, 0f, -0.5f) * fBlockScale;
+            var v14 = new Vector3(0.5f, -0.5f, -0.5f) * fBlockScale;
+            var v15 = new Vector3(-0.5f, 0f, -0.5f) * fBlockScale;
+            var v16 = new Vector3(0.5f, 0f, 0f) * fBlockScale;
 
             // Faces 0, 1, 2, 4, 10 and 11 are the quarter squares of the upper step and its
             // risers; the UV code must list exactly these indices as half by half.
