@@ -53,9 +53,8 @@ namespace CraftStudio.Render.Map.Blocks
 
       public static Point GetUVCenter( int _iQuad, Point _uvOffset, ushort _uiTileSize )
       {
-         // Despite the names, these hold full widths and heights; the return line halves them.
-         ushort halfWidth = _uiTileSize;
-         ushort halfHeight = _uiTileSize;
+         ushort width = _uiTileSize;
+         ushort height = _uiTileSize;
 
          switch( _iQuad ) // Set the sizes accordingly
          {
@@ -64,34 +63,34 @@ namespace CraftStudio.Render.Map.Blocks
                // Face widths are quarter-tile multiples matching the vertex spans below. The 0.25
                // faces are 2 and 5, the 0.375 faces are 3 and 4, and the 0.625 faces are 0 and 1.
                // For a 16-pixel tile these are 4, 6 and 10 pixels.
-               halfWidth = (ushort)( _uiTileSize / 4 );
+               width = (ushort)( _uiTileSize / 4 );
                break;
             case 3:
             case 4:
                // Integer division happens before the float multiply, so a tile size that is not a
                // multiple of 4 loses precision. For example, 18 / 4 * 1.5 gives 6, not 6.75.
-               halfWidth = (ushort)( _uiTileSize / 4 * 1.5f );
+               width = (ushort)( _uiTileSize / 4 * 1.5f );
                break;
             case 0:
             case 1:
-               halfWidth = (ushort)( _uiTileSize / 4 * 2.5f );
+               width = (ushort)( _uiTileSize / 4 * 2.5f );
                break;
 
             // The top and bottom faces 6 to 9 are strips that are shorter in both directions.
             case 7:
             case 9:
-               halfHeight = (ushort)( _uiTileSize / 4 * 1.5f );
-               halfWidth = (ushort)( _uiTileSize / 4 );
+               height = (ushort)( _uiTileSize / 4 * 1.5f );
+               width = (ushort)( _uiTileSize / 4 );
                break;
             case 6:
             case 8:
-               halfHeight = (ushort)( _uiTileSize / 4 );
-               halfWidth = (ushort)( _uiTileSize / 4 * 2.5f );
+               height = (ushort)( _uiTileSize / 4 );
+               width = (ushort)( _uiTileSize / 4 * 2.5f );
                break;
          }
 
          // Integer halving; for quad 0 with a 16-pixel tile the centre is offset by (5, 8).
-         return new Point( _uvOffset.X + halfWidth / 2, _uvOffset.Y + halfHeight / 2 );
+         return new Point( _uvOffset.X + width / 2, _uvOffset.Y + height / 2 );
       }
 
       /// <summary>
