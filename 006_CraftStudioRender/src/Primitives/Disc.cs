@@ -17,14 +17,14 @@ namespace CraftStudio.Render.Primitives
             // Even indices hold outer-rim points and odd indices hold inner-rim points, one pair
             // per side.
             Vertices = new VertexPositionNormalTexture[_iSides * 2];
-            double number = 2 * Math.PI / _iSides;
+            double angleStep = 2 * Math.PI / _iSides;
             // Starts half a step back so that one side's midpoint lies on the +X axis.
-            double positionAngle = -number / 2f;
+            double positionAngle = -angleStep / 2f;
             for (int i = 0; i < _iSides; i++)
             {
                 Vertices[i * 2] = new VertexPositionNormalTexture(new Vector3((float)Math.Cos(positionAngle) * _fBaseRadius, 0, (float)Math.Sin(positionAngle) * _fBaseRadius), Vector3.Zero, Vector2.Zero);
                 Vertices[i * 2 + 1] = new VertexPositionNormalTexture(new Vector3((float)Math.Cos(positionAngle) * _fHoleRadius, 0, (float)Math.Sin(positionAngle) * _fHoleRadius), Vector3.Zero, Vector2.Zero);
-                positionAngle += number;
+                positionAngle += angleStep;
             }
 
             // Six indices per side, for two triangles, both wound clockwise as seen from above. The

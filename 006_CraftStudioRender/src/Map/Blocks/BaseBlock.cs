@@ -99,7 +99,7 @@ namespace CraftStudio.Render.Map.Blocks
                     _aUV[iPoint] = new Point(_aUV[iPoint].X, _origin.Y + (_origin.Y - _aUV[iPoint].Y));
                 }
             }
-            Point[] newUVAray = new Point[4];
+            Point[] aFinalUV = new Point[4];
             int iRotXCos = 1;
             int iRotXSin = 0;
             // Only one rotation is applied. If several rotation flags are set, Rotate90 wins over
@@ -123,10 +123,10 @@ namespace CraftStudio.Render.Map.Blocks
             // Rotate90 the offset (1,0) becomes (0,1).
             for (int iPoint = 0; iPoint < 4; iPoint++)   /// Make rotation.
             {
-                newUVAray[iPoint].X = _origin.X + (_aUV[iPoint].X - _origin.X) * iRotXCos - (_aUV[iPoint].Y - _origin.Y) * iRotXSin;
-                newUVAray[iPoint].Y = _origin.Y + (_aUV[iPoint].X - _origin.X) * iRotXSin + (_aUV[iPoint].Y - _origin.Y) * iRotXCos;
+                aFinalUV[iPoint].X = _origin.X + (_aUV[iPoint].X - _origin.X) * iRotXCos - (_aUV[iPoint].Y - _origin.Y) * iRotXSin;
+                aFinalUV[iPoint].Y = _origin.Y + (_aUV[iPoint].X - _origin.X) * iRotXSin + (_aUV[iPoint].Y - _origin.Y) * iRotXCos;
             }
-            return newUVAray;
+            return aFinalUV;
         }
 
         /// <summary>
