@@ -109,7 +109,7 @@ namespace CraftStudio.Render.Font
             {
                // A character missing from every range falls back to DEL (0x7F). If DEL is also
                // missing, charInfo stays null and the next line throws.
-               iCharValue = (int)'\u007f';
+               iCharValue = '\u007f';
                iCharacterIndex = FindCharacterIndex( iCharValue, out charInfo );
             }
 
@@ -154,7 +154,7 @@ namespace CraftStudio.Render.Font
             uint iCharacterIndex = FindCharacterIndex( iCharValue, out charInfo );
             if( iCharacterIndex == uint.MaxValue ) // Couldn't find character, replace by [DEL] character:
             {
-               iCharValue = (int)'\u007f';
+               iCharValue = '\u007f';
                iCharacterIndex = FindCharacterIndex( iCharValue, out charInfo );
             }
 

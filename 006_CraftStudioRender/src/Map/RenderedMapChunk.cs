@@ -137,7 +137,7 @@ namespace CraftStudio.Render.Map
 								{
 									// Indices are 16-bit, so a buffer is closed before its vertex
 									// count could reach 65535 and overflow the ushort offsets.
-									if (uiCurrentVertexIndex + primitive.Vertices.Length >= 65535)
+									if (uiCurrentVertexIndex + primitive.Vertices.Length >= ushort.MaxValue)
 									{
 										// Finish this buffer and start a new one
 										if (mbDisposed) { lVertexBuffers.ForEach(b => b.Dispose()); lIndexBuffers.ForEach(b => b.Dispose()); return; }
