@@ -62,9 +62,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleString();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleString();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHoleNumber : ScriptNodeHolePluggable
@@ -88,9 +88,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleNumber();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleNumber();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHoleBoolean : ScriptNodeHolePluggable
@@ -112,9 +112,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleBoolean();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleBoolean();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHoleVector3 : ScriptNodeHolePluggable
@@ -143,9 +143,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleVector3();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleVector3();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHoleQuaternion : ScriptNodeHolePluggable
@@ -174,9 +174,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleQuaternion();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleQuaternion();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHoleMapBlockOrientation : ScriptNodeHolePluggable
@@ -198,9 +198,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleMapBlockOrientation();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleMapBlockOrientation();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     /// <summary>
@@ -226,9 +226,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleTextAlignment();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleTextAlignment();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHoleCameraProjectionMode : ScriptNodeHolePluggable
@@ -250,9 +250,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHoleCameraProjectionMode();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHoleCameraProjectionMode();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
     public class ScriptNodeHolePhysicsBodyType : ScriptNodeHolePluggable
@@ -274,9 +274,9 @@ namespace CraftStudioCommon.ProjectData
         }
         public override ScriptNodeHolePluggable DuplicateRawValue()
         {
-            var newStuff = new ScriptNodeHolePhysicsBodyType();
-            newStuff.RawValue = RawValue;
-            return newStuff;
+            var duplicate = new ScriptNodeHolePhysicsBodyType();
+            duplicate.RawValue = RawValue;
+            return duplicate;
         }
     }
 }
