@@ -136,11 +136,10 @@ namespace CraftStudioCommon
             muiNextControlId = _reader.ReadUInt16();
 
             ushort uiCountOfControls = _reader.ReadUInt16();
-            ushort uiTemporaryFormatVersion = 1;
             // Each control goes into both the list and the id map, which must stay in step.
             for (ushort i = 0; i < uiCountOfControls; i++)
             {
-                GameControl control = GameControl.Deserialize(_reader, uiTemporaryFormatVersion);
+                GameControl control = GameControl.Deserialize(_reader, GameControl.CurrentFormatVersion);
                 GameControls.Add(control);
                 GameControlsById[control.Id] = control;
             }
