@@ -48,7 +48,7 @@ namespace CraftStudioCommon.ProjectData {
 
         public Font(ushort _uiId, bool _bNew) : base(_uiId) {
             if (_bNew) {
-                Texture = new Texture((ushort)DefaultTextureWidth, (ushort)DefaultTextureHeight);
+                Texture = new Texture(DefaultTextureWidth, DefaultTextureHeight);
                 // New fonts cover printable ASCII 32 to 127.
                 CharacterRanges.Add(new CharacterRange(32, 127));
             }
@@ -91,7 +91,7 @@ namespace CraftStudioCommon.ProjectData {
             ushort formatVersion = _reader.ReadUInt16();
             // Up to 3 is accepted. Version 1 has no ranges, and version 2 has ranges but no
             // offsets.
-            if (formatVersion > 3) {
+            if (formatVersion > CurrentFormatVersion) {
                 throw new NotSupportedException();
             }
 

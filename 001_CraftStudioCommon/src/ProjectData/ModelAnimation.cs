@@ -268,7 +268,7 @@ namespace CraftStudioCommon.ProjectData
             // The entry type byte and format version come first, so Deserialize can reject a wrong
             // or newer file before reading the body.
             _writer.Write((byte)ProjectEntryType.ModelAnimation);
-            _writer.Write((ushort)CurrentFormatVersion);
+            _writer.Write(CurrentFormatVersion);
 
             _writer.Write(Duration);
             // Stored as a single byte, 0 or 1, and read back as any non-zero value meaning true.

@@ -1183,7 +1183,7 @@ namespace CraftStudioCommon.ProjectData
         /// trigger the upgrade branches below. The reader is dynamic, so the Read methods are bound
         /// at run time.
         /// </summary>
-        public void Deserialize(dynamic _reader, ushort _uiFormatVersion = 11)
+        public void Deserialize(dynamic _reader, ushort _uiFormatVersion = Script.CurrentFormatVersion)
         {
             // HoleValues is replaced with a fresh list, so calling this again on the same instance
             // discards the previous holes.
@@ -1367,7 +1367,7 @@ namespace CraftStudioCommon.ProjectData
         /// by a type-specific raw value. A literal hole is the bare value only. The kinds that take
         /// a child node are listed in HoleTypeAcceptsNodePiece.
         /// </summary>
-        public static object DeserializeHoleValue(dynamic _reader, ScriptNodeHoleType _holeType, ushort _uiFormatVersion = 11)
+        public static object DeserializeHoleValue(dynamic _reader, ScriptNodeHoleType _holeType, ushort _uiFormatVersion = Script.CurrentFormatVersion)
         {
             if (HoleTypeAcceptsNodePiece(_holeType))
             {
