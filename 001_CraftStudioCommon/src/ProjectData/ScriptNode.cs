@@ -783,14 +783,14 @@ namespace CraftStudioCommon.ProjectData
                 case ScriptNodeType.CreateGameObject:
                     {
                         ScriptNodeHoleString l_holeGameObjectName = (ScriptNodeHoleString)Data.HoleValues[0];
-                        ScriptNodeHolePluggable l_plugDeserializationSite = (ScriptNodeHolePluggable)Data.HoleValues[1];
+                        ScriptNodeHolePluggable l_plugParentGameObject = (ScriptNodeHolePluggable)Data.HoleValues[1];
                         l_sSerializedNode += "CS.CreateGameObject( ";
                         l_sSerializedNode += l_holeGameObjectName.SerializeToLua( _script, _uiScriptAPIVersion );
                         // The second CreateGameObject argument is optional and is written only
                         // when a node is plugged into it. Otherwise the call has the name alone.
-                        if ( l_plugDeserializationSite.NodeId != UInt32.MaxValue )
+                        if ( l_plugParentGameObject.NodeId != UInt32.MaxValue )
                         {
-                            l_sSerializedNode += ", " + l_plugDeserializationSite.SerializeToLua( _script, _uiScriptAPIVersion );
+                            l_sSerializedNode += ", " + l_plugParentGameObject.SerializeToLua( _script, _uiScriptAPIVersion );
                         }
                         l_sSerializedNode += " )";
                     }
@@ -849,12 +849,12 @@ namespace CraftStudioCommon.ProjectData
                     break;
                 case ScriptNodeType.ScreenSetSize:
                     {
-                        ScriptNodeHoleNumber l_plugSize0 = (ScriptNodeHoleNumber)Data.HoleValues[0];
-                        ScriptNodeHoleNumber l_plugSize1 = (ScriptNodeHoleNumber)Data.HoleValues[1];
+                        ScriptNodeHoleNumber l_holeWidth = (ScriptNodeHoleNumber)Data.HoleValues[0];
+                        ScriptNodeHoleNumber l_holeHeight = (ScriptNodeHoleNumber)Data.HoleValues[1];
 
                         // The two number holes are passed in hole order as the width and height
                         // arguments.
-                        l_sSerializedNode += "CS.Screen.SetSize( " + l_plugSize0.SerializeToLua( _script, _uiScriptAPIVersion ) + ", " + l_plugSize1.SerializeToLua( _script, _uiScriptAPIVersion ) + " )";
+                        l_sSerializedNode += "CS.Screen.SetSize( " + l_holeWidth.SerializeToLua( _script, _uiScriptAPIVersion ) + ", " + l_holeHeight.SerializeToLua( _script, _uiScriptAPIVersion ) + " )";
                     }
                     break;
                 case ScriptNodeType.ScreenSetResizable:
@@ -1741,10 +1741,10 @@ namespace CraftStudioCommon.ProjectData
                     break;
                 case ScriptNodeType.TileSetGetBlockTypeShape:
                     {
-                        ScriptNodeHolePluggable l_plugGameObject = (ScriptNodeHolePluggable)Data.HoleValues[0];
+                        ScriptNodeHolePluggable l_plugTileSet = (ScriptNodeHolePluggable)Data.HoleValues[0];
                         ScriptNodeHoleNumber l_holeBlockTypeID = (ScriptNodeHoleNumber)Data.HoleValues[1];
 
-                        l_sSerializedNode += l_plugGameObject.SerializeToLua( _script, _uiScriptAPIVersion );
+                        l_sSerializedNode += l_plugTileSet.SerializeToLua( _script, _uiScriptAPIVersion );
                         l_sSerializedNode += ":GetBlockTypeShape( " + l_holeBlockTypeID.SerializeToLua( _script, _uiScriptAPIVersion ) + " )";
                     }
                     break;
