@@ -48,7 +48,7 @@ namespace CraftStudioCommon {
             List<IntVector3> vecQueue = new List<IntVector3>();
 
             // set up the base variables to target the first chunk
-            var vecCenterBlock = _cubeCenterChunk - _cubeChunkDistance;
+            var vecFirstChunk = _cubeCenterChunk - _cubeChunkDistance;
 
             // Each axis spans the center plus the distance on both sides, so 2 * distance + 1
             // chunks.
@@ -61,9 +61,9 @@ namespace CraftStudioCommon {
                     for (int x = 0; x < nSizeX; x++) {
                         // Positions are queued even if the map holds no chunk there;
                         // GetChunkFromQueue then yields a null chunk.
-                        var _vecThisChunk = vecCenterBlock + new IntVector3(x, y, z);
-                        if (!mSentChunks.Contains(_vecThisChunk)) {
-                            vecQueue.Add(_vecThisChunk);
+                        var vecThisChunk = vecFirstChunk + new IntVector3(x, y, z);
+                        if (!mSentChunks.Contains(vecThisChunk)) {
+                            vecQueue.Add(vecThisChunk);
                         }
                     }
                 }
