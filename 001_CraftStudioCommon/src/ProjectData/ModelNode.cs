@@ -254,11 +254,11 @@ namespace CraftStudioCommon.ProjectData
 		public void SetupFromGlobalAnchorMatrix(Matrix _matrix)
 		{
 			Vector3 scaleUnused;
-			Quaternion vOrientation;
+			Quaternion qOrientation;
 			Vector3 vPosition;
-			MonoHelpers.MatrixDecompose(_matrix, out scaleUnused, out vOrientation, out vPosition);
+			MonoHelpers.MatrixDecompose(_matrix, out scaleUnused, out qOrientation, out vPosition);
 			SetGlobalAnchorPosition(vPosition);
-			SetGlobalOrientation(vOrientation);
+			SetGlobalOrientation(qOrientation);
 		}
 
 		public Vector3 GetGlobalAnchorPosition()

@@ -10,7 +10,7 @@ namespace CraftStudioCommon.ProjectData
         public string VariableName;
         public ScriptVariableType VariableType;
 
-        ScriptVariableValue m_defaultValue;
+        ScriptVariableValue mDefaultValue;
         /// <summary>
         /// VariableType is left unset here, so it starts as Boolean.
         /// </summary>
@@ -27,12 +27,12 @@ namespace CraftStudioCommon.ProjectData
         /// Returns the stored instance itself, so changes through it alter the default; take
         /// Clone() for a fresh per-use value.
         /// </summary>
-        public ScriptVariableValue DefaultValue { get { return m_defaultValue; } }
+        public ScriptVariableValue DefaultValue { get { return mDefaultValue; } }
 
 
         void SetDefaultValue(ScriptVariableValue _value)
         {
-            m_defaultValue = _value;
+            mDefaultValue = _value;
         }
 
         public enum ScriptVariableType : byte

@@ -53,8 +53,8 @@ public class Texture {
     }
 
     public static Texture Deserialize(BinaryReader _reader) {
-        uint lByteCount = _reader.ReadUInt32();
-        return new Texture(_reader.ReadBytes((int)lByteCount));
+        uint uiByteCount = _reader.ReadUInt32();
+        return new Texture(_reader.ReadBytes((int)uiByteCount));
     }
 
     public void SetPixel(ushort _uiX, ushort _uiY, Color _color) {
