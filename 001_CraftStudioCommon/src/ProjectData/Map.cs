@@ -24,9 +24,9 @@ namespace CraftStudioCommon.ProjectData
 		/// <summary>
 		/// 0xFFFF means no tile set; UpdateAssetReferences also falls back to it.
 		/// </summary>
-		public ushort TileSetId = 0xFFFF;
+		public ushort TileSetId = ProjectEntry.InvalidEntryId;
 
-        public Map(ushort _uiId, bool _bNew, ushort _uiTileSetId = 0xFFFF)
+        public Map(ushort _uiId, bool _bNew, ushort _uiTileSetId = ProjectEntry.InvalidEntryId)
             : base(_uiId)
         {
             Chunks = new MapChunks();
@@ -104,7 +104,7 @@ namespace CraftStudioCommon.ProjectData
             // restore "no tile set".
             if (!_aEntryMapping.TryGetValue(TileSetId, out TileSetId))
             {
-                TileSetId = 0xFFFF;
+                TileSetId = ProjectEntry.InvalidEntryId;
             }
         }
 

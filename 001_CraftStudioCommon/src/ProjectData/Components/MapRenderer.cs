@@ -23,7 +23,7 @@ namespace CraftStudioCommon.ProjectData.Components
         /// The id of the map's entry in the project levels
         /// </summary>
         /// 65535 (0xFFFF) is the invalid Id
-        public UInt16 MapId = 0xFFFF;
+        public UInt16 MapId = ProjectEntry.InvalidEntryId;
 
         public float Opacity = 1.0f;
 
@@ -78,7 +78,7 @@ namespace CraftStudioCommon.ProjectData.Components
         {
             // TryGetValue sets the id to 0 on a miss, so the invalid id is restored explicitly.
             if (!_aEntryMapping.TryGetValue(MapId, out MapId))
-                MapId = 0xFFFF;
+                MapId = ProjectEntry.InvalidEntryId;
         }
 
         public override void ApplyMessage(NetBuffer _msg)

@@ -22,7 +22,7 @@ namespace CraftStudioCommon.ProjectData.Components
         /// The id of the model's entry in the project models
         /// </summary>
         /// 65535 (0xFFFF) is the invalid Id
-        public UInt16 ModelId = 0xFFFF;
+        public UInt16 ModelId = ProjectEntry.InvalidEntryId;
 
         public float Opacity = 1.0f;
 
@@ -81,7 +81,7 @@ namespace CraftStudioCommon.ProjectData.Components
         {
             // TryGetValue sets the id to 0 on a miss, so the invalid id is restored explicitly.
             if (!_aEntryMapping.TryGetValue(ModelId, out ModelId))
-                ModelId = 0xFFFF;
+                ModelId = ProjectEntry.InvalidEntryId;
         }
 
         public override void ApplyMessage(NetBuffer _msg)
