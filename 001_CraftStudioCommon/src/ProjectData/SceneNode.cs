@@ -166,8 +166,7 @@ public class SceneNode : Node<SceneNode> {
     /// Gets the global orientation of this node.
     /// </summary>
     public Quaternion GetGlobalOrientation() {
-        Quaternion qOrientation = MonoHelpers.QuaternionMultiply(GetParentGlobalOrientation(), Transform.Orientation);
-        return qOrientation;
+        return MonoHelpers.QuaternionMultiply(GetParentGlobalOrientation(), Transform.Orientation);
     }
 
     private Quaternion GetParentGlobalOrientation() {

@@ -12,9 +12,7 @@ namespace CraftStudioCommon.ProjectData.Components {
         }
 
         public override Component Clone() {
-            NetworkSync result = new NetworkSync();
-
-            return result;
+            return new NetworkSync();
         }
 
         public override void Serialize(BinaryWriter _writer) {
@@ -25,9 +23,7 @@ namespace CraftStudioCommon.ProjectData.Components {
         /// Reads nothing, since Serialize writes only the type byte and the caller consumes it.
         /// </summary>
         public static Component Deserialize(BinaryReader _reader, ushort _uiFormatVersion) {
-            var result = new NetworkSync();
-
-            return result;
+            return new NetworkSync();
         }
 
         public override void UpdateAssetReferences(Dictionary<ushort, ushort> _aEntryMapping) {
