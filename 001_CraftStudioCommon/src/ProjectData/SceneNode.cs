@@ -15,7 +15,7 @@ public class SceneNode : Node<SceneNode> {
         mlComponents = new List<Component>();
         maComponentsById = new Dictionary<ushort, Component>();
         if (_bNew) {
-            Transform = new CraftStudioCommon.ProjectData.Components.Transform();
+            Transform = new Transform();
             mlComponents.Add(Transform);
             // Transform must always have Id 0.
             Transform.ComponentId = GetNextComponentId();
@@ -27,7 +27,7 @@ public class SceneNode : Node<SceneNode> {
         mlComponents = new List<Component>();
         maComponentsById = new Dictionary<ushort, Component>();
         if (_bNew) {
-            Transform = new CraftStudioCommon.ProjectData.Components.Transform();
+            Transform = new Transform();
             mlComponents.Add(Transform);
             // Transform must always have Id 0.
             Transform.ComponentId = GetNextComponentId();
@@ -83,13 +83,13 @@ public class SceneNode : Node<SceneNode> {
                     node.muiNextComponentId = (ushort)(component.ComponentId + 1);
                 }
                 // Find transform.
-                if (component is CraftStudioCommon.ProjectData.Components.Transform) {
-                    node.Transform = (CraftStudioCommon.ProjectData.Components.Transform)component;
+                if (component is Transform) {
+                    node.Transform = (Transform)component;
                 }
             }
         } else {
             // Old format, node only had a transform.
-            node.Transform = new CraftStudioCommon.ProjectData.Components.Transform();
+            node.Transform = new Transform();
             node.mlComponents.Add(node.Transform);
             // Transform must always have Id 0.
             node.Transform.ComponentId = node.GetNextComponentId();
@@ -117,8 +117,8 @@ public class SceneNode : Node<SceneNode> {
         foreach (Component component in _node.mlComponents) {
             Component clonedComponent = component.Clone();
             clonedComponent.ComponentId = component.ComponentId;
-            if (clonedComponent is CraftStudioCommon.ProjectData.Components.Transform) {
-                Transform = (CraftStudioCommon.ProjectData.Components.Transform)clonedComponent;
+            if (clonedComponent is Transform) {
+                Transform = (Transform)clonedComponent;
             }
             mlComponents.Add(clonedComponent);
             maComponentsById[clonedComponent.ComponentId] = clonedComponent;
@@ -189,29 +189,29 @@ public class SceneNode : Node<SceneNode> {
     /// <summary>
     /// Adds a new component to this node and returns it, for further customization.
     /// </summary>
-    public Component AddComponent(CraftStudioCommon.ProjectData.Components.GameObjectComponentType _type) {
+    public Component AddComponent(GameObjectComponentType _type) {
         Component component;
         switch (_type) {
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.Camera:
-            component = new CraftStudioCommon.ProjectData.Components.Camera();
+        case GameObjectComponentType.Camera:
+            component = new Camera();
             break;
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.ModelRenderer:
-            component = new CraftStudioCommon.ProjectData.Components.ModelRenderer();
+        case GameObjectComponentType.ModelRenderer:
+            component = new ModelRenderer();
             break;
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.MapRenderer:
-            component = new CraftStudioCommon.ProjectData.Components.MapRenderer();
+        case GameObjectComponentType.MapRenderer:
+            component = new MapRenderer();
             break;
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.TextRenderer:
-            component = new CraftStudioCommon.ProjectData.Components.TextRenderer();
+        case GameObjectComponentType.TextRenderer:
+            component = new TextRenderer();
             break;
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.ScriptedBehavior:
-            component = new CraftStudioCommon.ProjectData.Components.ScriptedBehavior();
+        case GameObjectComponentType.ScriptedBehavior:
+            component = new ScriptedBehavior();
             break;
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.Physics:
-            component = new CraftStudioCommon.ProjectData.Components.Physics();
+        case GameObjectComponentType.Physics:
+            component = new Physics();
             break;
-        case CraftStudioCommon.ProjectData.Components.GameObjectComponentType.NetworkSync:
-            component = new CraftStudioCommon.ProjectData.Components.NetworkSync();
+        case GameObjectComponentType.NetworkSync:
+            component = new NetworkSync();
             break;
         default:
             throw new NotSupportedException();
@@ -228,7 +228,7 @@ public class SceneNode : Node<SceneNode> {
     public bool DeleteComponent(ushort _uiComponentId) {
         if (TryGetComponentById(_uiComponentId, out Component component)) {
             // Can't delete transform.
-            if (component is CraftStudioCommon.ProjectData.Components.Transform) {
+            if (component is Transform) {
                 return false;
             }
             maComponentsById.Remove(_uiComponentId);
@@ -247,7 +247,7 @@ public class SceneNode : Node<SceneNode> {
     #endregion
 
     #region Members
-    public CraftStudioCommon.ProjectData.Components.Transform Transform;
+    public Transform Transform;
     private List<Component> mlComponents;
     private Dictionary<ushort, Component> maComponentsById;
     private ushort muiNextComponentId;
