@@ -54,10 +54,10 @@ namespace CraftStudioCommon.ProjectData.Components {
             Map
         }
 
-        public RigidBodyType BodyType = new RigidBodyType();
+        public RigidBodyType BodyType = RigidBodyType.Dynamic;
         public float Mass = 1.0f;
 
-        public PhysicsColliderType ColliderType = new PhysicsColliderType();
+        public PhysicsColliderType ColliderType = PhysicsColliderType.Box;
         public Vector3 BoxSize = Vector3.One;
         public float SphereRadius = 1f;
         public float CapsuleRadius = 1f;
