@@ -21,7 +21,7 @@ namespace CraftStudioCommon.ProjectData
         public ScriptNode( uint _uiNodeId )
             : this(
                 _uiNodeId,
-                Microsoft.Xna.Framework.Point.Zero,
+                Point.Zero,
                 new ScriptNodeData() )
         {
         }
@@ -32,7 +32,7 @@ namespace CraftStudioCommon.ProjectData
         /// </summary>
         public ScriptNode(
             uint _uiNodeId,
-            Microsoft.Xna.Framework.Point _pPosition,
+            Point _pPosition,
             ScriptNodeData _data )
         {
             NodeId = _uiNodeId;
